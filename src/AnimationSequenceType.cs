@@ -1,0 +1,10 @@
+public enum AnimationSequenceType
+{
+	TournamentEnd = 0,
+	TourneyWon,
+	TourneyLost,
+	ChestOpen,
+	CardPop,
+	Test,
+	Count
+}

@@ -1,0 +1,11 @@
+public enum CardType
+{
+	Common = 0,
+	Rare,
+	Epic,
+	Consumable,
+	Coins,
+	Gems,
+	Multiplayer,
+	Count
+}

@@ -1,0 +1,8 @@
+public enum Currency
+{
+	coins = 0,
+	gems,
+	keys,
+	free,
+	none
+}

@@ -1,0 +1,9 @@
+public enum Direction
+{
+	up,
+	down,
+	left,
+	right,
+	forward,
+	back
+}

@@ -1,0 +1,8 @@
+public enum DropType
+{
+	Coin,
+	Diamond,
+	Exp,
+
+	Count
+}

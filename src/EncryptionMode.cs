@@ -1,0 +1,7 @@
+/// <summary>Encryption modes for the connection.</summary>
+public enum EncryptionMode
+{
+    PayloadEncryption = 0,
+
+    DatagramEncryption = 10,
+}

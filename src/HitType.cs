@@ -1,0 +1,7 @@
+public enum HitType
+{
+	unit,
+	obstacle,
+	ground,
+	none
+}

@@ -1,0 +1,6 @@
+public enum OnSerializeRigidBody
+{
+    OnlyVelocity,
+    OnlyAngularVelocity,
+    All,
+}

@@ -1,0 +1,6 @@
+public enum OwnershipOption
+{
+    Fixed,
+    Takeover,
+    Request,
+}

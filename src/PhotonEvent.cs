@@ -1,0 +1,4 @@
+public enum PhotonEvent : byte
+{
+	LoadLevel
+}
