@@ -3,7 +3,7 @@ using UnityEngine;
 public static class WebSettings
 {
 	public static float timeout = 10.0f;
-	public static string serverAddress = "http://game-data.example/ArcherScripts";
+	public static string serverAddress = System.Environment.GetEnvironmentVariable("GAME_SERVER_ADDRESS") ?? "http://game-data.example/ArcherScripts";
 	public static string unitsDataAddr = serverAddress + "/DataFiles/units.dat";
 	public static string bossesDataAddr = serverAddress + "/DataFiles/bosses.dat";
 	public static string consumablesDataAddr = serverAddress + "/DataFiles/consumables.dat";

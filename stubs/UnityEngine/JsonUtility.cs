@@ -1,0 +1,13 @@
+// Stand-in for Unity's UnityEngine.JsonUtility: reads public fields from JSON through System.Text.Json.
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace UnityEngine
+{
+	public static class JsonUtility
+	{
+		static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true, NumberHandling = JsonNumberHandling.AllowReadingFromString };
+
+		public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, options);
+	}
+}

@@ -1,0 +1,34 @@
+// Stand-in for Unity's UnityEngine.Time: advanced by EngineHost.FrameTime per frame (real time too, so runs repeat).
+namespace UnityEngine
+{
+	public static class Time
+	{
+		public static float deltaTime { get; private set; }
+		public static float unscaledDeltaTime { get; private set; }
+		public static float time { get; private set; }
+		public static float unscaledTime { get; private set; }
+		public static float realtimeSinceStartup { get; private set; }
+		public static int frameCount { get; private set; }
+		public static float timeScale { get; set; } = 1f;
+		public static float fixedDeltaTime { get; set; } = 0.02f;
+		internal static float fixedNow;
+
+		internal static void Advance(float step)
+		{
+			frameCount++;
+			unscaledDeltaTime = step;
+			deltaTime = step * timeScale;
+			time += deltaTime;
+			unscaledTime += step;
+			realtimeSinceStartup += step;
+		}
+
+		internal static void Reset()
+		{
+			deltaTime = unscaledDeltaTime = time = unscaledTime = realtimeSinceStartup = fixedNow = 0f;
+			frameCount = 0;
+			timeScale = 1f;
+			fixedDeltaTime = 0.02f;
+		}
+	}
+}
