@@ -225,7 +225,7 @@ public class AppLoader : MonoBehaviour
 		{
 			SceneManager.LoadScene("WLoadTest");
 		}
-		else if (Singleton<GameSettings>.Instance.saveData.tutorialState != default(TutorialManager.TutorialState))
+		else if (Singleton<GameSettings>.Instance.saveData.tutorialState != default(TutorialState))
 		{
 			SceneManager.LoadScene("Menu");
 		}

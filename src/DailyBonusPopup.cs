@@ -138,7 +138,7 @@ public class DailyBonusPopup : PopupTemplate
         // The waits of 1.4 s, 0.6 s and 1 s line up the rotation, the sound and the card reveal.
         yield return new WaitForSeconds(1.4f);
 
-        if (Singleton<GameSettings>.Instance.GetUnitData(charID).unitRarity == UnitRarity.COMMON)
+        if (Singleton<GameSettings>.Instance.GetUnitData(charID).unitRarity == Rarity.Common)
         {
             Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioMenu>.Instance.chestCard);
         }

@@ -3282,7 +3282,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                 challenge.playersData = new List<ChallengePlayerData>();
                 challenge.createdTime = createdTime;
 
-                if (challenge.type == ChallengeType.Solo)
+                if (challenge.type == ChallengeType.Main)
                 {
                     challenge.challengeState = ChallengeStateEnum.WaitingForStart;
                 }
@@ -3397,7 +3397,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                 }
                 else
                 {
-                    if (type == (int)ChallengeType.Solo)
+                    if (type == (int)ChallengeType.Main)
                     {
                         challenge.challengeState = ChallengeStateEnum.WaitingForStart;
                     }
@@ -3481,7 +3481,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                         {
                             if (cpd.claimState == 1)
                             {
-                                if (challenge.type == (int)ChallengeType.Solo)
+                                if (challenge.type == (int)ChallengeType.Main)
                                 {
                                     challenge.challengeState = ChallengeStateEnum.Join;
                                 }

@@ -37,7 +37,7 @@ public class FreeGemsPopup : PopupTemplate
     public void ExecuteContinue()
     {
         Analytics.Instance.logRewardedVideoEvent("FreeGems");
-        Singleton<AdsController>.Instance.ShowRewardedAd((popupData.areaIndex == 1) ? AdsController.VideoReward.oneDiamond : AdsController.VideoReward.threeDiamonds);
+        Singleton<AdsController>.Instance.ShowRewardedAd((popupData.areaIndex == 1) ? AdsController.VideoReward.diamondSingle : AdsController.VideoReward.diamondMulti);
         Dictionary<string, object> dict = new Dictionary<string, object> {
             {"source", "free gems"},
             {"island_number", string.Empty},

@@ -419,7 +419,7 @@ public class GameController : Singleton<GameController> {
 				enemy.SetDefaultValues (oppData, opp);
 
 				enemyBot = enemy.gameObject.AddComponent<Bot> ();
-				if (chgd.challengeType == ChallengeType.MainChallenge) {
+				if (chgd.challengeType == ChallengeType.Main) {
 					// The main challenge's bot level grows by 1 per opponent and by 4 per round,
 					// and is capped at 10. For example, opponentIndex 2 in roundIndex 1 gives
 					// min(10, 3+4) = 7.
@@ -884,7 +884,7 @@ public class GameController : Singleton<GameController> {
 				string gameMode = "tournament";
 
 				if(GameSettings.Instance.isChallengeGame){
-					if(GameSettings.Instance.challengeGameData.challengeType == ChallengeType.MainChallenge){
+					if(GameSettings.Instance.challengeGameData.challengeType == ChallengeType.Main){
 						gameMode = "main_challenge";
 					}else{
 						gameMode = "fb_challenge";
@@ -1183,7 +1183,7 @@ public class GameController : Singleton<GameController> {
 							return DatabaseHandler.Instance.IE_SendChallengeScore(myCharID, myCharLevel, chType, chRoundResult);
 						});
 
-					string eventName = (chType == ChallengeType.MainChallenge) ? "main_score" : "fb_Score";
+					string eventName = (chType == ChallengeType.Main) ? "main_score" : "fb_Score";
 					Analytics.Instance.logChallengeEvent(eventName, "round" + (chRoundNumber+1), chRoundResult);
 				}
 

@@ -385,7 +385,7 @@ public class HealthBarController : Singleton<HealthBarController>
 
 
             // Personalize for tutorial
-            if (Singleton<GameSettings>.Instance.saveData.tutorialState == TutorialStateType.NONE)
+            if (Singleton<GameSettings>.Instance.saveData.tutorialState == TutorialState.NotPlayed)
             {
                 this.playerInfo.name.text = ScriptLocalization.Get("youTitle");
                 this.enemyInfo.name.text = ScriptLocalization.Get("trainingTitle");

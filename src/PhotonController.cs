@@ -71,7 +71,7 @@ public class PhotonController : Photon.PunBehaviour {
 		Debug.Log("COnJoinedRoom");
 		// "0" is sent when there is no Facebook ID to share.
 		string _fbID = "0"; //guest id
-		if (Singleton<GameSettings>.Instance.saveData.options.faceType == (int)SwipeManager.FACE_TYPE.FACEBOOK && Singleton<GameSettings>.Instance.playerData.fbID.Length>0) {
+		if (Singleton<GameSettings>.Instance.saveData.options.faceType == (int)FaceType.FB_ONLY && Singleton<GameSettings>.Instance.playerData.fbID.Length>0) {
 			_fbID = Singleton<GameSettings>.Instance.playerData.fbID;
 		}
 		ExitGames.Client.Photon.Hashtable _props = new ExitGames.Client.Photon.Hashtable {

@@ -48,7 +48,7 @@ public class StarterPackPopup : PopupTemplate
         {
             Purchaser.IAPProduct product = Singleton<Purchaser>.Instance.iapList[i];
 
-            if (product.type != IapType.Chest)
+            if (product.type != ShopItemType.chest)
                 continue;
 
             // Chest products are matched by their id against the rarity value; if none matches,

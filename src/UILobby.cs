@@ -156,14 +156,14 @@ public class UILobby : UIScreen
     {
         // The event goes to All, including the sender, so both clients load the same random level
         // through OnEventCall.
-        PhotonNetwork.RaiseEvent((byte)PhotonEvent.GOTOGAME, Singleton<GameSettings>.Instance.GetRandomLevel(), true, new RaiseEventOptions() { Receivers = ReceiverGroup.All });
+        PhotonNetwork.RaiseEvent((byte)PhotonEvent.LoadLevel, Singleton<GameSettings>.Instance.GetRandomLevel(), true, new RaiseEventOptions() { Receivers = ReceiverGroup.All });
     }
 
     void OnEventCall(byte eventCode, object content, int senderId)
     {
         switch (eventCode)
         {
-            case (byte)PhotonEvent.GOTOGAME:
+            case (byte)PhotonEvent.LoadLevel:
                 Singleton<GameSettings>.Instance.LoadLevel((string)content);
                 break;
             default:

@@ -259,7 +259,7 @@ public class UIWorldMap : UIScreen {
     }
 
     public void OnChestButtonTest(int index) {
-        Singleton<PopupManager>.Instance.ShowChestUnlockPopup(1, ChestType.shop, (ChestRarity)index);
+        Singleton<PopupManager>.Instance.ShowChestUnlockPopup(1, ChestType.shop, (ChestRarity)index, 0, 0);
     }
 
     public void OnHelpAreaClicked() {
@@ -269,7 +269,7 @@ public class UIWorldMap : UIScreen {
     public void OnBandClicked() {
 
         // The band can't be enlarged until the tutorial reaches the BandScaled step.
-        if(Singleton<GameSettings>.Instance.saveData.tutorialState < Tutorial.State.BandScaled) {
+        if(Singleton<GameSettings>.Instance.saveData.tutorialState < TutorialState.BandScaled) {
             return;
         }
 

@@ -472,8 +472,8 @@ public class UpgradeScreen : UIScreen
     if (levelIndex >= unitData.levelData.Count)
       levelIndex = unitData.levelData.Count;
     int upgradePrice = upgradeWithGems ? instantiatedUnitCard.unitData.levelData[levelIndex].gemPrice : instantiatedUnitCard.unitData.levelData[levelIndex].coinsPrice;
-    Analytics.Instance.logUpgradeEvent(instantiatedUnitCard.unitData.unitName + ": " + levelIndex, upgradeWithGems ? Currency.GEMS : Currency.COINS, upgradePrice);
-    Analytics.Instance.logPurchaseEvent("upgrade_" + instantiatedUnitCard.unitData.unitName, upgradeWithGems ? Currency.GEMS : Currency.COINS, upgradePrice, "upgrade");
+    Analytics.Instance.logUpgradeEvent(instantiatedUnitCard.unitData.unitName + ": " + levelIndex, upgradeWithGems ? Currency.gems : Currency.coins, upgradePrice);
+    Analytics.Instance.logPurchaseEvent("upgrade_" + instantiatedUnitCard.unitData.unitName, upgradeWithGems ? Currency.gems : Currency.coins, upgradePrice, "upgrade");
 
     // The screen waits for the server upgrade request to finish before reading any of the new unit
     // data.

@@ -1,0 +1,7 @@
+using System;
+
+// A row of botSettings.dat.
+[Serializable]
+public struct BotSettingsData
+{
+}

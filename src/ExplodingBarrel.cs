@@ -1,0 +1,28 @@
+using UnityEngine;
+using System.Collections;
+
+// A barrel that blows up once (damage and radius from its table row), setting off barrels and mines nearby.
+public class ExplodingBarrel : BaseObstacle {
+
+	bool									exploded;
+
+	public override void Init(ConsumableData consumable){
+		base.Init (consumable);
+		exploded = false;
+	}
+
+	public void ExplodeDelayed(float delay){
+		// Marked at once: the explosion finds this barrel in its own radius and must not start it again.
+		if (!exploded) {
+			exploded = true;
+			StartCoroutine (IE_Explode (delay));
+		}
+	}
+
+	IEnumerator IE_Explode(float delay){
+		yield return new WaitForSeconds (delay);
+
+		GameController.Instance.ExplodeInArea (MyTransform.position, data.damage, data.radius, true);
+		gameObject.SetActive (false);
+	}
+}

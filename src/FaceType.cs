@@ -1,0 +1,4 @@
+public enum FaceType
+{
+	FB_ONLY = 1
+}

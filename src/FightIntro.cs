@@ -1,0 +1,25 @@
+using UnityEngine;
+using System.Collections;
+
+// The "ready... fight!" banners before a round (about 2.1 s, 1.3 s before a boss, whose intro came just before).
+public class FightIntro : MonoBehaviour {
+
+	public GameObject						readyBanner;
+	public GameObject						fightBanner;
+
+	public Coroutine Play(bool skipReady, bool isBossFight){
+		return StartCoroutine (IE_Play (skipReady, isBossFight));
+	}
+
+	IEnumerator IE_Play(bool skipReady, bool isBossFight){
+		if (!skipReady) {
+			readyBanner.SetActive (true);
+			yield return new WaitForSeconds (isBossFight ? 0.4f : 1.2f, true);
+			readyBanner.SetActive (false);
+		}
+
+		fightBanner.SetActive (true);
+		yield return new WaitForSeconds (0.9f, true);
+		fightBanner.SetActive (false);
+	}
+}

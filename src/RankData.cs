@@ -1,0 +1,13 @@
+using System;
+
+// One player rank from ranks.dat; reqXP is the experience where the rank starts.
+[Serializable]
+public struct RankData
+{
+	public int rank;
+	public int reqXP;
+	// Experience from the previous rank to this one.
+	public int rankStep;
+	public int gems;
+	public bool refillKeys;
+}

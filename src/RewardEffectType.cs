@@ -1,0 +1,9 @@
+public enum RewardEffectType
+{
+	coin,
+	gem,
+	exp,
+	consumable,
+	keys,
+	Count
+}

@@ -1,0 +1,41 @@
+using UnityEngine;
+using System;
+
+// Hands fighters to the on-screen controls: single player uses the layout for the unit's control type,
+// local two-player uses Player1 and Player2. Also holds the animator controller sets by body type.
+public class TapControllerManager : Singleton<TapControllerManager> {
+
+	[Serializable]
+	public struct ControllerSlot {
+		public ControllerType				type;
+		public TapController				controller;
+	}
+
+	public ControllerSlot[]					tapControllers;
+	public TapController					Player1;
+	public TapController					Player2;
+	public AnimControllerStruct				middleSkinnyControllers;
+	public AnimControllerStruct				fatControllers;
+
+	public void SetControlledUnit(BaseUnit unit){
+		int used = 0;
+		for (int i = 0; i < tapControllers.Length; i++) {
+			if (tapControllers [i].type == unit.controllerType) {
+				used = i;
+			}
+		}
+
+		for (int i = 0; i < tapControllers.Length; i++) {
+			tapControllers [i].controller.gameObject.SetActive (i == used);
+		}
+		tapControllers [used].controller.controlledUnit = unit;
+	}
+
+	public void SetPlayer1ControlledUnit(BaseUnit unit){
+		Player1.controlledUnit = unit;
+	}
+
+	public void SetPlayer2ControlledUnit(BaseUnit unit){
+		Player2.controlledUnit = unit;
+	}
+}

@@ -1,0 +1,5 @@
+public enum Team
+{
+	Player = 0,
+	Enemy = 1
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+// Moves this object from the position of one transform to that of another.
+public class TweenTransform : Tween
+{
+	public Transform from;
+	public Transform to;
+
+	protected override void Apply(float factor)
+	{
+		transform.position = Vector3.Lerp(from.position, to.position, factor);
+	}
+}

@@ -1,0 +1,11 @@
+public enum UIScreenType
+{
+	WorldMap,
+	Shop,
+	UnitSelection,
+	UpgradeScreen,
+	MultiplayerSelect,
+	Lobby,
+	LevelSelect,
+	ControlsSelect
+}

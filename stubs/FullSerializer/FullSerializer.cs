@@ -1,0 +1,7 @@
+// Stand-in for the FullSerializer library: src only names the namespace FullSerializer in a using.
+namespace FullSerializer
+{
+	internal static class Marker
+	{
+	}
+}

@@ -1,0 +1,8 @@
+// Stand-in for PUN classic's DisconnectCause: why a connection was lost (OnConnectionFail).
+public enum DisconnectCause
+{
+	ExceptionOnConnect,
+	Exception,
+	DisconnectByServerTimeout,
+	DisconnectByClientTimeout
+}

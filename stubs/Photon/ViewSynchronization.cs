@@ -1,0 +1,8 @@
+// Stand-in for PUN classic's ViewSynchronization: how a PhotonView sends its observed state.
+public enum ViewSynchronization
+{
+	Off,
+	ReliableDeltaCompressed,
+	Unreliable,
+	UnreliableOnChange
+}
