@@ -2876,7 +2876,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
                                 attacker.charID = int.Parse(parameters[1]);
                                 attacker.name = parameters[2];
-                                attacker.fbID = int.Parse(parameters[3]);
+                                attacker.fbID = long.Parse(parameters[3]);
                                 attacker.score = "0:2";
 
 

@@ -25,6 +25,7 @@ namespace UnityEngine
 
 		public static void Frame()
 		{
+			WWW.Settle();
 			Time.Advance(FrameTime);
 			Input.NextFrame();
 			objects.RemoveAll(g => g.destroyed);

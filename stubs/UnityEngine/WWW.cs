@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.WWW and WWWForm: a real HTTP request on a background task (a form POST when a
-// form is given, else GET); file:// URLs read a local file. A coroutine yielding it waits until isDone.
+// form is given, else GET); file:// URLs read a local file. A coroutine yielding it waits until isDone. Each frame
+// first waits (up to 10 s) for the requests in flight, so that runs repeat whatever the machine's speed.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,7 +21,27 @@ namespace UnityEngine
 
 		public WWW(string url) : this(url, null) { }
 
-		public WWW(string url, WWWForm form) => Task.Run(() => Fetch(url, form));
+		static readonly List<Task> inFlight = new List<Task>();
+
+		public WWW(string url, WWWForm form)
+		{
+			Task t = Task.Run(() => Fetch(url, form));
+			lock (inFlight)
+				inFlight.Add(t);
+		}
+
+		internal static void Settle()
+		{
+			Task[] all;
+			lock (inFlight)
+			{
+				all = inFlight.ToArray();
+				inFlight.Clear();
+			}
+			Task.WaitAll(all, 10000);
+			lock (inFlight)
+				inFlight.AddRange(Array.FindAll(all, t => !t.IsCompleted));
+		}
 
 		async Task Fetch(string url, WWWForm form)
 		{

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using GameServer;
+
+// Runs the program as the README starts it, in a process of its own with a data folder of its own, against a game
+// server stand-in in this test process on a loopback port (or against no server at all).
+public sealed class GameRun : IDisposable
+{
+	public readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+	public readonly List<string> Requests = new List<string>();
+	public Server Server { get; private set; }
+	string StateFile => Path.Combine(DataPath, "server-state.json");
+
+	public GameRun(bool withServer = true)
+	{
+		Directory.CreateDirectory(DataPath);
+		if (withServer)
+			StartServer();
+	}
+
+	// A player who has been through the tutorial and has taken today's daily bonus, whose next start opens the menu.
+	public static GameRun InMenu(Action<PlayerState.Player> edit = null)
+	{
+		var game = new GameRun();
+		game.Run("frames 300");
+		game.EditState(s =>
+		{
+			s.players[0].tutorialState = (int)TutorialState.Completed;
+			s.players[0].dailyLast = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			edit?.Invoke(s.players[0]);
+		});
+		game.Requests.Clear();
+		return game;
+	}
+
+	public void StartServer(int gameVersion = 18, bool maintenance = false, int warnMaintenance = 0)
+	{
+		Server?.Dispose();
+		Server = new Server(StateFile) { GameVersion = gameVersion, Maintenance = maintenance, WarnMaintenance = warnMaintenance };
+		Server.Log = line => { lock (Requests) Requests.Add(line); };
+		Server.Start();
+	}
+
+	public void StopServer()
+	{
+		Server?.Dispose();
+		Server = null;
+	}
+
+	// Changes the players' state file while no server runs, then starts the server again.
+	public void EditState(Action<PlayerState> edit)
+	{
+		StopServer();
+		PlayerState state = PlayerState.Load(StateFile);
+		edit(state);
+		state.Save(StateFile);
+		StartServer();
+	}
+
+	public int RequestCount(int id) => Requests.FindAll(r => r.StartsWith("req " + id + " ")).Count;
+
+	// Runs the program on the typed commands and returns what it printed.
+	public string Run(params string[] commands)
+	{
+		var start = new ProcessStartInfo("dotnet", "\"" + typeof(Scenes).Assembly.Location + "\"")
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			WorkingDirectory = DataPath,
+		};
+		start.Environment["GAME_DATA_PATH"] = DataPath;
+		start.Environment["GAME_SERVER_ADDRESS"] = Server != null ? Server.Address : "http://127.0.0.1:" + FreePort();
+		using (Process p = Process.Start(start))
+		{
+			var output = p.StandardOutput.ReadToEndAsync();
+			var errors = p.StandardError.ReadToEndAsync();
+			foreach (string c in commands)
+				p.StandardInput.WriteLine(c);
+			p.StandardInput.WriteLine("quit");
+			p.StandardInput.Close();
+			if (!p.WaitForExit(240000))
+				p.Kill(true);
+			return output.Result + errors.Result;
+		}
+	}
+
+	static int FreePort()
+	{
+		var probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return port;
+	}
+
+	public void Dispose()
+	{
+		StopServer();
+		try { Directory.Delete(DataPath, true); } catch (IOException) { }
+	}
+}

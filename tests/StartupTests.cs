@@ -1,0 +1,68 @@
+using System.IO;
+using Xunit;
+
+public class StartupTests
+{
+	[Fact]
+	public void FirstRunDownloadsTablesLogsInAndAsksForTheFirstBattle()
+	{
+		using var game = new GameRun();
+		string output = game.Run("frames 300", "show");
+		foreach (int id in new[] { 18, 0, 21, 54, 15, 17, 24, 41, 3, 48, 30, 2 })
+			Assert.Equal(1, game.RequestCount(id));
+		Assert.True(File.Exists(Path.Combine(game.DataPath, "units.dat")));
+		Assert.Contains("Received Pid: 1", output);
+		Assert.Contains("scene: Wildlands_Cliff", output);
+		Assert.Contains("GCM: register", output);
+	}
+
+	[Fact]
+	public void SecondStartKeepsThePlayerAndTablesAndOpensTheWorldMap()
+	{
+		using var game = new GameRun();
+		game.Run("frames 300");
+		game.EditState(s => s.players[0].tutorialState = (int)TutorialState.Completed);
+		game.Requests.Clear();
+		string output = game.Run("frames 300", "show");
+		Assert.Contains(game.Requests, r => r.StartsWith("req 0 pid=1 "));
+		Assert.DoesNotContain(game.Requests, r => r.Contains("units.dat"));
+		Assert.Contains("Load All\n", output.Replace("\r", ""));
+		Assert.Contains("scene: Menu", output);
+		Assert.Contains("screen: WorldMap", output);
+	}
+
+	[Fact]
+	public void OfflineStartShowsThePopupAndLoadsOnlyCachedUnits()
+	{
+		using var game = new GameRun();
+		game.Run("frames 300");
+		game.StopServer();
+		string output = game.Run("frames 300", "show", "call GameSettings.GetUnitData 101");
+		Assert.Contains("Internet available: False", output);
+		Assert.Contains("No internet connection", output);
+		Assert.Contains("scene: Loader", output);
+		Assert.Contains("\"unitName\":\"Swordsman\"", output);
+	}
+
+	[Fact]
+	public void NewerServerVersionAndMaintenanceStopTheStart()
+	{
+		using var game = new GameRun();
+		game.StartServer(gameVersion: 19);
+		Assert.Contains("A new version of the game is available", game.Run("frames 300", "show"));
+		game.StartServer(maintenance: true);
+		string output = game.Run("frames 300", "show");
+		Assert.Contains("The game is under maintenance", output);
+		Assert.Contains("scene: Loader", output);
+	}
+
+	[Fact]
+	public void KeepAliveAfterResumeWarnsOfMaintenance()
+	{
+		using var game = GameRun.InMenu();
+		game.StartServer(warnMaintenance: 600);
+		string output = game.Run("frames 300", "pause", "resume", "wait 125", "show");
+		Assert.Equal(2, game.RequestCount(8));
+		Assert.Contains("popup: MaintenanceWarningPopup", output);
+	}
+}
