@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-// The typed commands, one a line: frames N, wait SECONDS, call Type[index].Method [args], click NAME, key NAME,
+// The typed commands, one a line: frames N, wait SECONDS, call Type[index].Method [args], click NAME, type TEXT, key NAME,
 // pause, resume, show, quit.
 public static class Commands
 {
@@ -36,6 +36,7 @@ public static class Commands
 				case "wait": EngineHost.Wait(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
 				case "call": Print(Call(words[1], words.Skip(2).ToArray())); EngineHost.Frame(); break;
 				case "click": Click(string.Join(" ", words.Skip(1))); EngineHost.Frame(); break;
+				case "type": Type(string.Join(" ", words.Skip(1))); EngineHost.Frame(); break;
 				case "key": EngineHost.PressKey(Enum.Parse<KeyCode>(words[1])); EngineHost.Frame(); break;
 				case "pause": EngineHost.SendApplicationPause(true); break;
 				case "resume": EngineHost.SendApplicationPause(false); EngineHost.Frame(); break;
@@ -93,7 +94,18 @@ public static class Commands
 		button.onClick.Invoke();
 	}
 
-	// The active scene, screen and popup, and the text of the active Text components.
+	// Text typed into the focused input field, then the keyboard's done.
+	static void Type(string text)
+	{
+		InputField field = Object.FindObjectsOfType<InputField>().FirstOrDefault(f => f.isFocused && f.interactable);
+		if (field == null)
+			throw new InvalidOperationException("no focused input field");
+		field.text = text;
+		field.DeactivateInputField();
+		field.onEndEdit.Invoke(text);
+	}
+
+	// The active scene, screen and popup, and the text of the active Text components that are not scaled away.
 	public static string Show()
 	{
 		var s = new StringBuilder("scene: " + SceneManager.GetActiveScene().name);
@@ -104,10 +116,12 @@ public static class Commands
 		if (popups != null && popups.GetActualPopup != null)
 			s.Append("\npopup: " + popups.GetActualPopup.GetType().Name);
 		foreach (Text text in Object.FindObjectsOfType<Text>())
-			if (text.enabled && !string.IsNullOrEmpty(text.text))
+			if (text.enabled && !string.IsNullOrEmpty(text.text) && Shown(text.transform))
 				s.Append("\ntext " + Path(text.transform) + ": " + text.text.Replace("\n", " "));
 		return s.ToString();
 	}
+
+	static bool Shown(Transform t) => t == null || t.localScale.x != 0 && Shown(t.parent);
 
 	static string Path(Transform t) => t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
 }

@@ -1,5 +1,7 @@
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 // The shop, chests, offers, ads, keys and daily bonus: their popups' and items' inspector wiring.
 public static partial class Scenes
@@ -8,5 +10,102 @@ public static partial class Scenes
 	{
 		Wiring.Lengths["DailyBonusDay.texts"] = 5;
 		Wiring.Lengths["DailyBonusDay.cardMeshes"] = 2;
+		Wiring.Extras["DailyBonusDay.rotate"] = g => g.AddComponent<TweenState>();
+		Wiring.Extras["CurrencyBar.coinsImage"] = Wiring.Extras["CurrencyBar.gemsImage"] = Wiring.Extras["CurrencyBar.keysImage"] = g =>
+		{
+			g.AddComponent<SmoothShake>();
+			g.AddComponent<ScalePulseUIObject>();
+		};
+		Wiring.Extras["ChestUnlockPopup.bgFreeKeys"] = g => g.AddComponent<KeysPopup>();
+
+		// The chest walks in, drops (its clip's event kicks it open) and is kicked for each card.
+		Wiring.Extras["PopupManager.chestOpenPopup"] = g =>
+		{
+			var popup = g.GetComponent<ChestOpenPopup>();
+			Transform chests = Child<Transform>(Child<Transform>(g, "moveParent").gameObject, "chests");
+			popup.moveParent = (RectTransform)chests.parent;
+			popup.chestObjects = new GameObject[(int)ChestRarity.none];
+			popup.animators = new Animator[popup.chestObjects.Length];
+			for (int i = 0; i < popup.chestObjects.Length; i++)
+			{
+				Animator animator = popup.animators[i] = Child<Animator>(chests.gameObject, "Chest" + i);
+				popup.chestObjects[i] = animator.gameObject;
+				animator.triggerClips["ChestDrop"] = Clip(0.5f, "OnChestDrop");
+				animator.triggerClips["ChestKick"] = Clip(0.2f, "OnChestThrow");
+				var events = animator.gameObject.AddComponent<ChestEventPropagator>();
+				events.onChestDrop = new UnityEvent();
+				events.onChestDrop.AddListener(popup.DropAndKickOpen);
+				events.onChestThrow = new UnityEvent();
+				events.onChestThrow.AddListener(popup.ChestThrow);
+			}
+		};
+		Wiring.Extras["ChestOpenPopup.cardPrefab"] = g =>
+		{
+			Card card = g.GetComponent<Card>();
+			Wiring.Fill(g);
+			Regroup(card.sharedUI, card.nameText);
+			Regroup(card.unitsUI, card.countText, card.progressBarParent);
+			Regroup(card.progressBarParent, card.progressBar, card.progressBarText);
+			Regroup(card.currencyUI, card.currencyCountText);
+		};
+		Wiring.Lengths["ChestOpenPopup.chars"] = 1;
+		Wiring.Lengths["RewardEffectAfterscreen.effects"] = (int)RewardEffectType.Count;
+		Wiring.Lengths["Card.cardGos"] = 6;
+		Wiring.Extras["Card.cardGos"] = g => Child<MeshRenderer>(g, "Mesh");
+		Wiring.Lengths["Card.unitsColors"] = 3;
+		Wiring.Lengths["Card.currencyColors"] = 2;
+		Wiring.Lengths["Card.consumableColors"] = 1;
+		Wiring.Extras["UIShop.shopItemPrefab"] = g =>
+		{
+			UIShopItem item = g.AddComponent<UIShopItem>();
+			Wiring.Fill(g);
+			Regroup(item.salePriceGO, item.priceSale);
+			Regroup(item.timerGO, item.timerValue);
+			Regroup(item.contentCoinsGO, item.coinsValue);
+			Regroup(item.contentGemsGO, item.gemsValue);
+			Regroup(item.contentCommonGO, item.commonValue);
+			Regroup(item.contentRareGO, item.rareValue);
+			Regroup(item.contentEpicGO, item.epicValue);
+			Regroup(item.contentConsumablesGO, item.consumablesValue);
+			Regroup(item.contentMPGO, item.mpValue);
+			Regroup(item.buy.gameObject, item.buyText);
+			item.gemsIconGO.AddComponent<Image>();
+		};
+		Wiring.Extras["UIShop.iapFader"] = g =>
+		{
+			Label(g, "Waiting for the store");
+			g.SetActive(false);
+		};
+		Wiring.Lengths["ConfirmationPopup.particles"] = Wiring.Lengths["ConfirmationPopup.particlesGems"] = 4;
+		Wiring.Lengths["DealController.deals"] = 2;
+		Wiring.Extras["PopupManager.starterpackPopup"] = g => g.GetComponent<StarterPackPopup>().chestSprites = new Sprite[4];
+		Wiring.Extras["PopupManager.oneTimeOfferPopup"] = g => g.GetComponent<OneTimeOfferPopup>().chestSprites = new Sprite[4];
+		Wiring.Lengths["FreeItemSpawner.spawns"] = 3;
+		Wiring.Extras["FreeItemSpawner.singleGemPrefab"] = g => Label(g, "Free gem");
+		Wiring.Extras["FreeItemSpawner.multiGemPrefab"] = g => Label(g, "Free gems");
+		Wiring.Extras["FreeItemSpawner.chestPrefab"] = g =>
+		{
+			Label(g, "Free chest");
+			typeof(FreeItemChest).GetField("chestImages", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(g.GetComponent<FreeItemChest>(), new Sprite[4]);
+		};
+		Says("FreeGemsPopup.descriptionSingle", "Watch a video for a free gem");
+		Says("FreeGemsPopup.descriptionMulti", "Watch a video for three free gems");
+		Says("KeysPopup.nextTitle", "Next key in");
+		Says("KeysPopup.descriptionAvailable", "Watch a video for a free key");
+		Says("KeysPopup.descriptionLater", "No video right now");
+		Wiring.Extras["UIShopItem.buy"] = Wiring.Extras["ConfirmationPopup.buy"] = g => g.GetComponent<Button>().image = g.AddComponent<Image>();
 	}
+
+	// Moves objects that the wiring made beside their owner into the object that holds them in the prefab.
+	static void Regroup(GameObject parent, params Object[] children)
+	{
+		foreach (Object o in children)
+			(o is GameObject g ? g.transform : ((Component)o).transform).SetParent(parent.transform, false);
+	}
+
+	// The text that the object made for that field shows.
+	static void Says(string key, string text) => Wiring.Extras[key] = g => g.GetComponent<Text>().text = text;
+
+	static AnimationClip Clip(float time, string function) =>
+		new AnimationClip { length = time, events = new[] { new AnimationEvent { time = time, functionName = function } } };
 }

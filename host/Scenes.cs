@@ -26,6 +26,7 @@ public static partial class Scenes
 		BattleWiring();
 		ChallengeWiring();
 		MultiplayerWiring();
+		TutorialWiring();
 		EngineHost.SceneNames = Names;
 		EngineHost.SceneBuilder = Build;
 		SceneManager.LoadScene(0);
@@ -59,7 +60,12 @@ public static partial class Scenes
 		settings.DEBUG_LOGS = true;
 		settings.areas = new AreaSettings[AreaCount];
 		for (int i = 0; i < AreaCount; i++)
+		{
 			settings.areas[i] = new AreaSettings { name = "Area " + (i + 1), type = (Area)i, tournaments = new TournamentSettings[i == 0 ? 1 : TournamentsPerArea] };
+			// Unity deserializes a list field as an empty list.
+			for (int t = 0; t < settings.areas[i].tournaments.Length; t++)
+				settings.areas[i].tournaments[t] = new TournamentSettings { opponents = new List<OpponentSettings>(), attackers = new List<OpponentSettings>() };
+		}
 		settings.unitsData = new UnitData[1];
 		foreach (Type t in new[] { typeof(DatabaseHandler), typeof(TimeManager), typeof(ConnectivityCheck), typeof(StartChecks), typeof(CheckingInternetPopup),
 			typeof(Purchaser), typeof(Analytics), typeof(AdsController), typeof(AudioManager), typeof(SocialManager), typeof(PhotonController), typeof(PopupManager) })
@@ -76,6 +82,7 @@ public static partial class Scenes
 
 	static void LoaderWiring()
 	{
+		Wiring.Own.Add("TweenScale.currentTransform");
 		Wiring.Extras["StartChecks.maintenanceScreen"] = g => Label(g, "The game is under maintenance");
 		Wiring.Extras["StartChecks.versionScreen"] = g => Label(g, "A new version of the game is available");
 		Wiring.Extras["CheckingInternetPopup.popup"] = g =>
@@ -97,6 +104,7 @@ public static partial class Scenes
 	static partial void BattleWiring();
 	static partial void ChallengeWiring();
 	static partial void MultiplayerWiring();
+	static partial void TutorialWiring();
 	static partial void BuildMenu();
 	static partial void BuildGameGUI();
 	static partial void BuildArena(string name);

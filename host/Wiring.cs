@@ -14,6 +14,8 @@ public static class Wiring
 	const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 	public static readonly Dictionary<string, int> Lengths = new Dictionary<string, int>();
 	public static readonly Dictionary<string, Action<GameObject>> Extras = new Dictionary<string, Action<GameObject>>();
+	// GameObject or Transform fields whose reference is the owner's own object (as a tween's target).
+	public static readonly HashSet<string> Own = new HashSet<string>();
 
 	public static void Fill(GameObject root)
 	{
@@ -97,6 +99,8 @@ public static class Wiring
 			if (existing)
 				return existing;
 		}
+		if (Own.Contains(key))
+			return t == typeof(GameObject) ? owner : owner.transform;
 		bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
 		GameObject g = prefab ? EngineHost.CreateAsset(name) : new GameObject(name);
 		if (!prefab)

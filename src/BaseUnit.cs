@@ -2,6 +2,9 @@ using UnityEngine;
 
 // A fighter. Stats come from SetDefaultValues (or Boss.SetBossValues); armor takes hits before health, the
 // HUD bars of its side follow both, and its death scores a point for the other team in the same call.
+// While active it walks (speed), jumps, strikes the other fighter within reach (or shoots its projectile) at
+// its fire rate and fires its combo, on the commands of its TapController or Bot. It moves along x between
+// the arena's boundaries, not through the other fighter, and falls back to the ground.
 public class BaseUnit : MonoBehaviour, IPunObservable {
 
 	public Team								team;
@@ -10,6 +13,11 @@ public class BaseUnit : MonoBehaviour, IPunObservable {
 	public Weapon							myWeapon;
 	public GameObject[]						skinParents;
 	public UnitCanvas						unitCanvasPrefab;
+	public Projectile						projectilePrefab;
+	public float							reach				= 1.5f;
+	public float							bodyWidth			= 0.8f;
+	public float							jumpSpeed			= 8f;
+	public float							gravity				= 20f;
 	[HideInInspector] public PhotonView		photonView;
 
 	protected UnitLevelData					levelData;
@@ -19,6 +27,8 @@ public class BaseUnit : MonoBehaviour, IPunObservable {
 	protected float							baseArmor;
 	protected float							armorRegenerated;
 	protected float							lastHitTime;
+	protected float							nextAttack;
+	float									damageToSend;
 	protected bool							isActive;
 	protected bool							isDead;
 	protected bool							isDamaged;
@@ -29,6 +39,9 @@ public class BaseUnit : MonoBehaviour, IPunObservable {
 	Transform								myTransform;
 	AnimatorManager							animatorManager;
 	UnitCanvas								unitCanvas;
+	float									move;
+	float									velocityY;
+	float									heldUntil;
 
 	public Transform MyTransform {
 		get {
@@ -52,6 +65,17 @@ public class BaseUnit : MonoBehaviour, IPunObservable {
 	public bool								IsDead				{ get { return isDead; } }
 	public bool								IsDamaged			{ get { return isDamaged; } }
 	public bool								UsedCombo			{ get { return usedCombo; } }
+
+	public BaseUnit Opponent {
+		get {
+			CameraControl cc = CameraControl.Instance;
+			return cc == null ? null : (team == Team.Player ? cc.Enemy : cc.Player);
+		}
+	}
+
+	protected bool CanAct {
+		get { return isActive && !blockTouches && !GameStateManager.GamePaused.Value && Time.time >= heldUntil; }
+	}
 
 	public void SetDefaultValues(UnitLevelData stats, UnitData data){
 		levelData = stats;
@@ -87,6 +111,9 @@ public class BaseUnit : MonoBehaviour, IPunObservable {
 
 	public void SetActive(bool state){
 		isActive = state && !isDead;
+		if (!isActive) {
+			move = 0;
+		}
 
 		if (isActive && unitCanvas == null && unitCanvasPrefab != null) {
 			unitCanvas = Instantiate (unitCanvasPrefab);
@@ -106,9 +133,104 @@ public class BaseUnit : MonoBehaviour, IPunObservable {
 		return baseHealth > 0 ? health / baseHealth : 0;
 	}
 
+	public float DistanceTo(BaseUnit other){
+		return Mathf.Abs (other.MyTransform.position.x - MyTransform.position.x);
+	}
+
+	// The joystick or the bot: -1 walks left, 1 right, 0 stands.
+	public void Move(float direction){
+		move = Mathf.Clamp (direction, -1, 1);
+	}
+
+	public void Jump(){
+		if (CanAct && MyTransform.position.y <= GroundLevel.Instance.groundLevel) {
+			velocityY = jumpSpeed;
+		}
+	}
+
+	public virtual void Attack(){
+		if (!CanAct || Time.time < nextAttack)
+			return;
+
+		nextAttack = Time.time + 1 / Mathf.Max (levelData.firerate, 0.1f);
+		BaseUnit target = Opponent;
+		if (projectilePrefab != null) {
+			Shoot (projectilePrefab, levelData.damage);
+		} else if (target && DistanceTo (target) <= reach) {
+			target.AddDamage (levelData.damage);
+		}
+	}
+
+	public void Combo(){
+		if (!CanAct || combos == null || !combos.Fire (this))
+			return;
+
+		usedCombo = true;
+		GameAnalyticsData analytics = GameSettings.Instance.gameAnalyticsData;
+		if (team == Team.Player) {
+			analytics.round_data.combos_used++;
+			analytics.match_data.combos_used++;
+		} else {
+			analytics.round_data.combos_used_against++;
+			analytics.match_data.combos_used_against++;
+		}
+	}
+
+	public Projectile Shoot(Projectile prefab, float damage){
+		BaseUnit target = Opponent;
+		float direction = target && target.MyTransform.position.x < MyTransform.position.x ? -1 : 1;
+
+		Projectile shot = Instantiate (prefab, MyTransform.position, Quaternion.identity);
+		shot.team = team;
+		shot.damage = damage;
+		shot.velocity = new Vector3 (direction * shot.speed, 0, 0);
+		return shot;
+	}
+
+	// Caught by a trap: no walking, jumping or striking for that long.
+	public void Hold(float seconds){
+		heldUntil = Time.time + seconds;
+	}
+
+	// Knocked along x, kept inside the arena.
+	public void Push(float distance){
+		Vector3 p = MyTransform.position;
+		p.x = Mathf.Clamp (p.x + distance, GameController.Instance.LeftBoundary, GameController.Instance.RightBoundary);
+		MyTransform.position = p;
+	}
+
+	protected virtual void Update(){
+		if (!isActive || GameStateManager.GamePaused.Value)
+			return;
+
+		GameController gc = GameController.Instance;
+		float ground = GroundLevel.Instance.groundLevel;
+		Vector3 p = MyTransform.position;
+
+		// Fighters do not walk through each other: no step closer than bodyWidth to the other one.
+		BaseUnit other = Opponent;
+		float x = Mathf.Clamp (p.x + move * levelData.speed * Time.deltaTime, gc.LeftBoundary, gc.RightBoundary);
+		if (CanAct && !(other && !other.isDead && Mathf.Abs (x - other.MyTransform.position.x) < Mathf.Min (bodyWidth, DistanceTo (other)))) {
+			p.x = x;
+		}
+
+		velocityY -= gravity * Time.deltaTime;
+		p.y = Mathf.Min (p.y + velocityY * Time.deltaTime, gc.UpBoundary);
+		if (p.y <= ground) {
+			p.y = ground;
+			velocityY = 0;
+		}
+		MyTransform.position = p;
+	}
+
 	public virtual void AddDamage(float damage){
 		if (isDead || damage <= 0)
 			return;
+		// Online, a hit on the other player's fighter goes to its owner's copy with this copy's next state.
+		if (photonView != null && !photonView.isMine) {
+			damageToSend += damage;
+			return;
+		}
 
 		isDamaged = true;
 		lastHitTime = Time.time;
@@ -156,16 +278,24 @@ public class BaseUnit : MonoBehaviour, IPunObservable {
 		}
 	}
 
-	// The owner's copy sends its position, health and armor; the other client's copy takes them over.
+	// The owner's copy sends its position, health and armor, and the damage its fighter dealt to the other one; the
+	// other client's copy takes them over and hands the damage to its own fighter.
 	public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info){
+		BaseUnit other = Opponent;
 		if (stream.isWriting) {
 			stream.SendNext (MyTransform.position);
 			stream.SendNext (health);
 			stream.SendNext (armor);
+			stream.SendNext (other != null ? other.damageToSend : 0f);
+			if (other != null)
+				other.damageToSend = 0;
 		} else {
 			MyTransform.position = (Vector3)stream.ReceiveNext ();
 			float newHealth = (float)stream.ReceiveNext ();
 			SetState (newHealth, (float)stream.ReceiveNext ());
+			float dealt = (float)stream.ReceiveNext ();
+			if (other != null)
+				other.AddDamage (dealt);
 		}
 	}
 }

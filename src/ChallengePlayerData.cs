@@ -12,7 +12,7 @@ public struct ChallengePlayerData
 	public List<int> levels;
 	public List<int> scores;
 	public int consumables;
-	// 0 = not eligible to claim, 1 = eligible to claim, 2 = already claimed.
+	// 0 = the reward not claimed yet, 1 = claimed: the player may join the next challenge (DatabaseHandler.ParseChallengesData).
 	public int claimState;
 	public int exp;
 	public int skin;

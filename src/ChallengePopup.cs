@@ -139,6 +139,13 @@ public class ChallengePopup : PopupTemplate
 		}
 	}
 
+	// The map stops polling while a popup shows, so the menu bar's icon is brought up to date here.
+	public override void Hide()
+	{
+		base.Hide();
+		Singleton<UIMenuBar>.Instance.CheckChallengeStatus();
+	}
+
 	private void OnTimerExpired()
 	{
 		StartCoroutine(RequestData());

@@ -3000,7 +3000,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                 d.epicMin = int.Parse(pieces[12]);
                 d.epicMax = int.Parse(pieces[13]);
                 d.mpMin = int.Parse(pieces[14]);
-                d.mpMin = int.Parse(pieces[15]);
+                d.mpMax = int.Parse(pieces[15]);
                 d.areaRates = new List<float>();
                 d.areaRates.Add(float.Parse(pieces[16]));
                 d.areaRates.Add(float.Parse(pieces[17]));

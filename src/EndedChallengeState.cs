@@ -36,8 +36,7 @@ public class EndedChallengeState : MonoBehaviour
 		this.type = type;
 		// The players come sorted by score, so the index is the place.
 		place.text = (data.MyPlayerDataIndex() + 1) + "/" + data.participants;
-		// Claim state 2: nothing (more) to claim.
-		claimButton.interactable = data.GetMyPlayerData().claimState != 2;
+		claimButton.interactable = data.GetMyPlayerData().claimState == 0;
 		rewardGroup.SetActive(false);
 	}
 

@@ -1,7 +1,8 @@
 using UnityEngine;
 using System.Collections;
 
-// A barrel that blows up once (damage and radius from its table row), setting off barrels and mines nearby.
+// A barrel that blows up once, the row's duration after it appears or when an explosion reaches it, hitting
+// the fighters within the row's radius for its damage and setting off barrels and mines nearby.
 public class ExplodingBarrel : BaseObstacle {
 
 	bool									exploded;
@@ -9,6 +10,12 @@ public class ExplodingBarrel : BaseObstacle {
 	public override void Init(ConsumableData consumable){
 		base.Init (consumable);
 		exploded = false;
+	}
+
+	protected override void Update(){
+		if (!GameStateManager.GamePaused.Value && (timer += Time.deltaTime) >= data.duration) {
+			ExplodeDelayed (0);
+		}
 	}
 
 	public void ExplodeDelayed(float delay){

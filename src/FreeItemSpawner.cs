@@ -4,8 +4,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Puts free items on the world map once the tutorial is done and a rewarded video is ready: a gem
-/// and a pack of gems, each offered for a video (FreeGemsPopup), and a chest that the shop then
-/// gives for a video. An item appears after a random wait at a spawn point; a gem keeps its point
+/// and a pack of gems, each offered for a video (FreeGemsPopup), and a medium chest that the shop
+/// then gives for a video. An item appears after a random wait at a spawn point; a gem keeps its point
 /// until its video is watched, also across visits of the map.
 /// </summary>
 public class FreeItemSpawner : MonoBehaviour
@@ -57,7 +57,7 @@ public class FreeItemSpawner : MonoBehaviour
 				{
 					chest = Instantiate(chestPrefab);
 					chest.transform.SetParent(chestSpawn, false);
-					chest.SetChestImage((ChestRarity)Random.Range((int)ChestRarity.small, (int)ChestRarity.epic));
+					chest.SetChestImage(ChestRarity.medium);
 				}
 			}
 			yield return new WaitForSeconds(1f, true);

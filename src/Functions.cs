@@ -159,12 +159,12 @@ public static class Functions
 
 	public static void RateGame()
 	{
-		Application.OpenURL("market://details?id=com.example.flingfighters");
+		Application.OpenURL("market://details?id=com.example.game");
 	}
 
 	public static void MailUs()
 	{
-		Application.OpenURL("mailto:support@example.com?subject=" + Uri.EscapeDataString("Fling Fighters support, player " + Singleton<GameSettings>.Instance.playerData.id));
+		Application.OpenURL("mailto:support@example.com?subject=" + Uri.EscapeDataString("Support, player " + Singleton<GameSettings>.Instance.playerData.id));
 	}
 
 	public static void RegisterForNotifications()

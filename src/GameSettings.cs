@@ -988,7 +988,7 @@ public class GameSettings : Singleton<GameSettings>
         }
 
         //Dispatch analytics
-        if (!bossfight && !Singleton<GameSettings>.Instance.isChallengeGame && !isOnlineMultiplayerGame && !isOnlineMultiplayerGame)
+        if (!bossfight && !Singleton<GameSettings>.Instance.isChallengeGame && !isOnlineMultiplayerGame && !isLocalMultiplayerGame)
         {
             Dictionary<string, System.Object> parameters;
 

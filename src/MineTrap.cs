@@ -3,8 +3,6 @@ using UnityEngine;
 // A mine that explodes once when a fighter steps within triggerRadius of it, or when an explosion reaches it.
 public class MineTrap : BaseObstacle {
 
-	public float							triggerRadius = 0.6f;
-
 	bool									exploded;
 
 	public override void Init(ConsumableData consumable){
@@ -12,17 +10,10 @@ public class MineTrap : BaseObstacle {
 		exploded = false;
 	}
 
-	void Update(){
-		if (GameStateManager.GamePaused.Value)
-			return;
-
-		if (Near (CameraControl.Instance.Player) || Near (CameraControl.Instance.Enemy)) {
+	protected override void Update(){
+		if (!GameStateManager.GamePaused.Value && (Near (CameraControl.Instance.Player) || Near (CameraControl.Instance.Enemy))) {
 			Explode ();
 		}
-	}
-
-	bool Near(BaseUnit unit){
-		return unit && Mathf.Abs (unit.MyTransform.position.x - MyTransform.position.x) <= triggerRadius;
 	}
 
 	public void Explode(){

@@ -1,9 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// Runs the trap mini-games (cage, freeze, tesla): a fader over the battle while the mini-game lasts, input
-// taps that end a wait for input, and the first-time tutorial for each kind. With force update it keeps
-// running while the game is paused.
+// Runs the trap mini-games (cage, freeze, tesla) that a trap starts when it catches the player: a fader over
+// the battle while the mini-game lasts (duration seconds), input taps that end a wait for input, and the
+// first-time tutorial for each kind. With force update it keeps running while the game is paused.
 public class MiniGamesManager : Singleton<MiniGamesManager> {
 
 	public TutorialManager					tutorialManager;
@@ -66,6 +66,7 @@ public class MiniGamesManager : Singleton<MiniGamesManager> {
 			timeLeft -= Time.deltaTime;
 			if (timeLeft <= 0) {
 				isActive = false;
+				HideFader ();
 			}
 		}
 	}

@@ -4,13 +4,16 @@ using System.Collections.Generic;
 
 // Spawns arena obstacles during a round: every spawnInterval seconds of unpaused play, while fewer than
 // GameController.obstaclesToSpawn are out, one row of the area's consumables table may come up (a row's
-// spawnConsumable chance while the player's active consumables last, else its spawnStandart chance).
+// spawnConsumable chance while the player's active consumables last, else its spawnStandart chance). Boss
+// fights and two-player games use no consumables.
 public class ObstacleManager : Singleton<ObstacleManager> {
 
 	public BaseObstacle[]					obstaclePrefabs;		// indexed by Consumables
 	public float							spawnInterval = 6f;
 
 	[HideInInspector] public int			usedConsumables;
+	// A challenge reports each round's consumables (request 47): those of the earlier rounds are counted here.
+	int										usedBefore;
 
 	readonly List<BaseObstacle>				spawned = new List<BaseObstacle>();
 	Coroutine								spawning;
@@ -20,6 +23,10 @@ public class ObstacleManager : Singleton<ObstacleManager> {
 	}
 
 	public void Reset(){
+		if (GameSettings.Instance.isChallengeGame) {
+			usedBefore += usedConsumables;
+			usedConsumables = 0;
+		}
 		StopSpawning ();
 		CleanupToPool ();
 
@@ -65,7 +72,7 @@ public class ObstacleManager : Singleton<ObstacleManager> {
 		if (table == null || table.Length == 0 || spawned.FindAll (o => o && o.gameObject.activeSelf).Count >= GameController.Instance.obstaclesToSpawn)
 			return;
 
-		int available = gs.isChallengeGame ? gs.playerData.consumables : (gs.isLocalMultiplayerGame || gs.isOnlineMultiplayerGame ? 0 : gs.Area.activeConsumables);
+		int available = gs.isChallengeGame ? gs.GetChallengeData (gs.challengeGameData.challengeType).GetMyPlayerData ().consumables - usedBefore : (gs.isLocalMultiplayerGame || gs.isOnlineMultiplayerGame || gs.selectedTournament < 0 ? 0 : gs.Area.activeConsumables);
 		bool fromConsumable = usedConsumables < available;
 		int start = Random.Range (0, table.Length);
 

@@ -1,9 +1,11 @@
 using UnityEngine;
 
-// A shot that flies along velocity, hits the other team's fighter within hitRadius, and expires after lifeTime.
+// A shot that flies along velocity (speed along x, set by its shooter), hits the other team's fighter within
+// hitRadius, and expires after lifeTime.
 public class Projectile : MonoBehaviour {
 
 	public float							damage;
+	public float							speed = 10f;
 	public Vector3							velocity;
 	public float							hitRadius = 0.5f;
 	public float							lifeTime = 5f;

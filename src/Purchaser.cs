@@ -85,7 +85,7 @@ public class Purchaser : Singleton<Purchaser>
 	private IEnumerator IE_Buy(string key)
 	{
 		// The store answers after its own dialog, never within the buy call.
-		yield return null;
+		yield return new WaitForSecondsRealtime(1f);
 
 		IAPProduct product = iapList.Find(p => p.key == key);
 		if (product == null)

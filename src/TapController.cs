@@ -2,7 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 
-// One set of on-screen fighting controls (joystick, attack, jump, combo) and the fighter they drive.
+// One set of on-screen fighting controls (joystick, attack, jump, combo) and the fighter they drive: the
+// joystick walks it every frame, and each button press strikes, jumps or fires its combo while interactable.
 public class TapController : MonoBehaviour {
 
 	[Serializable]
@@ -21,7 +22,35 @@ public class TapController : MonoBehaviour {
 	[HideInInspector] public float			moveX;
 	[HideInInspector] public BaseUnit		controlledUnit;
 
+	bool									buttonsActive;
+
+	void Awake(){
+		attackButton.button.onClick.AddListener (() => Press (attackButton.button, u => u.Attack ()));
+		comboButton.button.onClick.AddListener (() => Press (comboButton.button, u => u.Combo ()));
+		jump.onClick.AddListener (() => Press (jump, u => u.Jump ()));
+	}
+
+	void Press(Button button, Action<BaseUnit> action){
+		if (button.interactable && controlledUnit) {
+			action (controlledUnit);
+		}
+	}
+
+	// The joystick held at x (-1 to 1), until moved again; it stays at rest while the buttons are off.
+	public void SetJoystick(float x){
+		if (buttonsActive) {
+			moveX = Mathf.Clamp (x, -1, 1);
+		}
+	}
+
+	void Update(){
+		if (controlledUnit) {
+			controlledUnit.Move (moveX);
+		}
+	}
+
 	public void SetButtonsActiveState(bool state){
+		buttonsActive = state;
 		attackButton.button.interactable = state;
 		comboButton.button.interactable = state;
 		jump.interactable = state;

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 
 // Hands fighters to the on-screen controls: single player uses the layout for the unit's control type,
-// local two-player uses Player1 and Player2. Also holds the animator controller sets by body type.
+// local two-player uses Player1 and Player2 instead. Also holds the animator controller sets by body type.
 public class TapControllerManager : Singleton<TapControllerManager> {
 
 	[Serializable]
@@ -32,10 +32,15 @@ public class TapControllerManager : Singleton<TapControllerManager> {
 	}
 
 	public void SetPlayer1ControlledUnit(BaseUnit unit){
+		for (int i = 0; i < tapControllers.Length; i++) {
+			tapControllers [i].controller.gameObject.SetActive (false);
+		}
+		Player1.gameObject.SetActive (true);
 		Player1.controlledUnit = unit;
 	}
 
 	public void SetPlayer2ControlledUnit(BaseUnit unit){
+		Player2.gameObject.SetActive (true);
 		Player2.controlledUnit = unit;
 	}
 }

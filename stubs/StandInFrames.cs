@@ -1,4 +1,4 @@
-// Helper of the SDK stand-ins (Photon, Facebook, Fyber): runs their answers on a later frame, as an outside
+// Helper of the SDK stand-ins (Facebook, Fyber): runs their answers on a later frame, as an outside
 // service would answer, through a hidden object that lives across scene loads.
 using System;
 using System.Collections.Generic;

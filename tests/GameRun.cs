@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using GameServer;
 
 // Runs the program as the README starts it, in a process of its own with a data folder of its own, against a game
@@ -12,6 +13,9 @@ public sealed class GameRun : IDisposable
 {
 	public readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 	public readonly List<string> Requests = new List<string>();
+	// Settings of the stand-ins (e.g. FB_APP_REQUESTS) for the program's runs.
+	public readonly Dictionary<string, string> Env = new Dictionary<string, string>();
+	readonly StringBuilder printed = new StringBuilder();
 	public Server Server { get; private set; }
 	string StateFile => Path.Combine(DataPath, "server-state.json");
 
@@ -74,10 +78,15 @@ public sealed class GameRun : IDisposable
 			WorkingDirectory = DataPath,
 		};
 		start.Environment["GAME_DATA_PATH"] = DataPath;
+		foreach (KeyValuePair<string, string> e in Env)
+			start.Environment[e.Key] = e.Value;
 		start.Environment["GAME_SERVER_ADDRESS"] = Server != null ? Server.Address : "http://127.0.0.1:" + FreePort();
 		using (Process p = Process.Start(start))
 		{
-			var output = p.StandardOutput.ReadToEndAsync();
+			lock (printed)
+				printed.Clear();
+			p.OutputDataReceived += (s, e) => { lock (printed) printed.AppendLine(e.Data); };
+			p.BeginOutputReadLine();
 			var errors = p.StandardError.ReadToEndAsync();
 			foreach (string c in commands)
 				p.StandardInput.WriteLine(c);
@@ -85,11 +94,15 @@ public sealed class GameRun : IDisposable
 			p.StandardInput.Close();
 			if (!p.WaitForExit(240000))
 				p.Kill(true);
-			return output.Result + errors.Result;
+			p.WaitForExit();
+			return Printed + errors.Result;
 		}
 	}
 
-	static int FreePort()
+	// What the run in progress has printed so far, for a second copy of the program started beside it.
+	public string Printed { get { lock (printed) return printed.ToString(); } }
+
+	public static int FreePort()
 	{
 		var probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();

@@ -1,6 +1,7 @@
 // Stand-in for the Facebook SDK's Facebook.Unity.FB: signs in as a local user from the environment (FB_USER_ID,
 // FB_USER_NAME; defaults "1000000000000001", "Local Player") whose friends are listed in FB_FRIENDS ("id:name,id:name";
-// none by default). Answers come on a later frame. Nobody sends this user app requests.
+// none by default). Answers come on a later frame. The app requests friends sent this user are listed in
+// FB_APP_REQUESTS ("fromId:fromName:data,..."; none by default) until deleted.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,6 +10,8 @@ namespace Facebook.Unity
 {
 	public static class FB
 	{
+		static readonly HashSet<string> deletedRequests = new HashSet<string>();
+
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
@@ -45,14 +48,14 @@ namespace Facebook.Unity
 				if (picture)
 					r.Texture = new Texture2D(128, 128);
 				else if (method == HttpMethod.DELETE)
-					r.ResultDictionary["success"] = true;
+					r.ResultDictionary["success"] = deletedRequests.Add(path.TrimStart('/'));
 				else if (path == "/me")
 				{
 					r.ResultDictionary["id"] = AccessToken.CurrentAccessToken.UserId;
 					r.ResultDictionary["name"] = Setting("FB_USER_NAME", "Local Player");
 				}
 				else if (path == "/me/apprequests")
-					r.ResultDictionary["data"] = new List<object>();
+					r.ResultDictionary["data"] = AppRequests();
 				else
 					r.Error = "Unsupported query: " + query;
 			});
@@ -97,6 +100,23 @@ namespace Facebook.Unity
 			foreach (string friend in Setting("FB_FRIENDS", string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
 				ids.Add(friend.Split(':')[0].Trim());
 			return ids;
+		}
+
+		static List<object> AppRequests()
+		{
+			List<object> requests = new List<object>();
+			string[] entries = Setting("FB_APP_REQUESTS", string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+			for (int i = 0; i < entries.Length; i++)
+			{
+				string[] p = entries[i].Split(new[] { ':' }, 3);
+				if (!deletedRequests.Contains("request" + i))
+					requests.Add(new Dictionary<string, object>
+					{
+						{ "id", "request" + i }, { "created_time", DateTime.UtcNow.ToString("o") }, { "data", p.Length > 2 ? p[2] : string.Empty },
+						{ "from", new Dictionary<string, object> { { "id", p[0].Trim() }, { "name", p.Length > 1 ? p[1] : string.Empty } } }
+					});
+			}
+			return requests;
 		}
 
 		static string Setting(string name, string fallback)

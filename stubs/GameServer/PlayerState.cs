@@ -77,6 +77,9 @@ namespace GameServer
 			public int chestType;
 			public int activeConsumables;
 			public int defendingChar;
+			public int shieldEnd;
+			// The other player's battle that took the area, until the player wins a battle there again.
+			public Result takenBy;
 			public int bossRound;
 			public int bossScore;
 			public int bossReward = -1;

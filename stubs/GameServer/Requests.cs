@@ -13,17 +13,18 @@ namespace GameServer
 {
 	internal class Requests
 	{
-		const int MaxKeys = 5, KeySeconds = 3600, FreeChestSeconds = 14400, CoinSeconds = 60, Day = 86400, Week = 604800;
+		const int MaxKeys = 10, KeySeconds = 3600, ShieldSeconds = 10800, FreeChestSeconds = 14400, CoinSeconds = 60, Day = 86400, Week = 604800;
 		// Tournaments per area: area 0 is the tutorial island, areas 1-3 the map.
 		static readonly int[] Tours = { 1, 4, 4, 4 };
 		static readonly string[] Rarities = { "Common", "Rare", "Epic" };
-		// keysPrice,gemsPrice,coins,gems,consumables,common,rare,epic,mp (min,max each),rate0-5; chest0 is the free chest.
+		// keysPrice,gemsPrice,coins,gems,consumables,common,rare,epic,mp (min,max each),rate0-5 (the chance of that chest in
+		// each area, shown on the map); chest0 is the free chest.
 		static readonly string[] Chests =
 		{
-			"1,0,20,50,0,2,0,1,2,4,0,0,0,0,0,0,1.0,1.0,1.2,1.4,1.6,1.8",
-			"3,30,50,120,1,4,1,2,4,8,0,1,0,0,0,0,1.0,1.0,1.2,1.4,1.6,1.8",
-			"5,60,120,300,3,8,1,3,8,15,1,3,0,1,0,0,1.0,1.0,1.2,1.4,1.6,1.8",
-			"10,120,300,700,8,15,2,4,15,25,3,6,1,2,0,0,1.0,1.0,1.2,1.4,1.6,1.8",
+			"1,0,20,50,0,2,0,1,2,4,0,0,0,0,0,0,0.6,0.5,0.45,0.4,0.35,0.3",
+			"3,30,50,120,1,4,1,2,4,8,0,1,0,0,0,0,0.3,0.35,0.35,0.35,0.35,0.35",
+			"5,60,120,300,3,8,1,3,8,15,1,3,0,1,0,0,0.09,0.12,0.15,0.17,0.19,0.2",
+			"10,120,300,700,8,15,2,4,15,25,3,6,1,2,0,0,0.01,0.03,0.05,0.08,0.11,0.15",
 		};
 		// productName,type (0 chest, 1 coins, 2 gems),id,imageRes,salePercent,rewardCoins,rewardGems (the gem price of coins),key,priceUSD,offerEndTime,bestSeller
 		static readonly string[] Purchases =
@@ -249,8 +250,9 @@ namespace GameServer
 					A("unlockArea", next);
 					break;
 				case 7:
-					Unit due = p.units.Find(x => x.id == I(f, "unitID") && x.upgradeTime > 0 && x.upgradeTime <= now + 2);
-					if (due != null)
+					// A due upgrade that another request has already finished is done as well.
+					Unit due = p.units.Find(x => x.id == I(f, "unitID") && x.upgradeTime <= now + 2);
+					if (due != null && due.upgradeTime > 0)
 						Finish(due);
 					A("updateChar", due != null ? "ok" : "notready");
 					Chars(p);
@@ -332,7 +334,7 @@ namespace GameServer
 					A("ads", p.adsLeft);
 					break;
 				case 23:
-					p.gems += I(f, "type") == 2 ? 5 : 2;
+					p.gems += I(f, "type") == 2 ? 3 : 1;
 					A("gems", p.gems);
 					break;
 				case 24:
@@ -373,7 +375,7 @@ namespace GameServer
 					Challenges(p);
 					break;
 				case 31:
-					JoinChallenge(p, I(f, "type"));
+					JoinChallenge(p, I(f, "type"), I(f, "id", -1));
 					break;
 				case 32:
 					Challenge c = p.challenges.Find(x => x.type == I(f, "type") && now >= x.start && now < x.end && x.scores.Count < 3);
@@ -404,7 +406,7 @@ namespace GameServer
 					A("consumables", p.consumables);
 					break;
 				case 35:
-					A("lobby", "ok");
+					A("lobby", Lobby(I(f, "id", -1)) != null ? "ok" : "failed");
 					break;
 				case 36:
 					s = (f.TryGetValue("id", out s) ? s : "").Replace(":", "").Replace(";", "").Replace(",", "");
@@ -574,11 +576,12 @@ namespace GameServer
 			return p.keys.ToString("0.##", CultureInfo.InvariantCulture);
 		}
 
+		// Every unit of the table; one the player has no cards of is at level 1 with none.
 		void Chars(Player p)
 		{
-			for (int i = 0; i < p.units.Count; i++)
+			for (int i = 0; i < units.Count; i++)
 			{
-				Unit u = p.units[i];
+				Unit u = p.units.Find(x => x.id == units[i].id) ?? new Unit { id = units[i].id };
 				A("char" + i, u.id);
 				A("level" + i, u.level);
 				A("newLevel" + i, u.newLevel);
@@ -597,13 +600,14 @@ namespace GameServer
 				Area a = p.areas[i];
 				bool free = a.id == 0;
 				int rarity = free ? 0 : a.chestType;
-				List<object> f = new List<object> { a.id, free ? Math.Max(0, p.freeChestTime - now) : 0, (free ? p.freeChestTime <= now : a.chestAvailable) ? 1 : 0, rarity,
-					ChestPrices(rarity)[0], ChestPrices(rarity)[1], a.won ? a.generateTime : 0, Generated(a), 0, CoinsMax(a), a.unlockedTournaments, 0, a.won ? 1 : 0, a.activeConsumables, a.defendingChar };
+				List<object> f = new List<object> { a.id, Math.Max(0, (free ? p.freeChestTime : a.shieldEnd) - now), (free ? p.freeChestTime <= now : a.chestAvailable) ? 1 : 0, rarity,
+					ChestPrices(rarity)[0], ChestPrices(rarity)[1], a.won ? a.generateTime : 0, Generated(a), a.takenBy != null ? 1 : 0, CoinsMax(a), a.unlockedTournaments, 0, a.won ? 1 : 0, a.activeConsumables, a.defendingChar };
 				for (int t = 0; t < a.tours.Count; t++)
 					f.Add("tour" + t + "-" + a.tours[t].status);
+				if (a.takenBy != null)
+					f.Add("attacker" + a.takenBy.tournamentID + "|" + a.takenBy.opponentCharID + "|" + a.takenBy.opponentName + "|0");
 				A("area" + i, string.Join(",", f));
-				if (!free)
-					A("boss" + i, "1440," + (now - now % Day));
+				A("boss" + i, "1440," + (now - now % Day));
 			}
 		}
 
@@ -670,6 +674,7 @@ namespace GameServer
 				tr.status = 2;
 				return;
 			}
+			a.takenBy = null;
 			tr.scores.Add(my + "|" + opp);
 			tr.status = 0;
 			if (tr.scores.Count < Opponents(a.id, t))
@@ -690,6 +695,7 @@ namespace GameServer
 		{
 			a.won = true;
 			a.generateTime = now;
+			a.shieldEnd = now + ShieldSeconds;
 			a.defendingChar = charID;
 			if (a.id + 1 >= Tours.Length || p.areas.Any(x => x.id == a.id + 1))
 				return false;
@@ -824,8 +830,7 @@ namespace GameServer
 		void OpenChest(Player p, int rarity, int area, int type, int coins, int gems)
 		{
 			int[] c = ChestPrices(rarity);
-			double rate = double.Parse(Chests[rarity].Split(',')[16 + Math.Clamp(area, 0, 5)], CultureInfo.InvariantCulture);
-			coins += (int)(rng.Next(c[2], c[3] + 1) * rate);
+			coins += rng.Next(c[2], c[3] + 1);
 			gems += rng.Next(c[4], c[5] + 1);
 			int crates = rng.Next(c[6], c[7] + 1);
 			p.coins += coins;
@@ -977,16 +982,24 @@ namespace GameServer
 			return Enumerable.Range(0, Math.Min(3, shown)).Select(r => 5 + (c.id * 7 + bot * 13 + r * 5) % 40).ToList();
 		}
 
-		void JoinChallenge(Player p, int type)
+		// A friend's Facebook challenge that has not ended, which an invite (its id) lets the player join.
+		Challenge Lobby(int id)
 		{
-			Challenge c = p.challenges.Find(x => x.type == type);
+			return state.players.SelectMany(x => x.challenges).FirstOrDefault(x => x.type == 1 && x.id == id && now < x.end);
+		}
+
+		void JoinChallenge(Player p, int type, int id)
+		{
+			Challenge c = p.challenges.Find(x => x.type == type), lobby = type == 1 && id > 0 ? Lobby(id) : null;
 			int price = type == 0 ? 100 : 0;
-			if (c == null && p.coins < price)
+			if (c == null && (p.coins < price || id > 0 && lobby == null))
 			{
-				A("joinRequest", "nocurrency");
+				A("joinRequest", p.coins < price ? "nocurrency" : "failed");
 				return;
 			}
-			if (c == null)
+			if (c == null && lobby != null)
+				p.challenges.Add(new Challenge { type = 1, id = lobby.id, area = lobby.area, created = lobby.created, start = lobby.start, end = lobby.end });
+			else if (c == null)
 			{
 				p.coins -= price;
 				int area = Math.Max(1, p.areas.Max(a => a.id));

@@ -1,12 +1,22 @@
 // Stand-in for Unity's animation types (Animator, controllers, legacy Animation, AnimationClip): nothing is animated.
 // An Animator keeps its parameters; a legacy Animation counts as playing its clip until the clip's length has passed.
+// A trigger starts the clip that the host's scene gives it, whose animation events call the object's scripts.
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine
 {
 	public class AnimationClip : Object
 	{
 		public float length { get; set; }
+		public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+	}
+
+	public class AnimationEvent
+	{
+		public float time;
+		public string functionName;
 	}
 
 	public class RuntimeAnimatorController : Object { }
@@ -31,8 +41,29 @@ namespace UnityEngine
 
 		public RuntimeAnimatorController runtimeAnimatorController;
 
-		// A trigger stays set, as no state machine here consumes it.
-		public void SetTrigger(string name) => parameters[name] = true;
+		// The clip that each trigger plays, as the controller asset holds it (set by the host's scenes).
+		public readonly Dictionary<string, AnimationClip> triggerClips = new Dictionary<string, AnimationClip>();
+
+		// A trigger stays set, as no state machine here consumes it; its clip's events fire while the animator runs.
+		public void SetTrigger(string name)
+		{
+			parameters[name] = true;
+			if (enabled && gameObject.activeInHierarchy && triggerClips.TryGetValue(name, out AnimationClip clip))
+				foreach (AnimationEvent e in clip.events)
+					Fire(Time.time + e.time, e.functionName);
+		}
+
+		void Fire(float at, string function) => StandInFrames.Later(() =>
+		{
+			if (!this || !enabled || !gameObject.activeInHierarchy)
+				return;
+			if (Time.time < at)
+				Fire(at, function);
+			else
+				foreach (MonoBehaviour b in gameObject.comps.FindAll(c => c is MonoBehaviour))
+					b.GetType().GetMethod(function, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(b, null);
+		});
+
 		public void SetBool(string name, bool value) => parameters[name] = value;
 		public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
 		public void SetFloat(string name, float value) => parameters[name] = value;

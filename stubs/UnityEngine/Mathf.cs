@@ -9,6 +9,7 @@ namespace UnityEngine
 		public const float Deg2Rad = PI / 180f;
 
 		public static float Sin(float f) => MathF.Sin(f);
+		public static float Sign(float f) => f >= 0f ? 1f : -1f;
 		public static float Abs(float f) => Math.Abs(f);
 		public static int Abs(int v) => Math.Abs(v);
 		public static float Min(float a, float b) => a < b ? a : b;

@@ -57,6 +57,7 @@ namespace UnityEngine.UI
 
 		string m_Text = "";
 
+		public Text textComponent;
 		public SubmitEvent onEndEdit = new SubmitEvent();
 		public OnChangeEvent onValueChanged = new OnChangeEvent();
 		public bool isFocused { get; private set; }
@@ -69,11 +70,14 @@ namespace UnityEngine.UI
 				if (m_Text == value)
 					return;
 				m_Text = value;
+				if (textComponent != null)
+					textComponent.text = value;
 				onValueChanged.Invoke(value);
 			}
 		}
 
 		public void ActivateInputField() => isFocused = true;
+		public void DeactivateInputField() => isFocused = false;
 	}
 
 	public class Slider : Selectable

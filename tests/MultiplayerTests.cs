@@ -1,0 +1,94 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+public class MultiplayerTests
+{
+	static readonly string[] ToMultiplayer = { "frames 300", "call UIMenuBar.OnMultiplayerClicked", "frames 10" };
+	static readonly string[] FacebookLogin = { "frames 300", "call PopupManager.ShowOptionsPopup", "frames 5", "call OptionsPopup.OnButtonFacebook", "frames 10",
+		"call PopupManager.HideActualPopupByTappingElsewhere", "frames 10" };
+	static string[] Pick(int unit) => new[] { "frames 10", "call UnitSelectionScreen.SelectUnit " + unit, "call UnitSelectionScreen.GoToGame" };
+	static string[] Join(params object[] parts) => parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
+
+	// Two copies of the program on one relay (the first starts it): the second starts once the first is in its room.
+	static string[] Pair(GameRun a, string[] first, GameRun b, string[] second)
+	{
+		a.Env["PHOTON_RELAY_PORT"] = b.Env["PHOTON_RELAY_PORT"] = GameRun.FreePort().ToString();
+		Task<string> run = Task.Run(() => a.Run(first));
+		for (int i = 0; i < 600 && !a.Printed.Contains("COnJoinedRoom"); i++)
+			Thread.Sleep(100);
+		string output = b.Run(second);
+		return new[] { run.Result, output };
+	}
+
+	[Fact]
+	public void TwoCopiesMeetInTheLobbyFightOnlineAndTheLeaverGivesTheWin()
+	{
+		using var a = GameRun.InMenu(p => { p.nickname = "Anna"; p.exp = 500; });
+		using var b = GameRun.InMenu(p => p.nickname = "Bob");
+		string[] o = Pair(a, Join(ToMultiplayer, "call UIMultiplayerSelect.OnOnlineMultiplayerClicked", Pick(100), "wait 14", "call CameraControl.get_Enemy",
+				"call BaseUnit[0].AddDamage 8", "call BaseUnit[0].GetPercentualHP", "wait 30", "show", "click ContinueButton", "wait 3", "show"),
+			b, Join(ToMultiplayer, "call UIMultiplayerSelect.OnOnlineMultiplayerClicked", Pick(101), "wait 1", "show", "wait 17", "call CameraControl.get_Enemy",
+				"call BaseUnit[1].GetPercentualHP", "call BaseUnit[1].AddDamage 1000", "wait 10", "click PauseButton", "click QuitButton", "wait 4", "show"));
+		Assert.Contains("remotePlayer/name: Anna", o[1]);
+		Assert.Matches("remotePlayer/rank/.*: 4\n", o[1]);
+		Assert.Equal(Regex.Match(o[0], "Starting Scene: \\w+").Value, Regex.Match(o[1], "Starting Scene: \\w+").Value);
+		Assert.Contains("=> Swordsman(Clone)", o[0]);
+		Assert.Contains("=> Trainee(Clone)", o[1]);
+		Assert.Equal(Regex.Match(o[0], "=> 0\\.\\d+").Value, Regex.Match(o[1], "=> 0\\.\\d+").Value);
+		Assert.Contains("lastRoundWins = Enemy", o[0]);
+		Assert.Contains("lastRoundWins = Player", o[1]);
+		Assert.Contains("Afterscreen/expText: ", o[0]);
+		Assert.Equal(new[] { 1, 1 }, new[] { a.RequestCount(19), b.RequestCount(19) });
+		Assert.All(o, output => Assert.EndsWith("screen: MultiplayerSelect", output.Split("scene: ").Last().Split('\n')[1]));
+	}
+
+	[Fact]
+	public void InvitedFriendAcceptsAndJoinsTheNamedRoom()
+	{
+		using var a = GameRun.InMenu(p => p.nickname = "Anna");
+		using var b = GameRun.InMenu(p => p.nickname = "Bob");
+		a.Env["FB_USER_ID"] = "2000";
+		a.Env["FB_FRIENDS"] = "2001:Bob";
+		b.Env["FB_USER_ID"] = "2001";
+		b.Env["FB_APP_REQUESTS"] = "2000:Anna:room:2000";
+		string[] o = Pair(a, Join(FacebookLogin, "call UIMenuBar.OnMultiplayerClicked", "frames 10", "call UIMultiplayerSelect.OnOnlineWithFriendsClicked", Pick(100),
+				"wait 20", "show"),
+			b, Join(FacebookLogin, "frames 20", "show", "call MpInvitePopup.ExecuteContinue", Pick(101), "wait 1", "show"));
+		Assert.Contains("(room:2000) sent to 2001", o[0]);
+		Assert.Contains("popup: MpInvitePopup", o[1]);
+		Assert.Contains("mpInvitePopup/name: Anna", o[1]);
+		Assert.Contains("remotePlayer/name: Anna", o[1]);
+		Assert.Contains("screen: MultiplayerSelect", o[0]);
+		Assert.Contains("TextMessage/message: Your opponent left the game", o[0]);
+	}
+
+	[Fact]
+	public void InviteWithoutFacebookStaysOnTheMultiplayerScreen()
+	{
+		using var game = GameRun.InMenu();
+		string output = game.Run(Join(ToMultiplayer, "call UIMultiplayerSelect.OnOnlineWithFriendsClicked", "frames 30", "show"));
+		Assert.Contains("screen: MultiplayerSelect", output);
+		Assert.DoesNotContain("app request", output);
+		Assert.DoesNotContain("Connecting to photon", output);
+	}
+
+	[Fact]
+	public void LocalPlayersPickControlsAndRoundsAndTheWinnerIsShown()
+	{
+		using var game = GameRun.InMenu();
+		string output = game.Run(Join(ToMultiplayer, "call UIMultiplayerSelect.OnLocalMultiplayerClicked", Pick(100), Pick(101),
+			"frames 5", "call UIControlsSelect.OnSelectControls", "call UIControlsSelect.OnSelectRounds 1", "show", "call UIControlsSelect.OnPlayButton", "wait 3", "show", "wait 3",
+			"call TapController[1].SetJoystick -1", "wait 1.5", "click P2AttackButton", "wait 1", "call HealthBarController.get_PlayerArmor", "call TapController[1].SetJoystick 0",
+			"call TapController[0].SetJoystick 1", Enumerable.Repeat(new[] { "click P1AttackButton", "wait 1" }, 13).SelectMany(c => c).ToArray(), "show", "wait 5", "show"));
+		Assert.Contains("joyButtonON/Label: Controls: joystick", output);
+		Assert.Contains("HUD/name: Player 2", output);
+		Assert.Contains("mpInfo/p2Follow/Label: P2", output);
+		Assert.Contains("=> 1.8", output);
+		Assert.Contains("endOutro/mpVictory/Label: Player 1", output);
+		Assert.Contains("screen: WorldMap", output.Split("scene: ").Last());
+		Assert.Equal(0, game.RequestCount(19));
+	}
+}
