@@ -103,18 +103,8 @@ public class BossPopup : PopupTemplate
 
 	public void ExecuteFight()
 	{
-		GameSettings gs = Singleton<GameSettings>.Instance;
 		// A negative tournament makes the next match the boss fight of the selected area.
-		gs.SelectArea(area);
-		gs.SelectTournament(-1);
-
-		UnitSelectionScreen us = Singleton<UIScreenController>.Instance.GetScreen<UnitSelectionScreen>(UIScreenType.UnitSelection);
-		if (us != null)
-			us.lastArea = -2;
-
-		Singleton<UIScreenController>.Instance.SwitchToScreen(UIScreenType.UnitSelection);
-		Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioMenu>.Instance.buttonPlay);
-		Hide();
+		PlayFight(area, -1);
 	}
 
 	public void ExecuteClaim()

@@ -180,16 +180,7 @@ public class ChallengePopup : PopupTemplate
 		gs.challengeGameData = game;
 		gs.isChallengeGame = true;
 
-		gs.SelectArea((int)data.area + 1);
-		gs.SelectTournament(-1);
-
-		UnitSelectionScreen us = Singleton<UIScreenController>.Instance.GetScreen<UnitSelectionScreen>(UIScreenType.UnitSelection);
-		if (us != null)
-			us.lastArea = -2;
-
-		Singleton<UIScreenController>.Instance.SwitchToScreen(UIScreenType.UnitSelection);
-		Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioMenu>.Instance.buttonPlay);
-		Hide();
+		PlayFight((int)data.area + 1, -1);
 	}
 
 	/// <summary>

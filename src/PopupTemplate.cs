@@ -82,6 +82,19 @@ public class PopupTemplate : MonoBehaviour
 		gameObject.SetActive(false);
 	}
 
+	// Selects the fight and leaves the popup for its unit pick, as the tournament list's Play does.
+	protected void PlayFight(int area, int tournament)
+	{
+		Singleton<GameSettings>.Instance.SelectArea(area);
+		Singleton<GameSettings>.Instance.SelectTournament(tournament);
+		UnitSelectionScreen us = Singleton<UIScreenController>.Instance.GetScreen<UnitSelectionScreen>(UIScreenType.UnitSelection);
+		if (us != null)
+			us.lastArea = -2;
+		Singleton<UIScreenController>.Instance.SwitchToScreen(UIScreenType.UnitSelection);
+		Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioMenu>.Instance.buttonPlay);
+		Hide();
+	}
+
 	protected IEnumerator IE_DelayCanHide()
 	{
 		wasDelayed = true;

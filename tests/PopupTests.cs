@@ -159,7 +159,7 @@ public class PopupTests
 		using var game = GameRun.InMenu(BossArea);
 		string[] shows = Shows(game.Run("frames 300", "click debug", F, "call DebugPopup.OnButtonChests", "call DebugPopup.OnButtonLevels", "show",
 			"call DebugPopup.ExecuteContinue", F, "call UIArea.OnAreaBossCellClicked", F, "call BossPopup.ExecuteFight", "frames 60", "show",
-			"call UnitSelectionScreen.GoToGame", F, "show", "call UILevelSelect.OnlevelSelected 0", F));
+			"call UnitSelectionScreen.SelectUnit 100", "call UnitSelectionScreen.GoToGame", F, "show", "call UILevelSelect.OnlevelSelected 0", F));
 		Has(shows[1], "chests: on", "levels: on", "CurrencyBar/debugChests: debug chests");
 		Assert.Contains("screen: UnitSelection", shows[2]);
 		Has(shows[3], "screen: LevelSelect", "Starting Scene: Stadion");
