@@ -71,10 +71,7 @@ public static class Commands
 		MethodInfo m = type.GetMethods(BindingFlags.Instance | BindingFlags.Public)
 			.First(x => x.Name == method && x.GetParameters().Length >= args.Length && x.GetParameters().Skip(args.Length).All(p => p.IsOptional));
 		object[] values = m.GetParameters().Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
-		object result = m.Invoke(found[index], values);
-		if (result is System.Collections.IEnumerator routine)
-			((MonoBehaviour)found[index]).StartCoroutine(routine);
-		return result;
+		return m.Invoke(found[index], values);
 	}
 
 	static void Print(object result)
@@ -88,7 +85,7 @@ public static class Commands
 
 	public static void Click(string name)
 	{
-		Button button = Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == name && b.enabled);
+		Button button = Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == name && b.enabled && b.interactable);
 		if (button == null)
 			throw new InvalidOperationException("no active button " + name);
 		button.onClick.Invoke();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -76,8 +75,8 @@ public static partial class Scenes
 	static void BattleBadge(GameObject g)
 	{
 		Rank rank = Child<Rank>(g, "Rank");
-		typeof(Rank).GetField("rankLimit", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(rank, int.MaxValue);
-		typeof(RankBadge).GetField("ranks", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(g.GetComponent<RankBadge>(), new List<Rank> { rank });
+		Inspector(rank, "rankLimit", int.MaxValue);
+		Inspector(g.GetComponent<RankBadge>(), "ranks", new List<Rank> { rank });
 	}
 
 	static partial void BuildArena(string name)

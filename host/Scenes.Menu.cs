@@ -56,9 +56,30 @@ public static partial class Scenes
 		bar.container = Child<Transform>(bar.content, "Container").gameObject;
 		bar.rankContainer = Child<Transform>(bar.content, "RankContainer").gameObject;
 		bar.keysRefill = Child<RectTransform>(Child<Transform>(bar.container, "KeysBar").gameObject, "KeysRefill");
+		Child<RankBar>(bar.rankContainer, "RankBar");
 		var tutorial = canvas.GetComponentInChildren<TutorialManager>();
 		tutorial.canvasMenu = tutorial.canvasScreens = canvas.transform;
 		Wiring.Fill(canvas);
+		var selection = (UnitSelectionScreen)screens[2];
+		selection.scrollRect.content = (RectTransform)selection.scrollItemsParent;
+
+		// The controls that the tutorial points at, and where a tap on them goes.
+		tutorial.mapScroll = map.mapScroll;
+		tutorial.a1Cell1 = map.areas[1].cells[0].GetComponent<Button>();
+		tutorial.a1Cell2 = map.areas[1].cells[1].GetComponent<Button>();
+		UIMenuBar menuBar = canvas.GetComponentInChildren<UIMenuBar>();
+		tutorial.freeChestClaimButton = menuBar.freeChestButton;
+		tutorial.freeChestClaimGO = menuBar.freeChestClaim.gameObject;
+		menuBar.freeChestButton.onClick.AddListener(map.areas[0].OnAreaGenerateRewardChestClicked);
+		foreach (UIArea area in map.areas)
+		{
+			for (int i = 0; i < area.cells.Length; i++)
+			{
+				int cell = i;
+				area.cells[i].GetComponent<Button>().onClick.AddListener(() => area.OnAreaCellClicked(cell));
+			}
+			Child<Button>(area.bossCell, "BossButton").onClick.AddListener(area.OnAreaBossCellClicked);
+		}
 		foreach (UIArea a in map.areas)
 		{
 			Nest(a.generate, a.generatedCoins, a.generatedMax, a.claim, a.coinsIcon, a.consumablesGO, a.shieldTimeGO, a.rewardChestGO, a.attackerGO);
@@ -79,17 +100,9 @@ public static partial class Scenes
 		Nest(upgrade.buyNormalUpgradeArea, upgrade.coinsPriceText, upgrade.upgradeTimeText, upgrade.gemsPriceTexts[0], upgrade.toLevelTexts[0]);
 		Nest(upgrade.buyCompleteUpgradeGemsArea, upgrade.gemsPriceTexts[1], upgrade.toLevelTexts[1]);
 		Nest(upgrade.buyNotEnoughArea, upgrade.notEnoughExp, upgrade.notEnoughCards);
-		var selection = (UnitSelectionScreen)screens[2];
 		UnityEngine.Object.DestroyImmediate(selection.upgradeableUnit.gameObject);
 		selection.upgradeableUnit = null;
 		Nest(bar.container, bar.coinsImage, bar.coinsText, bar.gemsImage, bar.gemsText, bar.keysImage, bar.keysText);
-	}
-
-	// Moves objects that the wiring made beside their owner into the object that holds them in the scene.
-	static void Nest(GameObject parent, params UnityEngine.Object[] children)
-	{
-		foreach (UnityEngine.Object o in children)
-			(o is GameObject g ? g.transform : ((Component)o).transform).SetParent(parent.transform, false);
 	}
 
 	static T Screen<T>(GameObject canvas, UIScreenType type) where T : UIScreen
@@ -110,6 +123,8 @@ public static partial class Scenes
 			card.timerGO = Child<Transform>(g, "timerGO").gameObject;
 			card.timer = Child<Timer>(card.timerGO, "timer");
 			card.upgradeButton = Child<Button>(g, "upgradeButton");
+			// The upgrade hint raises the button's image and label above the fader.
+			card.upgradeButton.gameObject.AddComponent<Image>();
 			Label(card.upgradeButton.gameObject, "Upgrade");
 		};
 		Wiring.Extras["UpgradeScreen.notEnoughCards"] = g => Child<Text>(g, "CardsCountText");

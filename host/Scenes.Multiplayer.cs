@@ -13,7 +13,8 @@ public static partial class Scenes
 			Wiring.Extras["GameController." + p + "Follow"] = g =>
 			{
 				Label(g, p.ToUpper());
-				var mpInfo = (GameObject)typeof(GameController).GetField("mpInfo", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(g.transform.parent.GetComponent<GameController>());
+				GameController gc = g.transform.parent.GetComponent<GameController>();
+				var mpInfo = (GameObject)Field(gc, "mpInfo").GetValue(gc);
 				g.transform.SetParent(mpInfo.transform, false);
 			};
 		Wiring.Extras["LobbyPlayer.rank"] = BattleBadge;
@@ -23,7 +24,7 @@ public static partial class Scenes
 			UILobby lobby = g.transform.parent.GetComponent<UILobby>();
 			foreach (string side in new[] { "localPlayer", "remotePlayer" })
 			{
-				var p = (UILobby.LobbyPlayer)typeof(UILobby).GetField(side, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(lobby);
+				var p = (UILobby.LobbyPlayer)Field(lobby, side).GetValue(lobby);
 				Nest(Child<Transform>(lobby.gameObject, side).gameObject, p.name, p.rank, p.unitImage, p.canvasGroup);
 			}
 		};

@@ -54,8 +54,7 @@ public static partial class Scenes
 			Caption(option + "ButtonON", option.Split('.')[1] + ": on");
 			Caption(option + "ButtonOFF", option.Split('.')[1] + ": off");
 		}
-		// The rank bar goes in the currency bar's rank container, which BuildMenu makes before the wiring.
-		Caption("CurrencyBar.debugChests", "debug chests", g => Wiring.Fill(Child<RankBar>(g.transform.parent.GetComponent<CurrencyBar>().rankContainer, "RankBar").gameObject));
+		Caption("CurrencyBar.debugChests", "debug chests");
 		Caption("OptionsPopup.faceButtonFB", "face: picture");
 		Caption("OptionsPopup.faceButtonCharacter", "face: character", g => g.AddComponent<Button>());
 		Caption("OptionsPopup.fbStatus", "facebook: connected");
@@ -81,8 +80,4 @@ public static partial class Scenes
 		field.textComponent = Child<Text>(g, "Text");
 		return field;
 	}
-
-	// An inspector value of a private serialized field.
-	static void Inspector(object o, string field, object value) =>
-		o.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(o, value);
 }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Object = UnityEngine.Object;
 
 // The shop, chests, offers, ads, keys and daily bonus: their popups' and items' inspector wiring.
 public static partial class Scenes
@@ -43,10 +42,10 @@ public static partial class Scenes
 		{
 			Card card = g.GetComponent<Card>();
 			Wiring.Fill(g);
-			Regroup(card.sharedUI, card.nameText);
-			Regroup(card.unitsUI, card.countText, card.progressBarParent);
-			Regroup(card.progressBarParent, card.progressBar, card.progressBarText);
-			Regroup(card.currencyUI, card.currencyCountText);
+			Nest(card.sharedUI, card.nameText);
+			Nest(card.unitsUI, card.countText, card.progressBarParent);
+			Nest(card.progressBarParent, card.progressBar, card.progressBarText);
+			Nest(card.currencyUI, card.currencyCountText);
 		};
 		Wiring.Lengths["ChestOpenPopup.chars"] = 1;
 		Wiring.Lengths["RewardEffectAfterscreen.effects"] = (int)RewardEffectType.Count;
@@ -59,16 +58,16 @@ public static partial class Scenes
 		{
 			UIShopItem item = g.AddComponent<UIShopItem>();
 			Wiring.Fill(g);
-			Regroup(item.salePriceGO, item.priceSale);
-			Regroup(item.timerGO, item.timerValue);
-			Regroup(item.contentCoinsGO, item.coinsValue);
-			Regroup(item.contentGemsGO, item.gemsValue);
-			Regroup(item.contentCommonGO, item.commonValue);
-			Regroup(item.contentRareGO, item.rareValue);
-			Regroup(item.contentEpicGO, item.epicValue);
-			Regroup(item.contentConsumablesGO, item.consumablesValue);
-			Regroup(item.contentMPGO, item.mpValue);
-			Regroup(item.buy.gameObject, item.buyText);
+			Nest(item.salePriceGO, item.priceSale);
+			Nest(item.timerGO, item.timerValue);
+			Nest(item.contentCoinsGO, item.coinsValue);
+			Nest(item.contentGemsGO, item.gemsValue);
+			Nest(item.contentCommonGO, item.commonValue);
+			Nest(item.contentRareGO, item.rareValue);
+			Nest(item.contentEpicGO, item.epicValue);
+			Nest(item.contentConsumablesGO, item.consumablesValue);
+			Nest(item.contentMPGO, item.mpValue);
+			Nest(item.buy.gameObject, item.buyText);
 			item.gemsIconGO.AddComponent<Image>();
 		};
 		Wiring.Extras["UIShop.iapFader"] = g =>
@@ -86,7 +85,7 @@ public static partial class Scenes
 		Wiring.Extras["FreeItemSpawner.chestPrefab"] = g =>
 		{
 			Label(g, "Free chest");
-			typeof(FreeItemChest).GetField("chestImages", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(g.GetComponent<FreeItemChest>(), new Sprite[4]);
+			Inspector(g.GetComponent<FreeItemChest>(), "chestImages", new Sprite[4]);
 		};
 		Says("FreeGemsPopup.descriptionSingle", "Watch a video for a free gem");
 		Says("FreeGemsPopup.descriptionMulti", "Watch a video for three free gems");
@@ -94,13 +93,6 @@ public static partial class Scenes
 		Says("KeysPopup.descriptionAvailable", "Watch a video for a free key");
 		Says("KeysPopup.descriptionLater", "No video right now");
 		Wiring.Extras["UIShopItem.buy"] = Wiring.Extras["ConfirmationPopup.buy"] = g => g.GetComponent<Button>().image = g.AddComponent<Image>();
-	}
-
-	// Moves objects that the wiring made beside their owner into the object that holds them in the prefab.
-	static void Regroup(GameObject parent, params Object[] children)
-	{
-		foreach (Object o in children)
-			(o is GameObject g ? g.transform : ((Component)o).transform).SetParent(parent.transform, false);
 	}
 
 	// The text that the object made for that field shows.

@@ -7,7 +7,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 // The tutorial's hands and texts (hidden until their step, each text with its scale tween, a tap on a highlight going
-// to its handler), its fader, and the menu's controls that it points at.
+// to its handler), its fader and the battle HUD parts that it hides (BuildMenu gives it the menu's controls).
 public static partial class Scenes
 {
 	static readonly Dictionary<string, string> TutorialTexts = new Dictionary<string, string>
@@ -60,14 +60,6 @@ public static partial class Scenes
 				if (name == "bossStepGO")
 					tutorial.bossStepFollow = follow;
 			};
-		// The upgrade hint raises the card's upgrade button, its image and label, above the fader.
-		Wiring.Extras.TryGetValue("UnitSelectionScreen.cardPrefab", out Action<GameObject> card);
-		Wiring.Extras["UnitSelectionScreen.cardPrefab"] = card + (g =>
-		{
-			GameObject button = g.GetComponent<UnitMenuSettings>().upgradeButton.gameObject;
-			if (button.GetComponent<Image>() == null)
-				button.AddComponent<Image>();
-		});
 		Wiring.Extras["TutorialManager.fader"] = g =>
 		{
 			g.SetActive(false);
@@ -85,30 +77,6 @@ public static partial class Scenes
 				tutorial.playerInfoPanelGUI = hud.container;
 				tutorial.pauseGUI = UnityEngine.Object.FindObjectOfType<PauseManager>().pauseButton.gameObject;
 			}
-			var map = UnityEngine.Object.FindObjectOfType<UIWorldMap>();
-			if (map == null)
-				return;
-			tutorial.mapScroll = map.mapScroll;
-			tutorial.a1Cell1 = map.areas[1].cells[0].GetComponent<Button>();
-			tutorial.a1Cell2 = map.areas[1].cells[1].GetComponent<Button>();
-			UIMenuBar bar = UnityEngine.Object.FindObjectOfType<UIMenuBar>();
-			tutorial.freeChestClaimButton = bar.freeChestButton;
-			tutorial.freeChestClaimGO = bar.freeChestClaim.gameObject;
-
-			// The controls that the tutorial points at, and where a tap on them goes.
-			bar.freeChestButton.onClick.AddListener(map.areas[0].OnAreaGenerateRewardChestClicked);
-			foreach (UIArea area in map.areas)
-			{
-				for (int i = 0; i < area.cells.Length; i++)
-				{
-					int cell = i;
-					area.cells[i].GetComponent<Button>().onClick.AddListener(() => area.OnAreaCellClicked(cell));
-				}
-				if (area.bossCell.GetComponentInChildren<Button>(true) == null)
-					Child<Button>(area.bossCell, "BossButton").onClick.AddListener(area.OnAreaBossCellClicked);
-			}
-			var units = map.transform.parent.GetComponentInChildren<UnitSelectionScreen>(true);
-			units.scrollRect.content = (RectTransform)units.scrollItemsParent;
 		};
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -78,11 +79,24 @@ public static partial class Scenes
 		Wiring.Fill(loader);
 	}
 
+	// A serialized field, also a private one, and its inspector value.
+	static FieldInfo Field(object o, string field) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+
+	static void Inspector(object o, string field, object value) => Field(o, field).SetValue(o, value);
+
+	// Moves objects that the wiring made beside their owner into the object that holds them in the scene or prefab.
+	static void Nest(GameObject parent, params UnityEngine.Object[] children)
+	{
+		foreach (UnityEngine.Object o in children)
+			(o is GameObject g ? g.transform : ((Component)o).transform).SetParent(parent.transform, false);
+	}
+
 	static void Label(GameObject g, string text) => Child<Text>(g, "Label").text = text;
 
 	static void LoaderWiring()
 	{
 		Wiring.Own.Add("TweenScale.currentTransform");
+		Wiring.Inactive.Add(typeof(PopupTemplate));
 		Wiring.Extras["StartChecks.maintenanceScreen"] = g => Label(g, "The game is under maintenance");
 		Wiring.Extras["StartChecks.versionScreen"] = g => Label(g, "A new version of the game is available");
 		Wiring.Extras["CheckingInternetPopup.popup"] = g =>

@@ -16,22 +16,23 @@ public static class Wiring
 	public static readonly Dictionary<string, Action<GameObject>> Extras = new Dictionary<string, Action<GameObject>>();
 	// GameObject or Transform fields whose reference is the owner's own object (as a tween's target).
 	public static readonly HashSet<string> Own = new HashSet<string>();
+	// Types whose objects the scenes hold inactive at the start.
+	public static readonly List<Type> Inactive = new List<Type>();
 
 	public static void Fill(GameObject root)
 	{
-		Dictionary<string, int> lengths = Lengths;
 		var queue = new Queue<Component>(root.GetComponentsInChildren<Component>(true));
 		while (queue.Count > 0)
 		{
 			Component c = queue.Dequeue();
 			if (!IsEngine(c.GetType()))
-				FillObject(c, c.GetType(), c.gameObject, lengths, queue, 0);
+				FillObject(c, c.GetType(), c.gameObject, queue, 0);
 		}
 	}
 
 	static bool IsEngine(Type t) => (t.Namespace ?? "").StartsWith("UnityEngine") || (t.Namespace ?? "").StartsWith("System");
 
-	static void FillObject(object o, Type type, GameObject owner, Dictionary<string, int> lengths, Queue<Component> queue, int depth)
+	static void FillObject(object o, Type type, GameObject owner, Queue<Component> queue, int depth)
 	{
 		for (Type t = type; t != null && !IsEngine(t); t = t.BaseType)
 			foreach (FieldInfo f in t.GetFields(Fields | BindingFlags.DeclaredOnly))
@@ -46,7 +47,7 @@ public static class Wiring
 					if (value == null || value is Object obj && !obj)
 						f.SetValue(o, Make(ft, t.Name + "." + f.Name, f.Name, owner, queue));
 				}
-				else if (ft.IsArray && Referable(ft.GetElementType()) && lengths != null && lengths.TryGetValue(t.Name + "." + f.Name, out int length))
+				else if (ft.IsArray && Referable(ft.GetElementType()) && Lengths.TryGetValue(t.Name + "." + f.Name, out int length))
 				{
 					Array a = Array.CreateInstance(ft.GetElementType(), length);
 					Array old = value as Array;
@@ -57,7 +58,7 @@ public static class Wiring
 				else if (ft.IsArray && Nested(ft.GetElementType()) && depth < 4)
 				{
 					Array a = value as Array;
-					if (lengths != null && lengths.TryGetValue(t.Name + "." + f.Name, out int count) && (a == null || a.Length != count))
+					if (Lengths.TryGetValue(t.Name + "." + f.Name, out int count) && (a == null || a.Length != count))
 					{
 						Array grown = Array.CreateInstance(ft.GetElementType(), count);
 						for (int i = 0; i < count; i++)
@@ -68,7 +69,7 @@ public static class Wiring
 						for (int i = 0; i < a.Length; i++)
 						{
 							object item = a.GetValue(i) ?? Activator.CreateInstance(ft.GetElementType());
-							FillObject(item, item.GetType(), owner, lengths, queue, depth + 1);
+							FillObject(item, item.GetType(), owner, queue, depth + 1);
 							a.SetValue(item, i);
 						}
 					f.SetValue(o, a);
@@ -76,7 +77,7 @@ public static class Wiring
 				else if (Nested(ft) && depth < 4)
 				{
 					object item = value ?? Activator.CreateInstance(ft);
-					FillObject(item, ft, owner, lengths, queue, depth + 1);
+					FillObject(item, ft, owner, queue, depth + 1);
 					f.SetValue(o, item);
 				}
 			}
@@ -106,7 +107,7 @@ public static class Wiring
 		if (!prefab)
 			g.transform.SetParent(owner.transform, false);
 		Component c = t == typeof(GameObject) || t == typeof(Transform) || t == typeof(RectTransform) ? g.transform : g.AddComponent(t);
-		if (c is PopupTemplate)
+		if (Inactive.Exists(i => i.IsInstanceOfType(c)))
 			g.SetActive(false);
 		if (Extras.TryGetValue(key, out Action<GameObject> extra))
 			extra(g);

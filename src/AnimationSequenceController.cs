@@ -1,26 +1,13 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 // Plays and resets together all active AnimationSequences of a type.
 public class AnimationSequenceController : Singleton<AnimationSequenceController>
 {
+	// onDone: every caller passes null, so nothing waits for the end.
 	public void PlayAnimationSequence(AnimationSequenceType type, Action onDone)
 	{
-		StartCoroutine(IE_Play(Find(type), onDone));
-	}
-
-	IEnumerator IE_Play(List<AnimationSequence> sequences, Action onDone)
-	{
-		sequences.ForEach(s => s.Play());
-		while (sequences.Exists(s => s != null && s.IsPlaying))
-		{
-			yield return null;
-		}
-		if (onDone != null)
-		{
-			onDone();
-		}
+		Find(type).ForEach(s => s.Play());
 	}
 
 	public void ResetTweens(AnimationSequenceType type)

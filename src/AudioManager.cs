@@ -2,16 +2,14 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// Plays AudioItems: effects on one source, music on another, and a separate effect channel that can be stopped
-/// (looping effects use it too). The sound and music options silence effects and music.
+/// Plays AudioItems: effects on one source, music on another, and a separate effect channel that can be stopped.
+/// The sound and music options silence effects and music.
 /// </summary>
 public class AudioManager : Singleton<AudioManager>
 {
 	public enum SourceType
 	{
-		music,
-		effects,
-		separate
+		music
 	}
 
 	public AudioSource musicSource;
@@ -20,14 +18,10 @@ public class AudioManager : Singleton<AudioManager>
 
 	private Coroutine fadeCoroutine;
 
+	// No caller asks for a loop.
 	public void PlayEffect(AudioItem item, bool loop = false, float volume = 1f)
 	{
-		if (!CanPlay(item, false))
-			return;
-
-		if (loop)
-			PlayOn(separateSource, item, true, volume);
-		else
+		if (CanPlay(item, false))
 			effectsSource.PlayOneShot(item.clip, item.volume * volume);
 	}
 
@@ -39,7 +33,7 @@ public class AudioManager : Singleton<AudioManager>
 	public void PlayEffectSeparate(AudioItem item)
 	{
 		if (CanPlay(item, false))
-			PlayOn(separateSource, item, false, 1f);
+			PlayOn(separateSource, item, false);
 	}
 
 	public void StopEffectSeparate()
@@ -55,7 +49,7 @@ public class AudioManager : Singleton<AudioManager>
 		if (!CanPlay(item, true) || (musicSource.isPlaying && musicSource.clip == item.clip))
 			return;
 
-		PlayOn(musicSource, item, true, 1f);
+		PlayOn(musicSource, item, true);
 	}
 
 	public void StopMusic()
@@ -78,8 +72,7 @@ public class AudioManager : Singleton<AudioManager>
 		if (fadeCoroutine != null)
 			StopCoroutine(fadeCoroutine);
 
-		AudioSource source = type == SourceType.music ? musicSource : type == SourceType.effects ? effectsSource : separateSource;
-		fadeCoroutine = StartCoroutine(IE_Fade(source, targetVolume, duration));
+		fadeCoroutine = StartCoroutine(IE_Fade(musicSource, targetVolume, duration));
 	}
 
 	private bool CanPlay(AudioItem item, bool music)
@@ -89,12 +82,12 @@ public class AudioManager : Singleton<AudioManager>
 		return on && item != null && item.clip != null;
 	}
 
-	private void PlayOn(AudioSource source, AudioItem item, bool loop, float volume)
+	private void PlayOn(AudioSource source, AudioItem item, bool loop)
 	{
 		source.Stop();
 		source.clip = item.clip;
 		source.loop = loop;
-		source.volume = item.volume * volume;
+		source.volume = item.volume;
 		source.Play();
 	}
 

@@ -12,6 +12,7 @@ public class BaseObstacle : MonoBehaviour {
 
 	protected ConsumableData				data;
 	protected float							timer;
+	protected bool							exploded;
 
 	Transform								myTransform;
 
@@ -27,6 +28,7 @@ public class BaseObstacle : MonoBehaviour {
 	public virtual void Init(ConsumableData consumable){
 		data = consumable;
 		timer = 0;
+		exploded = false;
 	}
 
 	protected virtual void Update(){
@@ -50,7 +52,7 @@ public class BaseObstacle : MonoBehaviour {
 			caught.AddDamage (data.damage);
 		}
 		if (caught.team == Team.Player) {
-			MiniGamesManager.Instance.StartMiniGame (data.type == Consumables.Cage ? MiniGame.cage : (data.type == Consumables.Freeze ? MiniGame.freeze : MiniGame.tesla));
+			MiniGamesManager.Instance.StartMiniGame (data.type == Consumables.Cage ? MiniGame.cage : (data.type == Consumables.Freeze ? MiniGame.freeze : MiniGame.tesla), data.duration);
 		}
 		gameObject.SetActive (false);
 	}

@@ -21,11 +21,8 @@ public class BattleResultsPopup : PopupTemplate
 		List<AttackResult> results = Singleton<GameSettings>.Instance.battleResults;
 		for (int i = 0; i < results.Count; i++)
 		{
-			Transform item = Instantiate(itemPrefab);
-			item.SetParent(content);
-			item.localScale = Vector3.one;
 			// Rows alternate their background, starting with the first one shaded.
-			item.GetComponent<UIBattleResultItem>().Init(results[i], i % 2 == 0);
+			Functions.AddItem<UIBattleResultItem>(itemPrefab, content).Init(results[i], i % 2 == 0);
 		}
 
 		scroll.verticalNormalizedPosition = 1f;

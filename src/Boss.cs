@@ -17,8 +17,8 @@ public class Boss : BaseUnit {
 		levelData = new UnitLevelData { damage = data.damage, health = data.health, armor = data.armor, speed = data.speed };
 		reach = data.meleeDistance;
 		jumpSpeed = data.jump;
-		sequence = System.Array.ConvertAll ((data.attackSequence ?? "0").Split ('-'), int.Parse);
-		intervals = System.Array.ConvertAll ((data.attackInterval ?? "1").Split ('-'), s => float.Parse (s, System.Globalization.CultureInfo.InvariantCulture));
+		sequence = System.Array.ConvertAll (data.attackSequence.Split ('-'), int.Parse);
+		intervals = System.Array.ConvertAll (data.attackInterval.Split ('-'), s => float.Parse (s, System.Globalization.CultureInfo.InvariantCulture));
 		InitHealth (data.health, data.armor);
 	}
 

@@ -15,8 +15,6 @@ public class BossFightIntro : MonoBehaviour {
 
 	IEnumerator IE_Play(){
 		bossName.text = GameSettings.Instance.GetBossData (GameSettings.Instance.selectedArea).bossName;
-		banner.SetActive (true);
-		yield return new WaitForSeconds (showTime, true);
-		banner.SetActive (false);
+		yield return Functions.ShowBanner (banner, showTime);
 	}
 }

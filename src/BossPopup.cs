@@ -74,15 +74,11 @@ public class BossPopup : PopupTemplate
 		AreaSettings a = Singleton<GameSettings>.Instance.areas[area];
 		List<BossLeaderboardBracket> brackets = a.bossLeaderboard ?? new List<BossLeaderboardBracket>();
 		for (int i = 0; i < brackets.Count; i++)
-		{
-			Transform t = Instantiate(bracketPrefab);
-			t.SetParent(content);
-			t.localScale = Vector3.one;
-			t.GetComponent<UIBossLeaderboardBracket>().Init(brackets[i].bracketPercentage, brackets[i].scores, brackets[i].reward, area);
-		}
+			Functions.AddItem<UIBossLeaderboardBracket>(bracketPrefab, content).Init(brackets[i].bracketPercentage, brackets[i].scores, brackets[i].reward, area);
 
-		a = Singleton<GameSettings>.Instance.areas[area];
-		playerScore.text = a.playerBossRecord.rank > 0 ? a.playerBossRecord.rank + ". " + a.playerBossRecord.score : "-";
+		// Read from the array: AreaSettings is a struct, and the brackets set the record there, not in a.
+		LeaderboardRecord record = Singleton<GameSettings>.Instance.areas[area].playerBossRecord;
+		playerScore.text = record.rank > 0 ? record.rank + ". " + record.score : "-";
 
 		// Waits for the layout of the new brackets before scrolling to the player's one.
 		yield return null;

@@ -6,7 +6,7 @@ using System.Reflection;
 
 // Reads the data tables. A table is CSV text: the first line names the columns, every further line is a
 // row, fields are separated by ',' with no quoting (values hold no ',', ';' or ':'). A column fills the
-// public field or property of that name; lists are values joined by '|', enums are names or numbers,
+// public field of that name; lists are values joined by '|', enums are names or numbers,
 // bools 1/0 or true/false. Columns may come in any order; the game server serves these:
 //   units.dat     one row per unit level, the rows of a unit together in level order:
 //                 uniqueID,unitName,prefab,unitRarity,area,numOfRounds,damage,health,armor,speed,firerate,
@@ -112,14 +112,9 @@ public static class CSVReader
 		foreach (KeyValuePair<string, string> cell in row)
 		{
 			FieldInfo field = typeof(T).GetField(cell.Key);
-			PropertyInfo property = typeof(T).GetProperty(cell.Key);
 			if (field != null)
 			{
 				field.SetValue(item, Parse(cell.Value, field.FieldType));
-			}
-			else if (property != null && property.CanWrite)
-			{
-				property.SetValue(item, Parse(cell.Value, property.PropertyType));
 			}
 		}
 		return (T)item;

@@ -104,12 +104,7 @@ public class ChallengePopup : PopupTemplate
 		Functions.RemoveAllChildren(playersContent, 0);
 		List<ChallengePlayerData> players = joined ? data.playersData : new List<ChallengePlayerData>();
 		for (int i = 0; i < players.Count; i++)
-		{
-			Transform t = Instantiate(playerItemPrefab);
-			t.SetParent(playersContent);
-			t.localScale = Vector3.one;
-			t.GetComponent<UIBossLeaderboardItem>().Init(i + 1, players[i].playerName, players[i].GetTotalScore().ToString(), i % 2 == 0, players[i].playerID == gs.playerData.id);
-		}
+			Functions.AddItem<UIBossLeaderboardItem>(playerItemPrefab, playersContent).Init(i + 1, players[i].playerName, players[i].GetTotalScore().ToString(), i % 2 == 0, players[i].playerID == gs.playerData.id);
 
 		// A running challenge counts down to its end; a waiting main challenge to its start.
 		int secondsLeft = 0;

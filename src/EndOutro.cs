@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using System.Collections;
 using I2.Loc;
 
 // The banners after a round or a match. Each Play shows its banner for showTime (real time) and returns the
@@ -47,12 +46,6 @@ public class EndOutro : MonoBehaviour {
 	}
 
 	Coroutine Show(GameObject banner){
-		return StartCoroutine (IE_Show (banner));
-	}
-
-	IEnumerator IE_Show(GameObject banner){
-		banner.SetActive (true);
-		yield return new WaitForSeconds (showTime, true);
-		banner.SetActive (false);
+		return StartCoroutine (Functions.ShowBanner (banner, showTime));
 	}
 }

@@ -5,13 +5,6 @@ using System.Collections;
 // the fighters within the row's radius for its damage and setting off barrels and mines nearby.
 public class ExplodingBarrel : BaseObstacle {
 
-	bool									exploded;
-
-	public override void Init(ConsumableData consumable){
-		base.Init (consumable);
-		exploded = false;
-	}
-
 	protected override void Update(){
 		if (!GameStateManager.GamePaused.Value && (timer += Time.deltaTime) >= data.duration) {
 			ExplodeDelayed (0);

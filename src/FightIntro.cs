@@ -13,13 +13,8 @@ public class FightIntro : MonoBehaviour {
 
 	IEnumerator IE_Play(bool skipReady, bool isBossFight){
 		if (!skipReady) {
-			readyBanner.SetActive (true);
-			yield return new WaitForSeconds (isBossFight ? 0.4f : 1.2f, true);
-			readyBanner.SetActive (false);
+			yield return Functions.ShowBanner (readyBanner, isBossFight ? 0.4f : 1.2f);
 		}
-
-		fightBanner.SetActive (true);
-		yield return new WaitForSeconds (0.9f, true);
-		fightBanner.SetActive (false);
+		yield return Functions.ShowBanner (fightBanner, 0.9f);
 	}
 }

@@ -21,10 +21,14 @@ public class FreeItemSpawner : MonoBehaviour
 	private FreeItemChest chest;
 	private float chestWaitTime;
 
+	// The ranges of GameSettings.Start's first gem waits (literals there): 3 to 15 minutes, about 5 to 30.
+	private static float ShortWait() { return Random.Range(180f, 900f); }
+	private static float LongWait() { return Random.Range(320f, 1800f); }
+
 	public void StartFreeCoroutine()
 	{
 		if (chestWaitTime <= 0f)
-			chestWaitTime = Time.time + Random.Range(180f, 900f);
+			chestWaitTime = Time.time + ShortWait();
 
 		StopAllCoroutines();
 		StartCoroutine(IE_Spawn());
@@ -103,13 +107,13 @@ public class FreeItemSpawner : MonoBehaviour
 		{
 			gs.isFreeDiamondActive = false;
 			gs.lastFreeDiamondTime = Time.time;
-			gs.freeDiamondWaitTime = Time.time + Random.Range(180, 900);
+			gs.freeDiamondWaitTime = Time.time + ShortWait();
 		}
 		else
 		{
 			gs.isFreeDiamondMultiActive = false;
 			gs.lastFreeDiamondMultiTime = Time.time;
-			gs.freeDiamondMultiWaitTime = Time.time + Random.Range(320, 1800);
+			gs.freeDiamondMultiWaitTime = Time.time + LongWait();
 		}
 	}
 
@@ -127,6 +131,6 @@ public class FreeItemSpawner : MonoBehaviour
 		if (chest != null)
 			Destroy(chest.gameObject);
 		chest = null;
-		chestWaitTime = Time.time + Random.Range(320f, 1800f);
+		chestWaitTime = Time.time + LongWait();
 	}
 }

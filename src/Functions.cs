@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -107,6 +108,23 @@ public static class Functions
 		{
 			UnityEngine.Object.Destroy(parent.GetChild(i).gameObject);
 		}
+	}
+
+	// A list row: a copy of prefab under parent at scale one.
+	public static T AddItem<T>(Transform prefab, Transform parent) where T : Component
+	{
+		Transform t = UnityEngine.Object.Instantiate(prefab);
+		t.SetParent(parent);
+		t.localScale = Vector3.one;
+		return t.GetComponent<T>();
+	}
+
+	// Shows banner for time seconds of real time.
+	public static IEnumerator ShowBanner(GameObject banner, float time)
+	{
+		banner.SetActive(true);
+		yield return new WaitForSeconds(time, true);
+		banner.SetActive(false);
 	}
 
 	// Offsets from the parent's edges (positive inwards).

@@ -52,12 +52,7 @@ public class LeaderboardTab : MonoBehaviour
 
 		GameSettings gs = Singleton<GameSettings>.Instance;
 		for (int i = 0; i < gs.leaderboardChallengeData.Count; i++)
-		{
-			Transform t = Instantiate(itemPrefab);
-			t.SetParent(content);
-			t.localScale = Vector3.one;
-			t.GetComponent<UILeaderboardScoreItem>().Init(gs.leaderboardChallengeData[i]);
-		}
+			Functions.AddItem<UILeaderboardScoreItem>(itemPrefab, content).Init(gs.leaderboardChallengeData[i]);
 
 		// The season ends seasonDuration seconds after lastStart; its end brings new results.
 		int secondsLeft = gs.challengeLeaderboardSettings.lastStart + gs.challengeLeaderboardSettings.seasonDuration - Singleton<TimeManager>.Instance.ServerTime;

@@ -3,13 +3,6 @@ using UnityEngine;
 // A mine that explodes once when a fighter steps within triggerRadius of it, or when an explosion reaches it.
 public class MineTrap : BaseObstacle {
 
-	bool									exploded;
-
-	public override void Init(ConsumableData consumable){
-		base.Init (consumable);
-		exploded = false;
-	}
-
 	protected override void Update(){
 		if (!GameStateManager.GamePaused.Value && (Near (CameraControl.Instance.Player) || Near (CameraControl.Instance.Enemy))) {
 			Explode ();

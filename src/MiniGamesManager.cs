@@ -2,14 +2,13 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // Runs the trap mini-games (cage, freeze, tesla) that a trap starts when it catches the player: a fader over
-// the battle while the mini-game lasts (duration seconds), input taps that end a wait for input, and the
+// the battle while the trap holds the player (duration seconds), input taps that end a wait for input, and the
 // first-time tutorial for each kind. With force update it keeps running while the game is paused.
 public class MiniGamesManager : Singleton<MiniGamesManager> {
 
 	public TutorialManager					tutorialManager;
 	public GameObject						fader;
 	public Button							inputButton;
-	public float							duration = 3f;
 
 	bool									waitingForInput;
 	bool									forceUpdate;
@@ -24,8 +23,9 @@ public class MiniGamesManager : Singleton<MiniGamesManager> {
 		inputButton.onClick.AddListener (OnInput);
 	}
 
-	public void StartMiniGame(MiniGame type){
+	public void StartMiniGame(MiniGame type, float duration = 3f){
 		isActive = true;
+		waitingForInput = false;
 		timeLeft = duration;
 		fader.SetActive (true);
 

@@ -1,32 +1,10 @@
-using System;
-using System.Collections.Generic;
-
-// A value that tells its watchers when it changes.
+// A value held by reference (GameStateManager.GamePaused); nothing watches it for changes.
 public class Observable<T>
 {
-	T value;
-
-	public event Action<T> Changed;
+	public T Value { get; set; }
 
 	public Observable(T value)
 	{
-		this.value = value;
-	}
-
-	public T Value
-	{
-		get { return value; }
-		set
-		{
-			if (EqualityComparer<T>.Default.Equals(this.value, value))
-			{
-				return;
-			}
-			this.value = value;
-			if (Changed != null)
-			{
-				Changed(value);
-			}
-		}
+		Value = value;
 	}
 }

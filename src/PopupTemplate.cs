@@ -14,7 +14,7 @@ public class PopupTemplate : MonoBehaviour
 	[SerializeField]
 	protected Animator myAnimator;
 	protected PopupData popupData;
-	// Set while IE_DelayCanHide runs; clearing it keeps closing locked when the delay ends.
+	// Set by IE_DelayCanHide and left set (closing may unlock again); clearing it keeps closing locked when the delay ends.
 	protected bool wasDelayed;
 
 	private bool hiding;

@@ -1,15 +1,15 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
+using UnityEngine.Purchasing;
 
 /// <summary>
-/// In-app purchases. ReloadInApps registers the server's real-money products (the gem packs of iapList, the starter
-/// pack and the one-time offer) with the store, which prices them and so makes them valid. A purchase goes to the
-/// store on BuyProductID: a paid one is sent to the server to be checked and credited, a failed one brings the
-/// purchase UI back.
+/// In-app purchases through Unity IAP. The first ReloadInApps after the server's product list has arrived sets the
+/// store up with the real-money products (the gem packs of iapList, the starter pack and the one-time offer); once it
+/// is up, each ReloadInApps takes their prices from it, which makes them valid. BuyProductID asks the store: a paid
+/// purchase is sent to the server to be checked and credited, a failed one brings the purchase UI back.
 /// </summary>
-public class Purchaser : Singleton<Purchaser>
+public class Purchaser : Singleton<Purchaser>, IStoreListener
 {
 	public class IAPProduct
 	{
@@ -38,8 +38,17 @@ public class Purchaser : Singleton<Purchaser>
 	public IAPProduct starterPackOriginalIAP = new IAPProduct();
 	public IAPProduct oneTimeOfferOriginalIAP = new IAPProduct();
 
+	private IStoreController controller;
+	private bool initializing;
+
 	public void ReloadInApps()
 	{
+		if (controller == null)
+		{
+			InitializePurchasing();
+			return;
+		}
+
 		for (int i = 0; i < iapList.Count; i++)
 		{
 			if (iapList[i].type == ShopItemType.gem)
@@ -56,7 +65,48 @@ public class Purchaser : Singleton<Purchaser>
 
 	public void BuyProductID(string key)
 	{
-		StartCoroutine(IE_Buy(key));
+		Product product = controller == null || string.IsNullOrEmpty(key) ? null : controller.products.WithID(key);
+		if (product == null || !product.availableToPurchase)
+		{
+			Debug.Log("Purchase of " + key + " failed: not available");
+			ResetPurchaseGUI();
+			return;
+		}
+
+		controller.InitiatePurchase(product);
+	}
+
+	public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
+	{
+		initializing = false;
+		this.controller = controller;
+		ReloadInApps();
+	}
+
+	public void OnInitializeFailed(InitializationFailureReason error)
+	{
+		initializing = false;
+		Debug.Log("Store initialization failed: " + error);
+	}
+
+	public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e)
+	{
+		string key = e.purchasedProduct.definition.id;
+		IAPProduct product = iapList.Find(p => p.key == key);
+		if (product == null)
+		{
+			product = starterPackIAP.key == key ? starterPackIAP : oneTimeOfferIAP;
+		}
+
+		Singleton<Analytics>.Instance.logStoreEvent(product.productName, product.priceUSD, "USD", product.price);
+		Singleton<DatabaseHandler>.Instance.SendConsumeInAppRequest(e.purchasedProduct.receipt, product.id);
+		return PurchaseProcessingResult.Complete;
+	}
+
+	public void OnPurchaseFailed(Product product, PurchaseFailureReason reason)
+	{
+		Debug.Log("Purchase of " + product.definition.id + " failed: " + reason);
+		ResetPurchaseGUI();
 	}
 
 	/// <summary>
@@ -82,29 +132,32 @@ public class Purchaser : Singleton<Purchaser>
 		return iapList.Exists(p => p.type == ShopItemType.gem && p.isValid && p.salePercent > 0 && p.offerEndTime > now);
 	}
 
-	private IEnumerator IE_Buy(string key)
+	private void InitializePurchasing()
 	{
-		// The store answers after its own dialog, never within the buy call.
-		yield return new WaitForSecondsRealtime(1f);
-
-		IAPProduct product = iapList.Find(p => p.key == key);
-		if (product == null)
+		if (initializing || iapList.Count == 0)
 		{
-			product = starterPackIAP.key == key ? starterPackIAP : oneTimeOfferIAP.key == key ? oneTimeOfferIAP : null;
+			return;
 		}
 
-		string failure = "unknown product";
-		string receipt = product == null ? null : StoreStandIn.Purchase(key, out failure);
-
-		if (receipt == null)
+		ConfigurationBuilder builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
+		foreach (IAPProduct product in iapList)
 		{
-			Debug.Log("Purchase of " + key + " failed: " + failure);
-			ResetPurchaseGUI();
-			yield break;
+			if (product.type == ShopItemType.gem && !string.IsNullOrEmpty(product.key))
+			{
+				builder.AddProduct(product.key, ProductType.Consumable);
+			}
 		}
 
-		Singleton<Analytics>.Instance.logStoreEvent(product.productName, product.priceUSD, "USD", product.price);
-		Singleton<DatabaseHandler>.Instance.SendConsumeInAppRequest(receipt, product.id);
+		foreach (string key in new[] { starterPackIAP.key, oneTimeOfferIAP.key })
+		{
+			if (!string.IsNullOrEmpty(key))
+			{
+				builder.AddProduct(key, ProductType.Consumable);
+			}
+		}
+
+		initializing = true;
+		UnityPurchasing.Initialize(this, builder);
 	}
 
 	private void PriceFromStore(IAPProduct product)
@@ -114,11 +167,10 @@ public class Purchaser : Singleton<Purchaser>
 			return;
 		}
 
-		StoreStandIn.Register(product.key, product.priceUSD);
-		decimal storePrice;
-		product.isValid = StoreStandIn.TryGetPrice(product.key, out storePrice);
-		product.priceDecimal = storePrice;
-		product.price = PriceText(storePrice);
+		Product storeProduct = controller.products.WithID(product.key);
+		product.isValid = storeProduct != null && storeProduct.availableToPurchase;
+		product.priceDecimal = product.isValid ? storeProduct.metadata.localizedPrice : 0;
+		product.price = product.isValid ? storeProduct.metadata.localizedPriceString : null;
 	}
 
 	private IAPProduct Undiscounted(IAPProduct deal, int discountPercent)

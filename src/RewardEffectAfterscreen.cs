@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine;
 
 // The burst of reward icons flying to a counter (chest and rank-up screens): one particle system per
-// RewardEffectType. When the icons arrive, onHit runs and the shake's target shakes.
+// RewardEffectType, carried to the target. When the icons arrive, onHit runs and the shake's target shakes.
 public class RewardEffectAfterscreen : MonoBehaviour
 {
 	public ParticleSystem[] effects;
@@ -17,15 +17,20 @@ public class RewardEffectAfterscreen : MonoBehaviour
 	// offsetX: the range of the horizontal offset the icons start at.
 	public Coroutine Play(RewardEffectType type, Transform target, Afterscreen.Shake shake, Action onHit, ParticleSystem.MinMaxCurve offsetX = default(ParticleSystem.MinMaxCurve))
 	{
-		return StartCoroutine(IE_Play(effects[(int)type], shake, onHit, offsetX));
+		return StartCoroutine(IE_Play(effects[(int)type], target, shake, onHit, offsetX));
 	}
 
-	IEnumerator IE_Play(ParticleSystem effect, Afterscreen.Shake shake, Action onHit, ParticleSystem.MinMaxCurve offsetX)
+	IEnumerator IE_Play(ParticleSystem effect, Transform target, Afterscreen.Shake shake, Action onHit, ParticleSystem.MinMaxCurve offsetX)
 	{
 		effect.transform.localPosition = new Vector3(UnityEngine.Random.Range(offsetX.constantMin, offsetX.constantMax), 0f, 0f);
 		effect.Emit(iconCount);
 		effect.Play();
-		yield return new WaitForSeconds(flightTime);
+		Vector3 start = effect.transform.position;
+		for (float t = 0f; t < flightTime; t += Time.deltaTime)
+		{
+			effect.transform.position = Vector3.Lerp(start, target.position, t / flightTime);
+			yield return null;
+		}
 		effect.Stop();
 		if (onHit != null)
 		{

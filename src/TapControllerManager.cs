@@ -1,8 +1,10 @@
 using UnityEngine;
 using System;
 
-// Hands fighters to the on-screen controls: single player uses the layout for the unit's control type,
-// local two-player uses Player1 and Player2 instead. Also holds the animator controller sets by body type.
+// Hands fighters to the on-screen controls: single player uses the layout for the unit's control type (with
+// none, the slot of GameController's redTapController) and makes it the redTapController that GameController
+// drives, as local two-player does with Player1; local two-player uses Player1 and Player2. Also holds the
+// animator controller sets by body type.
 public class TapControllerManager : Singleton<TapControllerManager> {
 
 	[Serializable]
@@ -18,17 +20,16 @@ public class TapControllerManager : Singleton<TapControllerManager> {
 	public AnimControllerStruct				fatControllers;
 
 	public void SetControlledUnit(BaseUnit unit){
-		int used = 0;
-		for (int i = 0; i < tapControllers.Length; i++) {
-			if (tapControllers [i].type == unit.controllerType) {
-				used = i;
-			}
+		int used = Array.FindLastIndex (tapControllers, s => s.type == unit.controllerType);
+		if (used < 0) {
+			used = Array.FindIndex (tapControllers, s => s.controller == GameController.Instance.redTapController);
 		}
 
 		for (int i = 0; i < tapControllers.Length; i++) {
 			tapControllers [i].controller.gameObject.SetActive (i == used);
 		}
 		tapControllers [used].controller.controlledUnit = unit;
+		GameController.Instance.redTapController = tapControllers [used].controller;
 	}
 
 	public void SetPlayer1ControlledUnit(BaseUnit unit){

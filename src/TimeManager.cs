@@ -26,7 +26,6 @@ public class TimeManager : Singleton<TimeManager>
 		public float interval;
 		public float next;
 		public Action callback;
-		public int repeatCount;
 		public EventID id;
 	}
 
@@ -67,11 +66,11 @@ public class TimeManager : Singleton<TimeManager>
 		events.RemoveAll(e => e.id == id && e.subID == subID);
 	}
 
-	// Calls callback every seconds of real time, repeatCount times (-1: until removed).
+	// Calls callback every seconds of real time until removed (the one caller passes repeatCount -1).
 	public void AddRecurringEvent(int seconds, Action callback, int repeatCount, EventID id)
 	{
 		RemoveRecurringEvent(id);
-		recurringEvents.Add(new RecurringEvent { interval = seconds, next = Time.realtimeSinceStartup + seconds, callback = callback, repeatCount = repeatCount, id = id });
+		recurringEvents.Add(new RecurringEvent { interval = seconds, next = Time.realtimeSinceStartup + seconds, callback = callback, id = id });
 	}
 
 	public void RemoveRecurringEvent(EventID id)
@@ -97,10 +96,6 @@ public class TimeManager : Singleton<TimeManager>
 				continue;
 			}
 			e.next = realNow + e.interval;
-			if (e.repeatCount > 0 && --e.repeatCount == 0)
-			{
-				recurringEvents.Remove(e);
-			}
 			e.callback();
 		}
 	}

@@ -1,5 +1,6 @@
-// Helper of the SDK stand-ins (Facebook, Fyber): runs their answers on a later frame, as an outside
-// service would answer, through a hidden object that lives across scene loads.
+// Helper of the stand-ins: runs an action on a later frame, through a hidden object that lives across scene loads.
+// The SDK stand-ins (Facebook, Fyber, store) answer through it as an outside service would; the engine's Animator
+// fires its clips' animation events through it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

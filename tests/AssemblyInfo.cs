@@ -1,4 +1,5 @@
 using Xunit;
 
-// The engine stand-in keeps its state in statics: tests in this process run one at a time.
+// Each test starts copies of the program and servers that share the machine's CPU and, for Photon, a relay port:
+// tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]

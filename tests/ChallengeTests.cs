@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using GameServer;
@@ -8,13 +7,11 @@ using static GameServer.PlayerState;
 
 public class ChallengeTests
 {
-	static int Now => (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-
 	// A player past the challenge tutorial, in a main challenge from startAgo seconds ago until endsIn seconds from now.
 	static GameRun InChallenge(int startAgo, int endsIn, Action<Player> edit = null) => GameRun.InMenu(p =>
 	{
 		p.savedStates = new string('0', 21) + "11";
-		p.challenges.Add(new Challenge { id = 7, area = 1, created = Now - startAgo - 60, start = Now - startAgo, end = Now + endsIn });
+		p.challenges.Add(new Challenge { id = 7, area = 1, created = GameRun.Now - startAgo - 60, start = GameRun.Now - startAgo, end = GameRun.Now + endsIn });
 		edit?.Invoke(p);
 	});
 
@@ -49,10 +46,12 @@ public class ChallengeTests
 	public void GauntletFightsEachOpponentOnceAndSendsTheScore()
 	{
 		using var game = InChallenge(100, 3600, p => p.challenges[0].consumables = 1);
-		string output = game.Run("frames 300", "call ChallengePopup.ExecutePlay", "frames 30", "call UnitSelectionScreen.SelectUnit 100", "call UnitSelectionScreen.GoToGame",
-			"wait 14", "show", "call BaseUnit[1].AddDamage 1000", "wait 7", "show", "call BaseUnit[1].AddDamage 1000", "wait 14", "show", "call BaseUnit[1].AddDamage 1000", "wait 7",
-			"click ContinueButton", "wait 3", "show");
-		Challenge c = PlayerState.Load(Path.Combine(game.DataPath, "server-state.json")).players[0].challenges[0];
+		// The player's fighter, spawned anew for each opponent, neither dies to the bot nor to a trap.
+		string[] immortal(int seconds) => GameRun.Repeat(seconds, "call BaseUnit[0].SetImmortal true", "wait 1").ToArray();
+		string output = game.Run(GameRun.Join("frames 300", "call ChallengePopup.ExecutePlay", "frames 30", "call UnitSelectionScreen.SelectUnit 100",
+			"call UnitSelectionScreen.GoToGame", immortal(14), "show", "call BaseUnit[1].AddDamage 1000", immortal(7), "show", "call BaseUnit[1].AddDamage 1000", immortal(14),
+			"show", "call BaseUnit[1].AddDamage 1000", "wait 7", "click ContinueButton", "wait 3", "show"));
+		Challenge c = game.Player.challenges[0];
 		Assert.Equal(4, Regex.Matches(output, "HUD/name: (.*)").Select(m => m.Groups[1].Value).Distinct().Count());
 		Assert.Equal(new[] { 1, 1 }, new[] { game.RequestCount(47), game.RequestCount(32) });
 		Assert.Equal(0, c.consumables);
@@ -98,7 +97,7 @@ public class ChallengeTests
 	public void FacebookInviteSkipsDeadLobbiesAndJoinsTheFriendsChallenge()
 	{
 		using var game = GameRun.InMenu(p => p.savedStates = new string('0', 21) + "11");
-		game.EditState(s => s.players.Add(new Player { id = 2, faceID = "2000", challenges = { new Challenge { type = 1, id = 50, area = 1, created = Now, start = Now + 60, end = Now + 3660 } } }));
+		game.EditState(s => s.players.Add(new Player { id = 2, faceID = "2000", challenges = { new Challenge { type = 1, id = 50, area = 1, created = GameRun.Now, start = GameRun.Now + 60, end = GameRun.Now + 3660 } } }));
 		game.Env["FB_APP_REQUESTS"] = "2001:Gone:77,2000:Friend:50,2002:Pal:50";
 		string[] shows = game.Run("frames 300", "call UIMenuBar.OnChallengesClicked", "frames 30", "call ChallengePopup.OnTabClicked 1", "show",
 			"call ChallengePopup.ExecuteConnectFacebook", "frames 30", "call PopupManager.HideActualPopupByTappingElsewhere", "frames 30", "show",

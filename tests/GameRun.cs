@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -19,12 +20,24 @@ public sealed class GameRun : IDisposable
 	public Server Server { get; private set; }
 	string StateFile => Path.Combine(DataPath, "server-state.json");
 
-	public GameRun(bool withServer = true)
+	public GameRun()
 	{
 		Directory.CreateDirectory(DataPath);
-		if (withServer)
-			StartServer();
+		StartServer();
 	}
+
+	public static int Now => (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+
+	// Commands and lists of commands as one list.
+	public static string[] Join(params object[] parts) => parts.SelectMany(p => p as IEnumerable<string> ?? new[] { (string)p }).ToArray();
+
+	public static IEnumerable<string> Repeat(int n, params string[] commands) => Enumerable.Repeat(commands, n).SelectMany(c => c);
+
+	// What each "show" printed, after what came before the first at [0].
+	public static string[] Shows(string output) => output.Split("\nscene: ");
+
+	// The first player as the server saved it.
+	public PlayerState.Player Player => PlayerState.Load(StateFile).players[0];
 
 	// A player who has been through the tutorial and has taken today's daily bonus, whose next start opens the menu.
 	public static GameRun InMenu(Action<PlayerState.Player> edit = null)
@@ -34,7 +47,7 @@ public sealed class GameRun : IDisposable
 		game.EditState(s =>
 		{
 			s.players[0].tutorialState = (int)TutorialState.Completed;
-			s.players[0].dailyLast = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			s.players[0].dailyLast = Now;
 			edit?.Invoke(s.players[0]);
 		});
 		game.Requests.Clear();
@@ -47,6 +60,18 @@ public sealed class GameRun : IDisposable
 		Server = new Server(StateFile) { GameVersion = gameVersion, Maintenance = maintenance, WarnMaintenance = warnMaintenance };
 		Server.Log = line => { lock (Requests) Requests.Add(line); };
 		Server.Start();
+	}
+
+	// The server's clock moves that many seconds ahead once the program sends that request, as the game's clock does.
+	public void ClockAheadAfter(int id, int seconds)
+	{
+		Action<string> log = Server.Log;
+		Server.Log = line =>
+		{
+			log(line);
+			if (line.StartsWith("req " + id + " "))
+				Server.TimeOffset = seconds;
+		};
 	}
 
 	public void StopServer()

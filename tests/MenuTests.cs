@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using GameServer;
 using Xunit;
@@ -8,8 +7,6 @@ using static GameServer.PlayerState;
 
 public class MenuTests
 {
-	static int Now => (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-
 	// Areas below current won; in area current tournament 1 won, 2 lost after one win. The Knight (area 2) can level up.
 	static GameRun Menu(int current, Action<Player> edit = null) => GameRun.InMenu(p =>
 	{
@@ -20,7 +17,7 @@ public class MenuTests
 		for (int i = 0; i <= current; i++)
 		{
 			bool won = i < current;
-			var a = new PlayerState.Area { id = i, won = won, generateTime = won ? Now - 600 : 0, unlockedTournaments = won ? 4 : 2 };
+			var a = new PlayerState.Area { id = i, won = won, generateTime = won ? GameRun.Now - 600 : 0, unlockedTournaments = won ? 4 : 2 };
 			for (int t = 0; t < (i == 0 ? 1 : 4); t++)
 				a.tours.Add(new Tournament { status = won || t == 0 ? 1 : t == 1 ? 2 : 0, scores = new List<string>(won || t < 2 ? new[] { "2|0" } : new string[0]) });
 			p.areas.Add(a);
@@ -29,11 +26,11 @@ public class MenuTests
 		edit?.Invoke(p);
 	});
 
-	static string[] Run(GameRun game, params string[] commands) => game.Run(new[] { "frames 300" }.Concat(commands).ToArray()).Split("\nscene: ");
+	static string[] Run(GameRun game, params string[] commands) => GameRun.Shows(game.Run(GameRun.Join("frames 300", commands)));
 
 	// From the unit selection of area 2's lost tournament; "click unitButton" opens the Knight's upgrade screen.
 	static string[] Units(GameRun game, params string[] commands) =>
-		Run(game, new[] { "call UIArea[2].OnAreaCellClicked 1", "frames 60", "call TourneyListPopup.ExecutePlay", "frames 30" }.Concat(commands).ToArray());
+		Run(game, GameRun.Join("call UIArea[2].OnAreaCellClicked 1", "frames 60", "call TourneyListPopup.ExecutePlay", "frames 30", commands));
 
 	static void Has(string output, params string[] texts)
 	{
@@ -43,14 +40,14 @@ public class MenuTests
 
 	static void Sent(GameRun game, int id, string reply) => Assert.Contains(game.Requests, r => r.StartsWith("req " + id + " pid=1 -> " + reply));
 
-	static Unit Saved(GameRun game, int id) => PlayerState.Load(Path.Combine(game.DataPath, "server-state.json")).players[0].units.Find(u => u.id == id);
+	static Unit Saved(GameRun game, int id) => game.Player.units.Find(u => u.id == id);
 
 	[Fact]
 	public void WorldMapShowsEachAreaStateCountsCoinsAndRefillsKeys()
 	{
 		using var game = Menu(3, p =>
 		{
-			p.areas[1].shieldEnd = Now + 3600;
+			p.areas[1].shieldEnd = GameRun.Now + 3600;
 			p.areas[2].takenBy = new Result { opponentCharID = 105, opponentName = "Kira" };
 			p.keys = 3.5;
 		});
@@ -119,6 +116,7 @@ public class MenuTests
 		Has(shows[1], "unitNameText: Knight", "unitNameText: Viking");
 		Assert.Contains("unitNameText: Swordsman", shows[2]);
 		Assert.DoesNotContain("Viking", shows[2]);
+		Assert.Matches("Starting Scene: \\w+", shows[2]);
 		Assert.DoesNotContain("Menu", shows[3].Split('\n')[0]);
 	}
 
@@ -126,13 +124,7 @@ public class MenuTests
 	public void CoinUpgradeRunsItsTimeThenCompletes()
 	{
 		using var game = Menu(2);
-		Action<string> log = game.Server.Log;
-		game.Server.Log = line =>
-		{
-			log(line);
-			if (line.StartsWith("req 5 "))
-				game.Server.TimeOffset = 65;
-		};
+		game.ClockAheadAfter(5, 65);
 		string[] shows = Units(game, "click unitButton", "call UpgradeScreen.UpgradeWithCoins", "frames 30", "show", "wait 65", "frames 150", "show");
 		Has(shows[1], "timerGO/timer/label: 00:00:", "coinsText: 800");
 		Sent(game, 7, "updateChar:ok;");
@@ -143,7 +135,7 @@ public class MenuTests
 	[Fact]
 	public void GemsFinishARunningUpgradeAndASpecialMoveIsChosenOnceUnlocked()
 	{
-		using var game = Menu(2, p => p.units[1] = new Unit { id = 103, level = 3, newLevel = 4, upgradeTime = Now + 90, cards = 1, exp = 20 });
+		using var game = Menu(2, p => p.units[1] = new Unit { id = 103, level = 3, newLevel = 4, upgradeTime = GameRun.Now + 90, cards = 1, exp = 20 });
 		string[] shows = Units(game, "click unitButton", "call UpgradeScreen.ButtonSelectUltimate 1", "show", "call UpgradeScreen.UpgradeWithGems", "frames 150",
 			"call UpgradeScreen.ButtonSelectUltimate 1", "call GameSettings.GetPlayerSelectedUnitData", "call UpgradeScreen.OnHelpUpgradesClicked", "frames 10", "show");
 		Has(shows[1], "message: This combo unlocks at a higher level", "\"SelectedCombo\":1,");

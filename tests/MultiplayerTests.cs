@@ -10,7 +10,6 @@ public class MultiplayerTests
 	static readonly string[] FacebookLogin = { "frames 300", "call PopupManager.ShowOptionsPopup", "frames 5", "call OptionsPopup.OnButtonFacebook", "frames 10",
 		"call PopupManager.HideActualPopupByTappingElsewhere", "frames 10" };
 	static string[] Pick(int unit) => new[] { "frames 10", "call UnitSelectionScreen.SelectUnit " + unit, "call UnitSelectionScreen.GoToGame" };
-	static string[] Join(params object[] parts) => parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
 
 	// Two copies of the program on one relay (the first starts it): the second starts once the first is in its room.
 	static string[] Pair(GameRun a, string[] first, GameRun b, string[] second)
@@ -23,21 +22,27 @@ public class MultiplayerTests
 		return new[] { run.Result, output };
 	}
 
+	static void Same(string[] o, string pattern)
+	{
+		Assert.All(o, output => Assert.Matches(pattern, output));
+		Assert.Equal(Regex.Match(o[0], pattern).Value, Regex.Match(o[1], pattern).Value);
+	}
+
 	[Fact]
 	public void TwoCopiesMeetInTheLobbyFightOnlineAndTheLeaverGivesTheWin()
 	{
 		using var a = GameRun.InMenu(p => { p.nickname = "Anna"; p.exp = 500; });
 		using var b = GameRun.InMenu(p => p.nickname = "Bob");
-		string[] o = Pair(a, Join(ToMultiplayer, "call UIMultiplayerSelect.OnOnlineMultiplayerClicked", Pick(100), "wait 14", "call CameraControl.get_Enemy",
+		string[] o = Pair(a, GameRun.Join(ToMultiplayer, "call UIMultiplayerSelect.OnOnlineMultiplayerClicked", Pick(100), "wait 14", "call CameraControl.get_Enemy",
 				"call BaseUnit[0].AddDamage 8", "call BaseUnit[0].GetPercentualHP", "wait 30", "show", "click ContinueButton", "wait 3", "show"),
-			b, Join(ToMultiplayer, "call UIMultiplayerSelect.OnOnlineMultiplayerClicked", Pick(101), "wait 1", "show", "wait 17", "call CameraControl.get_Enemy",
+			b, GameRun.Join(ToMultiplayer, "call UIMultiplayerSelect.OnOnlineMultiplayerClicked", Pick(101), "wait 1", "show", "wait 17", "call CameraControl.get_Enemy",
 				"call BaseUnit[1].GetPercentualHP", "call BaseUnit[1].AddDamage 1000", "wait 10", "click PauseButton", "click QuitButton", "wait 4", "show"));
 		Assert.Contains("remotePlayer/name: Anna", o[1]);
 		Assert.Matches("remotePlayer/rank/.*: 4\n", o[1]);
-		Assert.Equal(Regex.Match(o[0], "Starting Scene: \\w+").Value, Regex.Match(o[1], "Starting Scene: \\w+").Value);
+		Same(o, "Starting Scene: \\w+");
 		Assert.Contains("=> Swordsman(Clone)", o[0]);
 		Assert.Contains("=> Trainee(Clone)", o[1]);
-		Assert.Equal(Regex.Match(o[0], "=> 0\\.\\d+").Value, Regex.Match(o[1], "=> 0\\.\\d+").Value);
+		Same(o, "=> 0\\.\\d+");
 		Assert.Contains("lastRoundWins = Enemy", o[0]);
 		Assert.Contains("lastRoundWins = Player", o[1]);
 		Assert.Contains("Afterscreen/expText: ", o[0]);
@@ -54,9 +59,9 @@ public class MultiplayerTests
 		a.Env["FB_FRIENDS"] = "2001:Bob";
 		b.Env["FB_USER_ID"] = "2001";
 		b.Env["FB_APP_REQUESTS"] = "2000:Anna:room:2000";
-		string[] o = Pair(a, Join(FacebookLogin, "call UIMenuBar.OnMultiplayerClicked", "frames 10", "call UIMultiplayerSelect.OnOnlineWithFriendsClicked", Pick(100),
+		string[] o = Pair(a, GameRun.Join(FacebookLogin, "call UIMenuBar.OnMultiplayerClicked", "frames 10", "call UIMultiplayerSelect.OnOnlineWithFriendsClicked", Pick(100),
 				"wait 20", "show"),
-			b, Join(FacebookLogin, "frames 20", "show", "call MpInvitePopup.ExecuteContinue", Pick(101), "wait 1", "show"));
+			b, GameRun.Join(FacebookLogin, "frames 20", "show", "call MpInvitePopup.ExecuteContinue", Pick(101), "wait 1", "show"));
 		Assert.Contains("(room:2000) sent to 2001", o[0]);
 		Assert.Contains("popup: MpInvitePopup", o[1]);
 		Assert.Contains("mpInvitePopup/name: Anna", o[1]);
@@ -69,20 +74,21 @@ public class MultiplayerTests
 	public void InviteWithoutFacebookStaysOnTheMultiplayerScreen()
 	{
 		using var game = GameRun.InMenu();
-		string output = game.Run(Join(ToMultiplayer, "call UIMultiplayerSelect.OnOnlineWithFriendsClicked", "frames 30", "show"));
+		string output = game.Run(GameRun.Join(ToMultiplayer, "call UIMultiplayerSelect.OnOnlineWithFriendsClicked", "frames 30", "show"));
 		Assert.Contains("screen: MultiplayerSelect", output);
 		Assert.DoesNotContain("app request", output);
 		Assert.DoesNotContain("Connecting to photon", output);
+		Assert.DoesNotContain("command failed", output);
 	}
 
 	[Fact]
 	public void LocalPlayersPickControlsAndRoundsAndTheWinnerIsShown()
 	{
 		using var game = GameRun.InMenu();
-		string output = game.Run(Join(ToMultiplayer, "call UIMultiplayerSelect.OnLocalMultiplayerClicked", Pick(100), Pick(101),
+		string output = game.Run(GameRun.Join(ToMultiplayer, "call UIMultiplayerSelect.OnLocalMultiplayerClicked", Pick(100), Pick(101),
 			"frames 5", "call UIControlsSelect.OnSelectControls", "call UIControlsSelect.OnSelectRounds 1", "show", "call UIControlsSelect.OnPlayButton", "wait 3", "show", "wait 3",
 			"call TapController[1].SetJoystick -1", "wait 1.5", "click P2AttackButton", "wait 1", "call HealthBarController.get_PlayerArmor", "call TapController[1].SetJoystick 0",
-			"call TapController[0].SetJoystick 1", Enumerable.Repeat(new[] { "click P1AttackButton", "wait 1" }, 13).SelectMany(c => c).ToArray(), "show", "wait 5", "show"));
+			"call TapController[0].SetJoystick 1", GameRun.Repeat(13, "click P1AttackButton", "wait 1"), "show", "wait 5", "show"));
 		Assert.Contains("joyButtonON/Label: Controls: joystick", output);
 		Assert.Contains("HUD/name: Player 2", output);
 		Assert.Contains("mpInfo/p2Follow/Label: P2", output);

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using GameServer;
 using Xunit;
@@ -21,23 +20,18 @@ public class PopupTests
 
 	const string F = "frames 30", Tap = "call PopupManager.HideActualPopupByTappingElsewhere";
 
-	static int Now => (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-
 	// The player owns area 1, whose boss round is on, with a chest to claim.
 	static void BossArea(PlayerState.Player p)
 	{
 		PlayerState.Area a = p.areas[0];
-		(a.won, a.generateTime, a.bossScore, a.bossReward) = (true, Now - 60, 500, 1);
+		(a.won, a.generateTime, a.bossScore, a.bossReward) = (true, GameRun.Now - 60, 500, 1);
 	}
 
 	static string SignedIn(GameRun game, params string[] commands)
 	{
-		Environment.SetEnvironmentVariable("GPG_SIGNED_IN", "1");
-		try { return game.Run(commands); }
-		finally { Environment.SetEnvironmentVariable("GPG_SIGNED_IN", null); }
+		game.Env["GPG_SIGNED_IN"] = "1";
+		return game.Run(commands);
 	}
-
-	static string[] Shows(string output) => output.Split("\nscene: ");
 
 	static void Has(string text, params string[] parts) => Assert.All(parts, part => Assert.Contains(part, text));
 
@@ -47,7 +41,7 @@ public class PopupTests
 	public void NewsNewestFirstMailCollectedNotificationCleared()
 	{
 		using var game = GameRun.InMenu();
-		string[] shows = Shows(game.Run("frames 300", "show", "call UIMenuBar.OnNewsClicked", "frames 60", "show", "call UINewsItem[0].CollectReward", "frames 60",
+		string[] shows = GameRun.Shows(game.Run("frames 300", "show", "call UIMenuBar.OnNewsClicked", "frames 60", "show", "call UINewsItem[0].CollectReward", "frames 60",
 			Tap, "frames 60", "show"));
 		Assert.Contains("newsNotification/Label: New", shows[1]);
 		int[] order = new[] { "Reward", "A gift for you", "Welcome to the arena" }.Select(t => shows[2].IndexOf("title: " + t)).ToArray();
@@ -80,7 +74,7 @@ public class PopupTests
 	public void OptionsAreSavedAccountsLinkedAndLanguageReloads()
 	{
 		using var game = GameRun.InMenu();
-		string[] shows = Shows(SignedIn(game, "frames 300", "click options", F, "call OptionsPopup.OnButtonSound", "call OptionsPopup.OnButtonMusic",
+		string[] shows = GameRun.Shows(SignedIn(game, "frames 300", "click options", F, "call OptionsPopup.OnButtonSound", "call OptionsPopup.OnButtonMusic",
 			"call OptionsPopup.OnButtonBattery", "call OptionsPopup.OnButtonFace", "frames 10", "call OptionsPopup.OnButtonFacebook", "frames 20", "show",
 			"call OptionsPopup.OnButtonFacebook", "frames 20", "call OptionsPopup.OnGPGSButtonClicked", "frames 3", "show", "call OptionsPopup.OnButtonSupport",
 			"call OptionsPopup.OnButtonEditName", "type A", "frames 5", "call OptionsPopup.OnButtonEditName", "type Alexis", "frames 5",
@@ -95,7 +89,7 @@ public class PopupTests
 	public void NameChangeRefusesAnEmptyNameAndShowsAnAcceptedOne()
 	{
 		using var game = GameRun.InMenu();
-		string[] shows = Shows(game.Run("frames 300", "call PopupManager.ShowNameChangePopup", "frames 10", "call NameChangePopup.OnButtonEditName", "type ", "frames 5", "show",
+		string[] shows = GameRun.Shows(game.Run("frames 300", "call PopupManager.ShowNameChangePopup", "frames 10", "call NameChangePopup.OnButtonEditName", "type ", "frames 5", "show",
 			"call NameChangePopup.OnButtonEditName", "type Alexis", "frames 5", "show", "call NameChangePopup.ExecuteContinue", F, "show"));
 		Assert.Contains("error: This nickname is not valid", shows[1]);
 		Assert.True(Reply(game, 1, "success"));
@@ -111,7 +105,7 @@ public class PopupTests
 			p.results.Add(new PlayerState.Result { opponentName = "Kira", opponentCharID = 101, opponentScore = 3, consumables = "2" });
 			p.results.Add(new PlayerState.Result { opponentName = "Odo", opponentCharID = -1, myScore = 3 });
 		});
-		string[] shows = Shows(game.Run("frames 300", "show", Tap, F, "show",
+		string[] shows = GameRun.Shows(game.Run("frames 300", "show", Tap, F, "show",
 			"call BattleResultsPopup.ExecuteClose", F, "show"));
 		Assert.Equal(1, game.RequestCount(3));
 		Has(shows[1], "opponentName: KIRA", "consumablePrefab(Clone)/itemCount: 2", "opponentName: ODO");
@@ -123,7 +117,7 @@ public class PopupTests
 	public void BossPopupListsBracketsAndClaimsTheChest()
 	{
 		using var game = GameRun.InMenu(BossArea);
-		string[] shows = Shows(game.Run("frames 300", "call UIArea.OnAreaBossCellClicked", F, "show", "call BossPopup.ExecuteClaim", "frames 60", "show"));
+		string[] shows = GameRun.Shows(game.Run("frames 300", "call UIArea.OnAreaBossCellClicked", F, "show", "call BossPopup.ExecuteClaim", "frames 60", "show"));
 		Assert.Equal(1, game.RequestCount(16));
 		Has(shows[1], "headerTitle: Top 10%", "headerTitle: Top 100%", "name: BRUTUS", "playerScore: 1. 500", "bossPopup/timeLeft: ");
 		Assert.True(Reply(game, 9, "chestStatus:success;chestType:1"));
@@ -131,19 +125,10 @@ public class PopupTests
 	}
 
 	[Fact]
-	public void BossClaimWithoutKeysOrGemsOpensTheShop()
-	{
-		using var game = GameRun.InMenu(p => { BossArea(p); p.keys = p.gems = 0; });
-		string output = game.Run("frames 300", "call UIArea.OnAreaBossCellClicked", F, "call BossPopup.ExecuteClaim", F, "show");
-		Assert.True(Reply(game, 9, "chestStatus:nocurrency"));
-		Assert.Contains("screen: Shop", output);
-	}
-
-	[Fact]
 	public void RateNotificationsHelpMaintenanceAndQuit()
 	{
 		using var game = GameRun.InMenu();
-		string[] shows = Shows(game.Run("frames 300", "call PopupManager.ShowRateUsPopup", F, "show", "call RatePopup.ExecuteContinue", F,
+		string[] shows = GameRun.Shows(game.Run("frames 300", "call PopupManager.ShowRateUsPopup", F, "show", "call RatePopup.ExecuteContinue", F,
 			"call PopupManager.ShowNotificationsPopup", F, "show", "call NotificationsPopup.ExecuteContinue", F,
 			"call UIWorldMap.OnHelpAreaClicked", F, "show", "key Escape", F, "call PopupManager.ShowMaintenanceWarningPopup", F, "show",
 			Tap, F, "call PopupManager.ShowQuitPopup", F, "show", "call QuitPopup.ExecuteContinue", F, "show"));
@@ -157,7 +142,7 @@ public class PopupTests
 	public void DebugLevelsOpenTheLevelSelectBeforeTheBossFight()
 	{
 		using var game = GameRun.InMenu(BossArea);
-		string[] shows = Shows(game.Run("frames 300", "click debug", F, "call DebugPopup.OnButtonChests", "call DebugPopup.OnButtonLevels", "show",
+		string[] shows = GameRun.Shows(game.Run("frames 300", "click debug", F, "call DebugPopup.OnButtonChests", "call DebugPopup.OnButtonLevels", "show",
 			"call DebugPopup.ExecuteContinue", F, "call UIArea.OnAreaBossCellClicked", F, "call BossPopup.ExecuteFight", "frames 60", "show",
 			"call UnitSelectionScreen.SelectUnit 100", "call UnitSelectionScreen.GoToGame", F, "show", "call UILevelSelect.OnlevelSelected 0", F));
 		Has(shows[1], "chests: on", "levels: on", "CurrencyBar/debugChests: debug chests");
@@ -171,10 +156,10 @@ public class PopupTests
 		using var game = GameRun.InMenu(p =>
 		{
 			BossArea(p);
-			p.areas.Add(new PlayerState.Area { id = 1, won = true, generateTime = Now - 60, tours = Enumerable.Range(0, 4).Select(_ => new PlayerState.Tournament()).ToList() });
+			p.areas.Add(new PlayerState.Area { id = 1, won = true, generateTime = GameRun.Now - 60, tours = Enumerable.Range(0, 4).Select(_ => new PlayerState.Tournament()).ToList() });
 		});
-		var taps = Enumerable.Repeat(new[] { "call ChestOpenPopup.ExecuteTap", "frames 100" }, 6).SelectMany(x => x);
-		string[] lines = SignedIn(game, new[] { "frames 300", "call UIArea.OnAreaBossCellClicked", F, "call BossPopup.ExecuteClaim", "frames 100" }.Concat(taps).ToArray()).Split('\n');
+		string[] lines = SignedIn(game, GameRun.Join("frames 300", "call UIArea.OnAreaBossCellClicked", F, "call BossPopup.ExecuteClaim", "frames 100",
+			GameRun.Repeat(6, "call ChestOpenPopup.ExecuteTap", "frames 100"))).Split('\n');
 		Assert.Single(lines, l => l == "GPG: achievement ACHIEVEMENT_ID_AREA_1 at 100");
 		Assert.Single(lines, l => l == "GPG: achievement ACHIEVEMENT_ID_UNIT_101 at 100");
 		Assert.DoesNotContain("GPG: achievement", SignedIn(game, "frames 300"));

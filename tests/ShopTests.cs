@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using GameServer;
 using Xunit;
@@ -8,13 +6,9 @@ public class ShopTests
 {
 	static PlayerState.Area Area(int id, bool won = true) => new PlayerState.Area
 	{
-		id = id, won = won, generateTime = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 3600,
+		id = id, won = won, generateTime = GameRun.Now - 3600,
 		tours = Enumerable.Range(0, 4).Select(t => new PlayerState.Tournament()).ToList()
 	};
-
-	static PlayerState.Player Player(GameRun game) => PlayerState.Load(Path.Combine(game.DataPath, "server-state.json")).players[0];
-
-	static string[] Shows(string output) => output.Split("scene: ");
 
 	[Fact]
 	public void AreaChestPaidWithKeysIsRevealedCardByCardAndCollected()
@@ -27,10 +21,9 @@ public class ShopTests
 			p.areas[1].chestAvailable = true;
 			p.areas[1].chestType = 2;
 		});
-		string[] s = Shows(game.Run(new[] { "frames 300", "call UIArea[1].OnAreaGenerateRewardChestClicked", "frames 30", "show", "call ChestUnlockPopup.ExecuteYes", "frames 150" }
-			.Concat(Enumerable.Repeat(new[] { "call ChestOpenPopup.ExecuteTap", "frames 30" }, 6).SelectMany(c => c))
-			.Concat(new[] { "show", "call ChestOpenPopup.HideSummary", "frames 60", "show" }).ToArray()));
-		PlayerState.Player p = Player(game);
+		string[] s = GameRun.Shows(game.Run(GameRun.Join("frames 300", "call UIArea[1].OnAreaGenerateRewardChestClicked", "frames 30", "show", "call ChestUnlockPopup.ExecuteYes", "frames 150",
+			GameRun.Repeat(6, "call ChestOpenPopup.ExecuteTap", "frames 30"), "show", "call ChestOpenPopup.HideSummary", "frames 60", "show")));
+		PlayerState.Player p = game.Player;
 		Assert.Contains("keysPrice: 5", s[1]);
 		Assert.Contains("row1Parent/cardPrefab(Clone)/sharedUI/nameText: Coins", s[2]);
 		Assert.Contains("row1Parent/cardPrefab(Clone)/unitsUI/countText: ", s[2]);
@@ -52,20 +45,20 @@ public class ShopTests
 			p.areas.Add(Area(1));
 			p.areas[1].bossReward = 1;
 		});
-		string[] s = Shows(game.Run("frames 300", "call UIArea[1].OnAreaBossRewardClicked", "frames 30", "show", "call ChestUnlockPopup.ExecuteYes", "frames 60", "show"));
+		string[] s = GameRun.Shows(game.Run("frames 300", "call UIArea[1].OnAreaBossRewardClicked", "frames 30", "show", "call ChestUnlockPopup.ExecuteYes", "frames 60", "show"));
 		Assert.Contains("You need 2 more keys", s[1]);
 		Assert.Contains("diamondsPrice: 20", s[1]);
 		Assert.Contains(game.Requests, r => r.StartsWith("req 9 ") && r.Contains("chestStatus:nocurrency"));
 		Assert.Contains("screen: Shop", s[2]);
 		Assert.Contains("productTitle: POUCH OF GEMS", s[2]);
-		Assert.Equal(1, Player(game).areas[1].bossReward);
+		Assert.Equal(1, game.Player.areas[1].bossReward);
 	}
 
 	[Fact]
 	public void CoinsAreBoughtWithGemsAfterConfirmingAndTooFewGemsLeadToTheGemTab()
 	{
 		using var game = GameRun.InMenu(p => p.gems = 150);
-		string[] s = Shows(game.Run("frames 300", "call CurrencyBar.OnCoinsClicked", "frames 60", "call UIShopItem[1].OnBuyClicked", "frames 10", "show",
+		string[] s = GameRun.Shows(game.Run("frames 300", "call CurrencyBar.OnCoinsClicked", "frames 60", "call UIShopItem[1].OnBuyClicked", "frames 10", "show",
 			"call ConfirmationPopup.ExecuteContinue", "frames 60", "call UIShopItem[2].OnBuyClicked", "frames 60", "show"));
 		Assert.Contains("popup: ConfirmationPopup", s[1]);
 		Assert.Contains("productTitle: BAG OF COINS", s[1]);
@@ -73,14 +66,14 @@ public class ShopTests
 		Assert.Equal(1, game.RequestCount(28));
 		Assert.Contains("Not enough gems", s[2]);
 		Assert.Contains("productTitle: VAULT OF GEMS", s[2]);
-		Assert.Equal((1700, 30), (Player(game).coins, Player(game).gems));
+		Assert.Equal((1700, 30), (game.Player.coins, game.Player.gems));
 	}
 
 	[Fact]
 	public void ShopChestForGemsOpensAndTheFreeChestThenWaitsItsCooldown()
 	{
 		using var game = GameRun.InMenu(p => p.gems = 100);
-		string[] s = Shows(game.Run("frames 300", "call UIMenuBar.OnShopClicked", "frames 60", "show", "call UIShopItem[0].OnBuyClicked", "frames 10",
+		string[] s = GameRun.Shows(game.Run("frames 300", "call UIMenuBar.OnShopClicked", "frames 60", "show", "call UIShopItem[0].OnBuyClicked", "frames 10",
 			"call ConfirmationPopup.ExecuteContinue", "frames 150", "show", "call ChestOpenPopup.HideSummary", "frames 60",
 			"call UIShopItem[3].OnBuyClicked", "frames 60", "show"));
 		Assert.Contains("contentCoinsGO/coinsValue: 120 - 300", s[1]);
@@ -96,7 +89,7 @@ public class ShopTests
 	public void MapItemsGiveAGemAndAShopChestForVideos()
 	{
 		using var game = GameRun.InMenu();
-		string[] s = Shows(game.Run("frames 300", "wait 900", "click singleGemPrefab(Clone)", "frames 10", "show", "call FreeGemsPopup.ExecuteContinue", "frames 30",
+		string[] s = GameRun.Shows(game.Run("frames 300", "wait 900", "click singleGemPrefab(Clone)", "frames 10", "show", "call FreeGemsPopup.ExecuteContinue", "frames 30",
 			"click button", "frames 60", "show", "call UIShopItem[0].OnBuyClicked", "frames 60", "show"));
 		Assert.Contains("Watch a video for a free gem", s[1]);
 		Assert.Equal(1, game.RequestCount(23));
@@ -104,14 +97,14 @@ public class ShopTests
 		Assert.Contains("popup: ChestOpenPopup", s[3]);
 		Assert.Contains(game.Requests, r => r.StartsWith("req 9 ") && r.Contains("chestType:2;chestRarity:1"));
 		Assert.DoesNotContain("chestSpawn/chestPrefab", s[3]);
-		Assert.True(Player(game).gems > 21);
+		Assert.True(game.Player.gems > 21);
 	}
 
 	[Fact]
 	public void VideosGiveAKeyDoubleCoinsAndATrialFight()
 	{
 		using var game = GameRun.InMenu(p => p.areas.Add(Area(1)));
-		string[] s = Shows(game.Run("frames 300", "call CurrencyBar.OnKeysClicked", "frames 10", "call KeysPopup.ExecuteContinue", "frames 30",
+		string[] s = GameRun.Shows(game.Run("frames 300", "call CurrencyBar.OnKeysClicked", "frames 10", "call KeysPopup.ExecuteContinue", "frames 30",
 			"call UIArea[1].OnAreaGenerateClaimClicked", "frames 10", "show", "call DoubleCoinPopup.ExecuteContinueDouble", "frames 60",
 			"call UIArea[1].OnAreaCellClicked 0", "frames 30", "call TourneyListPopup.ExecutePlay", "frames 30",
 			"call UnitSelectionScreen.SelectUnit 104", "call UnitSelectionScreen.ShowAdBeforeGame", "show", "frames 60", "show"));
@@ -120,14 +113,14 @@ public class ShopTests
 		Assert.Contains(game.Requests, r => r.StartsWith("req 10 ") && r.Contains("coins:300"));
 		Assert.StartsWith("Menu", s[2]);
 		Assert.Contains("HUD/name: PLAYER1", s[3]);
-		Assert.InRange(Player(game).keys, 4, 4.1);
+		Assert.InRange(game.Player.keys, 4, 4.1);
 	}
 
 	[Fact]
 	public void KeysPopupCountsDownToTheNextKeyAndThenRefreshesThePlayer()
 	{
 		using var game = GameRun.InMenu(p => p.keys = 3.99);
-		string[] s = Shows(game.Run("frames 300", "call CurrencyBar.OnKeysClicked", "frames 10", "show", "wait 40", "show"));
+		string[] s = GameRun.Shows(game.Run("frames 300", "call CurrencyBar.OnKeysClicked", "frames 10", "show", "wait 40", "show"));
 		Assert.Matches(@"timeValue: 00:[0-3]\d", s[1]);
 		Assert.Equal(1, game.RequestCount(39));
 		Assert.Matches(@"timeValue: 59:\d\d", s[2]);
@@ -143,7 +136,7 @@ public class ShopTests
 		});
 		string output = game.Run("frames 300", "show", "call StarterPackPopup.ExecuteContinue", "frames 40", "call UIMenuBar.OnOneTimeOfferClicked", "frames 10",
 			"call OneTimeOfferPopup.ExecuteContinue", "frames 40", "call CurrencyBar.OnGemsClicked", "frames 60", "call UIShopItem[0].OnBuyClicked", "show", "frames 40", "show");
-		string[] s = Shows(output);
+		string[] s = GameRun.Shows(output);
 		Assert.Contains("popup: StarterPackPopup", s[1]);
 		Assert.Contains("newPriceText: $0.99", s[1]);
 		foreach (string key in new[] { "starter_pack", "one_time_offer", "gems_pouch" })
@@ -151,18 +144,18 @@ public class ShopTests
 		Assert.Contains("Waiting for the store", s[2]);
 		Assert.DoesNotContain("Waiting for the store", s[3]);
 		Assert.Equal(0, game.RequestCount(29));
-		Assert.Equal((20, false), (Player(game).gems, Player(game).boughtInapp));
+		Assert.Equal((20, false), (game.Player.gems, game.Player.boughtInapp));
 	}
 
 	[Fact]
 	public void DailyBonusShowsFiveDaysAndCollectsTheDaysCards()
 	{
 		using var game = GameRun.InMenu(p => p.dailyLast = 0);
-		string[] s = Shows(game.Run("frames 300", "show", "call DailyBonusPopup.ExecuteContinue", "frames 150", "show"));
+		string[] s = GameRun.Shows(game.Run("frames 300", "show", "call DailyBonusPopup.ExecuteContinue", "frames 150", "show"));
 		Assert.Contains("popup: DailyBonusPopup", s[1]);
 		Assert.Contains("dayTitle: Day 5", s[1]);
 		Assert.Equal(1, game.RequestCount(49));
 		Assert.Contains("texts1: 5x", s[2]);
-		Assert.Contains(Player(game).units, u => u.cards == 5);
+		Assert.Contains(game.Player.units, u => u.cards == 5);
 	}
 }

@@ -29,8 +29,8 @@ namespace Facebook.Unity
 		{
 			Answer(callback, false, r =>
 			{
-				r.AccessToken = AccessToken.CurrentAccessToken = new AccessToken(Setting("FB_USER_ID", "1000000000000001"));
-				Debug.Log("FB: logged in as " + r.AccessToken.UserId);
+				AccessToken.CurrentAccessToken = new AccessToken(Setting("FB_USER_ID", "1000000000000001"));
+				Debug.Log("FB: logged in as " + AccessToken.CurrentAccessToken.UserId);
 			});
 		}
 
@@ -61,19 +61,19 @@ namespace Facebook.Unity
 			});
 		}
 
-		// The dialog lets the user pick among friends; the stand-in picks all of them. With no friends it is cancelled.
+		// The dialog lets the user pick among friends (the game names none in `to`); the stand-in picks all of them. With
+		// no friends it is cancelled.
 		public static void AppRequest(string message, IEnumerable<string> to, string data, string title, Action<IAppRequestResult> callback)
 		{
 			Answer(callback, true, r =>
 			{
-				List<string> friends = to != null ? new List<string>(to) : FriendIds();
+				List<string> friends = FriendIds();
 				if (friends.Count == 0)
 				{
 					r.Cancelled = true;
 					return;
 				}
 				r.RequestID = Guid.NewGuid().ToString("N");
-				r.To = friends;
 				Debug.Log("FB: app request \"" + message + "\" (" + data + ") sent to " + string.Join(",", friends));
 			});
 		}

@@ -9,9 +9,7 @@ namespace Facebook.Unity
 		public string Error { get; set; }
 		public bool Cancelled { get; set; }
 		public IDictionary<string, object> ResultDictionary { get; set; } = new Dictionary<string, object>();
-		public AccessToken AccessToken { get; set; }
 		public Texture2D Texture { get; set; }
 		public string RequestID { get; set; }
-		public IEnumerable<string> To { get; set; }
 	}
 }

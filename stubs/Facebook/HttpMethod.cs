@@ -4,7 +4,6 @@ namespace Facebook.Unity
 	public enum HttpMethod
 	{
 		GET,
-		POST,
 		DELETE
 	}
 }

@@ -1,11 +1,8 @@
 // Stand-in for the Facebook SDK's Facebook.Unity.IAppRequestResult: the answer to an app request (invite) dialog.
-using System.Collections.Generic;
-
 namespace Facebook.Unity
 {
 	public interface IAppRequestResult : IResult
 	{
 		string RequestID { get; }
-		IEnumerable<string> To { get; }
 	}
 }

@@ -13,7 +13,7 @@ namespace GameServer
 {
 	internal class Requests
 	{
-		const int MaxKeys = 10, KeySeconds = 3600, ShieldSeconds = 10800, FreeChestSeconds = 14400, CoinSeconds = 60, Day = 86400, Week = 604800;
+		const int KeyGems = 10, MaxKeys = 10, KeySeconds = 3600, ShieldSeconds = 10800, FreeChestSeconds = 14400, CoinSeconds = 60, Day = 86400, Week = 604800;
 		// Tournaments per area: area 0 is the tutorial island, areas 1-3 the map.
 		static readonly int[] Tours = { 1, 4, 4, 4 };
 		static readonly string[] Rarities = { "Common", "Rare", "Epic" };
@@ -105,7 +105,8 @@ namespace GameServer
 			o = new StringBuilder();
 			now = server.Now;
 			int id = I(f, "requestID", -1), pid = I(f, "pid", -1);
-			Player p = state.players.Find(x => x.id == pid);
+			string secret = f.TryGetValue("secret", out secret) ? secret : "";
+			Player p = state.players.Find(x => x.id == pid && x.secret == secret);
 			if (id == 18)
 				Globals();
 			else if (id == 0)
@@ -169,7 +170,7 @@ namespace GameServer
 				if (!(d[0] == "sa" ? p.starterPack : p.oneTimeOffer))
 					for (int i = 0; i < 6; i++)
 						A(d[0] + new[] { "Rarity", "Coins", "Gems", "Dis", "Dur", "Key" }[i], d[i + 1]);
-			A("onlinePlayers", 40 + state.players.Count);
+			A("onlinePlayers", state.players.Count);
 		}
 
 		// Time-driven changes: keys grow back, ads reset daily, due upgrades finish, boss rounds and seasons roll over.
@@ -543,7 +544,7 @@ namespace GameServer
 
 		void Globals()
 		{
-			A("keyToDiamonds", 10);
+			A("keyToDiamonds", KeyGems);
 			A("coinsGenerate", CoinSeconds);
 			A("mainChallengeTime", 3600);
 			A("mainChallengeWaiting", 60);
@@ -623,7 +624,7 @@ namespace GameServer
 
 		int Generated(Area a)
 		{
-			return a.won && a.generateTime > 0 ? Math.Min(CoinsMax(a), (now - a.generateTime) / CoinSeconds) : 0;
+			return a.won && a.generateTime > 0 ? Math.Clamp((now - a.generateTime) / CoinSeconds, 0, CoinsMax(a)) : 0;
 		}
 
 		static int CoinsMax(Area a)
@@ -742,7 +743,7 @@ namespace GameServer
 			if (u != null && row != null && u.level < row.levels.Count)
 			{
 				int[] next = row.levels[u.level];
-				int gems = u.upgradeTime > 0 ? (int)Math.Ceiling(next[3] * (u.upgradeTime - now) / (double)Math.Max(1, next[4])) : next[3];
+				int gems = u.upgradeTime > 0 ? Math.Max(1, (int)(next[3] * ((float)(u.upgradeTime - now) / next[4]))) : next[3];
 				if (u.upgradeTime > 0 && !withGems)
 					status = "upgradeInProgress";
 				else if (u.upgradeTime == 0 && (u.cards < next[0] || u.exp < next[1]))
@@ -810,18 +811,18 @@ namespace GameServer
 			OpenChest(p, rarity, area, type, 0, 0);
 		}
 
-		// Keys (what is missing paid with gems at 10 each), gems, or free (-1, after an ad).
+		// Keys (what is missing paid with gems at KeyGems each), gems, or free (-1, after an ad).
 		bool Pay(Player p, int currency, int rarity)
 		{
 			int[] c = ChestPrices(rarity);
 			int missing = Math.Max(0, c[0] - (int)Math.Floor(p.keys));
-			if (currency == 1 ? p.gems < c[1] : currency == 0 && p.gems < missing * 10)
+			if (currency == 1 ? p.gems < c[1] : currency == 0 && p.gems < missing * KeyGems)
 				return false;
 			if (currency == 1)
 				p.gems -= c[1];
 			else if (currency == 0)
 			{
-				p.gems -= missing * 10;
+				p.gems -= missing * KeyGems;
 				p.keys = Math.Max(0, p.keys - (c[0] - missing));
 			}
 			return true;
@@ -934,10 +935,7 @@ namespace GameServer
 			string[] gems = Purchases.Select(x => x.Split(',')).FirstOrDefault(x => x[1] == "2" && x[2] == id.ToString());
 			// Only a receipt from the store (which is paid for only when a test lets it) buys anything, once.
 			if (!receipt.Contains("\"Store\":\"StandInStore\"") || state.players.Any(x => x.receipts.Contains(receipt)) || deal == null && gems == null)
-			{
-				A("purchaseStatus", "failed");
 				return;
-			}
 			p.receipts.Add(receipt);
 			p.boughtInapp = true;
 			if (deal != null)
@@ -950,9 +948,7 @@ namespace GameServer
 				return;
 			}
 			p.gems += int.Parse(gems[6]);
-			A("purchaseStatus", "success");
 			A("gems", p.gems);
-			A("boughtInapp", 1);
 		}
 
 		void Challenges(Player p)

@@ -2,7 +2,5 @@
 public enum DisconnectCause
 {
 	ExceptionOnConnect,
-	Exception,
-	DisconnectByServerTimeout,
-	DisconnectByClientTimeout
+	DisconnectByServerTimeout
 }

@@ -65,6 +65,6 @@ public static class PhotonNetwork
 
 	public static bool RaiseEvent(byte eventCode, object eventContent, bool sendReliable, RaiseEventOptions options)
 	{
-		return PhotonRoomService.RaiseEvent(eventCode, eventContent, options == null ? ReceiverGroup.Others : options.Receivers);
+		return PhotonRoomService.RaiseEvent(eventCode, eventContent);
 	}
 }

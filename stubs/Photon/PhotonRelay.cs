@@ -24,7 +24,7 @@ public sealed class PhotonRelay
 
 	sealed class RelayRoom
 	{
-		public string Key, Name;
+		public string Key;
 		public int MaxPlayers;
 		public bool IsOpen = true;
 		public readonly List<Client> Players = new List<Client>();
@@ -70,8 +70,7 @@ public sealed class PhotonRelay
 					Handle(c, m);
 			}
 		}
-		catch (IOException) { }
-		catch (ObjectDisposedException) { }
+		catch (Exception) { }
 		lock (rooms)
 			Leave(c);
 		tcp.Close();
@@ -100,13 +99,13 @@ public sealed class PhotonRelay
 				if (room == null)
 				{
 					name = name ?? Guid.NewGuid().ToString();
-					room = rooms[version + "/" + name] = new RelayRoom { Key = version + "/" + name, Name = name, MaxPlayers = (int)m[3] };
+					room = rooms[version + "/" + name] = new RelayRoom { Key = version + "/" + name, MaxPlayers = (int)m[3] };
 				}
 				c.Room = room;
 				c.ID = ++room.LastID;
 				c.Nick = (string)m[5];
 				c.Props = (Hashtable)m[6];
-				Send(c, "joined", room.Name, room.MaxPlayers, c.ID, room.Players.Select(p => (object)new object[] { p.ID, p.Nick, p.Props }).ToArray());
+				Send(c, "joined", c.ID, room.Players.Select(p => (object)new object[] { p.ID, p.Nick, p.Props }).ToArray());
 				foreach (Client p in room.Players)
 					Send(p, "entered", c.ID, c.Nick, c.Props);
 				room.Players.Add(c);
@@ -123,10 +122,7 @@ public sealed class PhotonRelay
 					c.Room.IsOpen = (bool)m[1];
 				break;
 			case "event":
-				var receivers = (ReceiverGroup)(int)m[3];
-				foreach (Client p in c.Room?.Players ?? new List<Client>())
-					if (receivers == ReceiverGroup.All || receivers == ReceiverGroup.Others && p != c || receivers == ReceiverGroup.MasterClient && p == c.Room.Players[0])
-						Send(p, "event", m[1], m[2], c.ID);
+				Others(c, true, "event", m[1], m[2], c.ID);
 				break;
 			case "view":
 				Others(c, false, "view", m[1], m[2], c.ID);
@@ -159,11 +155,14 @@ public sealed class PhotonRelay
 		catch (ObjectDisposedException) { }
 	}
 
+	// The whole message is built first, so that a value that cannot be sent leaves the stream as it was.
 	public static void Write(BinaryWriter w, object v)
 	{
+		var message = new MemoryStream();
+		WriteValue(new BinaryWriter(message), v);
 		lock (w)
 		{
-			WriteValue(w, v);
+			w.Write(message.GetBuffer(), 0, (int)message.Length);
 			w.Flush();
 		}
 	}

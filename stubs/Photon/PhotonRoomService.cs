@@ -94,6 +94,7 @@ public static class PhotonRoomService
 		tcp = null;
 		Connected = false;
 		Room = null;
+		lastSent.Clear();
 		LocalPlayer.ID = -1;
 	}
 
@@ -109,7 +110,7 @@ public static class PhotonRoomService
 
 	public static bool CreateRoom(string roomName, RoomOptions options)
 	{
-		return Join("create", roomName, options == null ? 0 : options.MaxPlayers);
+		return Join("create", roomName, options.MaxPlayers);
 	}
 
 	static bool Join(string mode, string roomName, int maxPlayers)
@@ -161,11 +162,12 @@ public static class PhotonRoomService
 			Send("open", open);
 	}
 
-	public static bool RaiseEvent(byte eventCode, object content, ReceiverGroup receivers)
+	// The event goes to every player in the room, this one too.
+	public static bool RaiseEvent(byte eventCode, object content)
 	{
 		if (Room == null)
 			return false;
-		Send("event", eventCode, content, (int)receivers);
+		Send("event", eventCode, content);
 		return true;
 	}
 
@@ -189,9 +191,9 @@ public static class PhotonRoomService
 				Call("OnFailedToConnectToPhoton", DisconnectCause.ExceptionOnConnect);
 				break;
 			case "joined":
-				Room = new Room((string)m[1], (byte)(int)m[2]);
-				LocalPlayer.ID = (int)m[3];
-				foreach (object[] p in (object[])m[4])
+				Room = new Room();
+				LocalPlayer.ID = (int)m[1];
+				foreach (object[] p in (object[])m[2])
 					Room.players.Add(Player(p));
 				Room.players.Add(LocalPlayer);
 				Call("OnJoinedRoom");

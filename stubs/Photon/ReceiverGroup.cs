@@ -1,7 +1,5 @@
-// Stand-in for PUN classic's ReceiverGroup: who gets a raised event.
+// Stand-in for PUN classic's ReceiverGroup: who gets a raised event (the game sends to all, itself included).
 public enum ReceiverGroup
 {
-	Others,
-	All,
-	MasterClient
+	All
 }

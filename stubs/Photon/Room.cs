@@ -6,14 +6,6 @@ public class Room
 	internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
 	bool isOpen = true;
 
-	internal Room(string name, byte maxPlayers)
-	{
-		Name = name;
-		MaxPlayers = maxPlayers;
-	}
-
-	public string Name { get; private set; }
-	public byte MaxPlayers { get; private set; }
 	public bool IsOpen
 	{
 		get { return isOpen; }

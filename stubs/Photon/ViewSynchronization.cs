@@ -2,7 +2,5 @@
 public enum ViewSynchronization
 {
 	Off,
-	ReliableDeltaCompressed,
-	Unreliable,
 	UnreliableOnChange
 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's animation types (Animator, controllers, legacy Animation, AnimationClip): nothing is animated.
-// An Animator keeps its parameters; a legacy Animation counts as playing its clip until the clip's length has passed.
-// A trigger starts the clip that the host's scene gives it, whose animation events call the object's scripts.
+// A legacy Animation counts as playing its clip until the clip's length has passed. An Animator's trigger starts the
+// clip that the host's scene gives it, whose animation events call the object's scripts on later frames (StandInFrames).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -37,17 +37,14 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-
 		public RuntimeAnimatorController runtimeAnimatorController;
 
 		// The clip that each trigger plays, as the controller asset holds it (set by the host's scenes).
 		public readonly Dictionary<string, AnimationClip> triggerClips = new Dictionary<string, AnimationClip>();
 
-		// A trigger stays set, as no state machine here consumes it; its clip's events fire while the animator runs.
+		// The trigger's clip's events fire while the animator runs.
 		public void SetTrigger(string name)
 		{
-			parameters[name] = true;
 			if (enabled && gameObject.activeInHierarchy && triggerClips.TryGetValue(name, out AnimationClip clip))
 				foreach (AnimationEvent e in clip.events)
 					Fire(Time.time + e.time, e.functionName);
@@ -64,10 +61,8 @@ namespace UnityEngine
 					b.GetType().GetMethod(function, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(b, null);
 		});
 
-		public void SetBool(string name, bool value) => parameters[name] = value;
-		public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
-		public void SetFloat(string name, float value) => parameters[name] = value;
-		public float GetFloat(string name) => parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
+		public void SetBool(string name, bool value) { }
+		public void SetFloat(string name, float value) { }
 	}
 
 	public class Animation : Behaviour

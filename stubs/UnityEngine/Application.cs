@@ -40,13 +40,11 @@ namespace UnityEngine
 
 		public static void Quit()
 		{
-			EngineHost.SendAll(MonoMessage.OnApplicationQuit);
 			PlayerPrefs.Save();
-			EngineHost.RequestQuit();
+			EngineHost.QuitRequested = true;
 		}
 
 		internal static void Logged(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
-		internal static void Reset() => logMessageReceived = null;
 	}
 
 	public static class Screen

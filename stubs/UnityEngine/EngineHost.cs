@@ -1,5 +1,5 @@
-// The host's and tests' handle on the engine stand-in (not Unity API): runs frames in Unity's order, loads
-// scenes through the host's builder at the end of a frame, keeps prefab assets, and resets everything.
+// The host's handle on the engine stand-in (not Unity API): runs frames in Unity's order, loads
+// scenes through the host's builder at the end of a frame, and keeps prefab assets.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
@@ -13,7 +13,6 @@ namespace UnityEngine
 		public static Action<string, int> SceneBuilder;
 		public static Action<string> Log = Console.WriteLine;
 		public static bool QuitRequested;
-		public static event Action Quit;
 
 		internal static int hold, tick;
 		internal static readonly List<GameObject> objects = new List<GameObject>();
@@ -88,40 +87,11 @@ namespace UnityEngine
 
 		public static void SendApplicationPause(bool paused) => SendAll(MonoMessage.OnApplicationPause, paused);
 
-		public static void Reset()
-		{
-			foreach (GameObject g in objects.ToArray())
-				if (g.transform.parentT == null)
-					Object.DestroyImmediate(g);
-			objects.Clear();
-			behaviours.Clear();
-			coroutines.Clear();
-			destroys.Clear();
-			loads.Clear();
-			prefabs.Clear();
-			Resources.placeholders.Clear();
-			hold = 0;
-			SceneManager.Reset();
-			Application.Reset();
-			Time.Reset();
-			Input.next.Clear();
-			Input.NextFrame();
-			PlayerPrefs.Clear();
-			Debug.unityLogger.logEnabled = true;
-			QuitRequested = false;
-		}
-
 		internal static void SendAll(MonoMessage message, params object[] args)
 		{
 			foreach (MonoBehaviour b in behaviours.ToArray())
 				if (b.awoken && !b.dying && b.gameObject.activeInHierarchy)
 					b.Send(message, args);
-		}
-
-		internal static void RequestQuit()
-		{
-			QuitRequested = true;
-			Quit?.Invoke();
 		}
 
 		static void Each(MonoMessage message)

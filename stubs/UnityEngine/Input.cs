@@ -10,8 +10,6 @@ namespace UnityEngine
 		internal static HashSet<KeyCode> next = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
 
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-		public static bool GetKey(KeyCode key) => down.Contains(key);
-		public static bool GetKeyUp(KeyCode key) => down.Contains(key);
 
 		internal static void NextFrame()
 		{

@@ -30,9 +30,6 @@ namespace UnityEngine
 			return c;
 		}
 
-		public Coroutine StartCoroutine(string methodName) =>
-			StartCoroutine((IEnumerator)GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(this, null));
-
 		public void StopCoroutine(Coroutine routine)
 		{
 			if (routine != null && routine.owner == this)
@@ -107,5 +104,5 @@ namespace UnityEngine
 		}
 	}
 
-	internal enum MonoMessage { Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause, OnApplicationQuit }
+	internal enum MonoMessage { Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause }
 }

@@ -1,5 +1,4 @@
-// Stand-in for Unity's UnityEngine.ParticleSystem: no particles are simulated; it keeps whether it plays and how many
-// particles were emitted since the last Clear.
+// Stand-in for Unity's UnityEngine.ParticleSystem: no particles are simulated; it keeps whether it plays.
 namespace UnityEngine
 {
 	public class ParticleSystem : Component
@@ -12,7 +11,6 @@ namespace UnityEngine
 		}
 
 		public bool isPlaying { get; private set; }
-		public int particleCount { get; private set; }
 
 		// As in Unity, these act on the particle systems of the children too.
 		public void Play()
@@ -27,12 +25,8 @@ namespace UnityEngine
 				p.isPlaying = false;
 		}
 
-		public void Clear()
-		{
-			foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>())
-				p.particleCount = 0;
-		}
+		public void Clear() { }
 
-		public void Emit(int count) => particleCount += count;
+		public void Emit(int count) { }
 	}
 }

@@ -34,8 +34,5 @@ namespace UnityEngine
 		public static void SetString(string key, string value) => Prefs[key] = value;
 		public static void DeleteAll() => Prefs.Clear();
 		public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Prefs));
-
-		// EngineHost.Reset: start with no keys, without reading the file again.
-		internal static void Clear() => prefs = new Dictionary<string, object>();
 	}
 }

@@ -2,7 +2,6 @@
 // Camera, Cloth): they keep the values set on them and draw nothing. Texture2D reads the size of PNG and JPEG data and
 // writes PNG; Camera maps between screen and world with a plain perspective projection.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 
@@ -52,8 +51,6 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-
 		public Texture mainTexture;
 		public int renderQueue = 2000;
 
@@ -63,11 +60,9 @@ namespace UnityEngine
 			name = source.name;
 			mainTexture = source.mainTexture;
 			renderQueue = source.renderQueue;
-			colors = new Dictionary<string, Color>(source.colors);
 		}
 
-		public void SetColor(string name, Color value) => colors[name] = value;
-		public Color GetColor(string name) => colors.TryGetValue(name, out Color c) ? c : Color.white;
+		public void SetColor(string name, Color value) { }
 	}
 
 	public class Mesh : Object { }

@@ -47,11 +47,5 @@ namespace UnityEngine.SceneManagement
 		}
 
 		internal static void Changed(Scene previous, Scene current) => activeSceneChanged?.Invoke(previous, current);
-
-		internal static void Reset()
-		{
-			active = default;
-			activeSceneChanged = null;
-		}
 	}
 }

@@ -6,10 +6,9 @@ namespace UnityEngine
 		public static float deltaTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float time { get; private set; }
-		public static float unscaledTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
 		public static int frameCount { get; private set; }
-		public static float timeScale { get; set; } = 1f;
+		public static float timeScale { get; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		internal static float fixedNow;
 
@@ -19,16 +18,7 @@ namespace UnityEngine
 			unscaledDeltaTime = step;
 			deltaTime = step * timeScale;
 			time += deltaTime;
-			unscaledTime += step;
 			realtimeSinceStartup += step;
-		}
-
-		internal static void Reset()
-		{
-			deltaTime = unscaledDeltaTime = time = unscaledTime = realtimeSinceStartup = fixedNow = 0f;
-			frameCount = 0;
-			timeScale = 1f;
-			fixedDeltaTime = 0.02f;
 		}
 	}
 }

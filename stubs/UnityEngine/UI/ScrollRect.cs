@@ -1,15 +1,11 @@
-// Stand-in for Unity's UnityEngine.UI.ScrollRect: keeps the scroll position and velocity it is given, follows drags it
-// is handed, and raises onValueChanged when the position changes; nothing scrolls by itself.
-using System;
-using UnityEngine.Events;
+// Stand-in for Unity's UnityEngine.UI.ScrollRect: keeps the scroll position and velocity it is given and follows drags
+// it is handed; nothing scrolls by itself.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
 	public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 	{
-		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-
 		Vector2 m_Position = new Vector2(0f, 1f);
 
 		public RectTransform content;
@@ -18,19 +14,8 @@ namespace UnityEngine.UI
 		public bool horizontal = true;
 		public bool vertical = true;
 		public Vector2 velocity;
-		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 
-		public Vector2 normalizedPosition
-		{
-			get => m_Position;
-			set
-			{
-				if (m_Position.x == value.x && m_Position.y == value.y)
-					return;
-				m_Position = value;
-				onValueChanged.Invoke(value);
-			}
-		}
+		public Vector2 normalizedPosition { get => m_Position; set => m_Position = value; }
 		public float verticalNormalizedPosition { get => m_Position.y; set => normalizedPosition = new Vector2(m_Position.x, value); }
 
 		public void StopMovement() => velocity = Vector2.zero;

@@ -1,5 +1,5 @@
-// Stand-in for Unity's UnityEngine.UI selectables (Selectable, Button, Toggle, InputField, Slider, Scrollbar):
-// they keep their values and raise their UnityEvents when a value changes; nothing is drawn or clicked by itself.
+// Stand-in for Unity's UnityEngine.UI selectables (Selectable, Button, Toggle, InputField, Scrollbar): they keep
+// their values and hold the UnityEvents that callers raise; nothing is drawn or clicked by itself.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -32,34 +32,17 @@ namespace UnityEngine.UI
 
 	public class Toggle : Selectable
 	{
-		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
-
-		bool m_IsOn;
-
-		public ToggleEvent onValueChanged = new ToggleEvent();
-		public bool isOn
-		{
-			get => m_IsOn;
-			set
-			{
-				if (m_IsOn == value)
-					return;
-				m_IsOn = value;
-				onValueChanged.Invoke(value);
-			}
-		}
+		public bool isOn { get; set; }
 	}
 
 	public class InputField : Selectable
 	{
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
-		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
 		string m_Text = "";
 
 		public Text textComponent;
 		public SubmitEvent onEndEdit = new SubmitEvent();
-		public OnChangeEvent onValueChanged = new OnChangeEvent();
 		public bool isFocused { get; private set; }
 		public string text
 		{
@@ -72,35 +55,11 @@ namespace UnityEngine.UI
 				m_Text = value;
 				if (textComponent != null)
 					textComponent.text = value;
-				onValueChanged.Invoke(value);
 			}
 		}
 
 		public void ActivateInputField() => isFocused = true;
 		public void DeactivateInputField() => isFocused = false;
-	}
-
-	public class Slider : Selectable
-	{
-		[Serializable] public class SliderEvent : UnityEvent<float> { }
-
-		float m_Value;
-
-		public SliderEvent onValueChanged = new SliderEvent();
-		public float minValue;
-		public float maxValue = 1f;
-		public float value
-		{
-			get => m_Value;
-			set
-			{
-				value = Mathf.Clamp(value, minValue, maxValue);
-				if (m_Value == value)
-					return;
-				m_Value = value;
-				onValueChanged.Invoke(value);
-			}
-		}
 	}
 
 	public class Scrollbar : Selectable
