@@ -98,7 +98,9 @@ public class ChallengeTests
 	{
 		using var game = GameRun.InMenu(p => p.savedStates = new string('0', 21) + "11");
 		game.EditState(s => s.players.Add(new Player { id = 2, faceID = "2000", challenges = { new Challenge { type = 1, id = 50, area = 1, created = GameRun.Now, start = GameRun.Now + 60, end = GameRun.Now + 3660 } } }));
-		game.Env["FB_APP_REQUESTS"] = "2001:Gone:77,2000:Friend:50,2002:Pal:50";
+		game.AppRequest("2001", "Gone", "77");
+		game.AppRequest("2000", "Friend", "50");
+		game.AppRequest("2002", "Pal", "50");
 		string[] shows = game.Run("frames 300", "call UIMenuBar.OnChallengesClicked", "frames 30", "call ChallengePopup.OnTabClicked 1", "show",
 			"call ChallengePopup.ExecuteConnectFacebook", "frames 30", "call PopupManager.HideActualPopupByTappingElsewhere", "frames 30", "show",
 			"call InviteChallengePopup.ExecuteCancel", "frames 30", "show", "call InviteChallengePopup.ExecuteContinue", "frames 30", "show").Split("scene: Menu");

@@ -14,7 +14,7 @@ public sealed class GameRun : IDisposable
 {
 	public readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 	public readonly List<string> Requests = new List<string>();
-	// Settings of the stand-ins (e.g. FB_APP_REQUESTS) for the program's runs.
+	// Settings of the stand-ins (e.g. FB_USER_ID) for the program's runs; FB_SHARED_PATH is a folder of this run's own.
 	public readonly Dictionary<string, string> Env = new Dictionary<string, string>();
 	readonly StringBuilder printed = new StringBuilder();
 	public Server Server { get; private set; }
@@ -23,7 +23,15 @@ public sealed class GameRun : IDisposable
 	public GameRun()
 	{
 		Directory.CreateDirectory(DataPath);
+		Env["FB_SHARED_PATH"] = Path.Combine(DataPath, "fb-app-requests");
 		StartServer();
+	}
+
+	// An app request from a friend waiting in the Facebook stand-in's shared folder for the user `to`.
+	public void AppRequest(string fromId, string fromName, string data, string to = "1000000000000001")
+	{
+		Directory.CreateDirectory(Env["FB_SHARED_PATH"]);
+		File.WriteAllText(Path.Combine(Env["FB_SHARED_PATH"], DateTime.UtcNow.Ticks + "_" + to), fromId + "\n" + fromName + "\n" + data);
 	}
 
 	public static int Now => (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();

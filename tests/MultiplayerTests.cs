@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -56,15 +57,17 @@ public class MultiplayerTests
 		using var a = GameRun.InMenu(p => p.nickname = "Anna");
 		using var b = GameRun.InMenu(p => p.nickname = "Bob");
 		a.Env["FB_USER_ID"] = "2000";
+		a.Env["FB_USER_NAME"] = "Anna";
 		a.Env["FB_FRIENDS"] = "2001:Bob";
 		b.Env["FB_USER_ID"] = "2001";
-		b.Env["FB_APP_REQUESTS"] = "2000:Anna:room:2000";
+		b.Env["FB_SHARED_PATH"] = a.Env["FB_SHARED_PATH"];
 		string[] o = Pair(a, GameRun.Join(FacebookLogin, "call UIMenuBar.OnMultiplayerClicked", "frames 10", "call UIMultiplayerSelect.OnOnlineWithFriendsClicked", Pick(100),
 				"wait 20", "show"),
 			b, GameRun.Join(FacebookLogin, "frames 20", "show", "call MpInvitePopup.ExecuteContinue", Pick(101), "wait 1", "show"));
 		Assert.Contains("(room:2000) sent to 2001", o[0]);
 		Assert.Contains("popup: MpInvitePopup", o[1]);
 		Assert.Contains("mpInvitePopup/name: Anna", o[1]);
+		Assert.Empty(Directory.GetFiles(a.Env["FB_SHARED_PATH"]));
 		Assert.Contains("remotePlayer/name: Anna", o[1]);
 		Assert.Contains("screen: MultiplayerSelect", o[0]);
 		Assert.Contains("TextMessage/message: Your opponent left the game", o[0]);

@@ -1,17 +1,17 @@
 // Stand-in for the Facebook SDK's Facebook.Unity.FB: signs in as a local user from the environment (FB_USER_ID,
 // FB_USER_NAME; defaults "1000000000000001", "Local Player") whose friends are listed in FB_FRIENDS ("id:name,id:name";
-// none by default). Answers come on a later frame. The app requests friends sent this user are listed in
-// FB_APP_REQUESTS ("fromId:fromName:data,..."; none by default) until deleted.
+// none by default). Answers come on a later frame. App requests go between the copies of the program on this machine
+// through a shared folder (FB_SHARED_PATH; default "fb-app-requests" in the system temp folder): one file per request,
+// named "<ticks>_<recipient id>", holding the sender's id, the sender's name and the data on three lines, until deleted.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 namespace Facebook.Unity
 {
 	public static class FB
 	{
-		static readonly HashSet<string> deletedRequests = new HashSet<string>();
-
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
@@ -48,7 +48,11 @@ namespace Facebook.Unity
 				if (picture)
 					r.Texture = new Texture2D(128, 128);
 				else if (method == HttpMethod.DELETE)
-					r.ResultDictionary["success"] = deletedRequests.Add(path.TrimStart('/'));
+				{
+					string file = Path.Combine(SharedPath, path.TrimStart('/'));
+					r.ResultDictionary["success"] = File.Exists(file);
+					File.Delete(file);
+				}
 				else if (path == "/me")
 				{
 					r.ResultDictionary["id"] = AccessToken.CurrentAccessToken.UserId;
@@ -73,7 +77,11 @@ namespace Facebook.Unity
 					r.Cancelled = true;
 					return;
 				}
-				r.RequestID = Guid.NewGuid().ToString("N");
+				string content = AccessToken.CurrentAccessToken.UserId + "\n" + Setting("FB_USER_NAME", "Local Player") + "\n" + data;
+				Directory.CreateDirectory(SharedPath);
+				foreach (string friend in friends)
+					File.WriteAllText(Path.Combine(SharedPath, DateTime.UtcNow.Ticks + "_" + friend), content);
+				r.RequestID = DateTime.UtcNow.Ticks.ToString();
 				Debug.Log("FB: app request \"" + message + "\" (" + data + ") sent to " + string.Join(",", friends));
 			});
 		}
@@ -102,19 +110,24 @@ namespace Facebook.Unity
 			return ids;
 		}
 
+		static string SharedPath { get { return Setting("FB_SHARED_PATH", Path.Combine(Path.GetTempPath(), "fb-app-requests")); } }
+
 		static List<object> AppRequests()
 		{
 			List<object> requests = new List<object>();
-			string[] entries = Setting("FB_APP_REQUESTS", string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-			for (int i = 0; i < entries.Length; i++)
+			if (!Directory.Exists(SharedPath))
+				return requests;
+			List<string> files = new List<string>(Directory.GetFiles(SharedPath, "*_" + AccessToken.CurrentAccessToken.UserId));
+			files.Sort(StringComparer.Ordinal);
+			foreach (string file in files)
 			{
-				string[] p = entries[i].Split(new[] { ':' }, 3);
-				if (!deletedRequests.Contains("request" + i))
-					requests.Add(new Dictionary<string, object>
-					{
-						{ "id", "request" + i }, { "created_time", DateTime.UtcNow.ToString("o") }, { "data", p.Length > 2 ? p[2] : string.Empty },
-						{ "from", new Dictionary<string, object> { { "id", p[0].Trim() }, { "name", p.Length > 1 ? p[1] : string.Empty } } }
-					});
+				string id = Path.GetFileName(file);
+				string[] p = File.ReadAllText(file).Split(new[] { '\n' }, 3);
+				requests.Add(new Dictionary<string, object>
+				{
+					{ "id", id }, { "created_time", new DateTime(long.Parse(id.Split('_')[0]), DateTimeKind.Utc).ToString("o") }, { "data", p[2] },
+					{ "from", new Dictionary<string, object> { { "id", p[0] }, { "name", p[1] } } }
+				});
 			}
 			return requests;
 		}
