@@ -24,34 +24,30 @@ public static class CSVReader
 {
 	public static List<UnitData> ReadUnitsData(string text)
 	{
-		List<UnitData> units = new List<UnitData>();
-		foreach (Dictionary<string, string> row in Rows(text))
-		{
-			UnitData unit = Make<UnitData>(row);
-			if (units.Count == 0 || units[units.Count - 1].uniqueID != unit.uniqueID)
-			{
-				unit.levelData = new List<UnitLevelData>();
-				units.Add(unit);
-			}
-			units[units.Count - 1].levelData.Add(Make<UnitLevelData>(row));
-		}
-		return units;
+		return ReadLevelled<UnitData, UnitLevelData>(text, u => u.uniqueID, (u, levels) => { u.levelData = levels; return u; });
 	}
 
 	public static List<BossData> ReadBossesData(string text)
 	{
-		List<BossData> bosses = new List<BossData>();
+		return ReadLevelled<BossData, BossLevelData>(text, b => b.uniqueID, (b, levels) => { b.levelData = levels; return b; });
+	}
+
+	// One row per level, the rows of an item together: a new item starts where its id changes.
+	static List<T> ReadLevelled<T, L>(string text, Func<T, int> id, Func<T, List<L>, T> withLevels) where T : new() where L : new()
+	{
+		List<T> items = new List<T>();
+		List<L> levels = null;
 		foreach (Dictionary<string, string> row in Rows(text))
 		{
-			BossData boss = Make<BossData>(row);
-			if (bosses.Count == 0 || bosses[bosses.Count - 1].uniqueID != boss.uniqueID)
+			T item = Make<T>(row);
+			if (items.Count == 0 || id(items[items.Count - 1]) != id(item))
 			{
-				boss.levelData = new List<BossLevelData>();
-				bosses.Add(boss);
+				levels = new List<L>();
+				items.Add(withLevels(item, levels));
 			}
-			bosses[bosses.Count - 1].levelData.Add(Make<BossLevelData>(row));
+			levels.Add(Make<L>(row));
 		}
-		return bosses;
+		return items;
 	}
 
 	public static List<ConsumableData> ReadConsumablesData(string text)
