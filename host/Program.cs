@@ -32,6 +32,7 @@ public static class Program
 		int start = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 		server.Clock = () => start + (int)Time.realtimeSinceStartup;
 		server.Start();
+		EngineHost.Log("game server stand-in: " + server.Address);
 		Environment.SetEnvironmentVariable("GAME_SERVER_ADDRESS", server.Address);
 		return server;
 	}

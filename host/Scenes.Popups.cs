@@ -46,6 +46,7 @@ public static partial class Scenes
 			ScrollRect scroll = g.GetComponent<ScrollRect>();
 			g.transform.parent.GetComponent<BossPopup>().content = scroll.content = Child<RectTransform>(g, "content");
 		};
+		Wiring.Extras["BossPopup.fightButton"] = g => g.GetComponent<Button>().onClick.AddListener(g.transform.parent.GetComponent<BossPopup>().ExecuteFight);
 		Wiring.Extras["BossPopup.bracketPrefab"] = g => g.AddComponent<UIBossLeaderboardBracket>().gradientMats = new Material[2];
 		Wiring.Extras["UIBossLeaderboardBracket.scoreItemPrefab"] = g => g.AddComponent<UIBossLeaderboardItem>();
 		Wiring.Lengths["OptionsPopup.languages"] = 2;

@@ -37,6 +37,10 @@ public static partial class Scenes
 				events.onChestThrow = new UnityEvent();
 				events.onChestThrow.AddListener(popup.ChestThrow);
 			}
+			// The card counter beside the chest is the unit card's own "cards/required" text.
+			popup.unitCard = Child<UnitMenuSettings>(g, "unitCard");
+			popup.cardsText = popup.unitCard.cardsText = Child<Text>(popup.unitCard.gameObject, "cardsText");
+			popup.rewardEffectPlusScale = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
 		};
 		Wiring.Extras["ChestOpenPopup.cardPrefab"] = g =>
 		{

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// A playable unit: its table data (units.dat) and the player's progress on it (from the server).
-// A value type: GameSettings hands out copies, which go back through SetUnitData.
+/// <summary>
+/// A playable unit: its table data (units.dat) and the player's progress on it (from the server).
+/// A value type: GameSettings hands out copies, which go back through SetUnitData.
+/// </summary>
 [Serializable]
 public struct UnitData
 {
@@ -56,11 +58,11 @@ public struct UnitData
 		return WasComboUnlockedByLastUpgrade(out comboIndex);
 	}
 
-	// A special move unlocks at the first level that gives it damage.
+	// A special move unlocks at the first level that gives it damage; while an upgrade runs, nothing was unlocked.
 	public bool WasComboUnlockedByLastUpgrade(out int comboIndex)
 	{
 		comboIndex = -1;
-		if (Level < 2)
+		if (Level < 2 || newLevel > Level)
 		{
 			return false;
 		}

@@ -7,7 +7,7 @@ public class BattleTests
 {
 	static string[] Tournament(int area) => new[] { "frames 300", $"call UIArea[{area}].OnAreaCellClicked 0", "frames 30", "call TourneyListPopup.ExecutePlay", "frames 30",
 		"call UnitSelectionScreen.SelectUnit 100", "call UnitSelectionScreen.GoToGame", "wait 6" };
-	static readonly string[] BossFight = { "call BossPopup.ExecuteFight", "frames 30", "call UnitSelectionScreen.SelectUnit 100", "call UnitSelectionScreen.GoToGame", "wait 1.5" };
+	static readonly string[] BossFight = { "click fightButton", "frames 30", "call UnitSelectionScreen.SelectUnit 100", "call UnitSelectionScreen.GoToGame", "wait 1.5" };
 	static readonly string[] Hud = { "call HealthBarController.get_PlayerHealth", "call HealthBarController.get_PlayerArmor", "call HealthBarController.get_EnemyHealth",
 		"call HealthBarController.get_EnemyArmor", "call GameController.PointsCount" };
 	static readonly string[] Life = { "call HealthBarController.get_PlayerHealth", "call HealthBarController.get_PlayerArmor" };
@@ -26,6 +26,7 @@ public class BattleTests
 	public void TournamentIsFoughtToTheAfterscreenAndTheNewStanding()
 	{
 		using var game = GameRun.InMenu();
+		game.Env["GPG_SIGNED_IN"] = "1";
 		string output = game.Run(GameRun.Join(Tournament(0), "call TapController.SetJoystick 1", "wait 1", GameRun.Repeat(12, "click AttackButton", "wait 1"), Hud,
 			"wait 3", "show", "click ContinueButton", "wait 3", "show"));
 		float[] hud = Results(output);
@@ -35,6 +36,7 @@ public class BattleTests
 		Assert.Contains("Afterscreen/coinsText: ", output);
 		Assert.Equal(new[] { 1, 0, 1 }, new[] { game.RequestCount(19), game.RequestCount(27), game.RequestCount(4) });
 		Assert.Equal(1, game.Player.areas[0].tours[0].status);
+		Assert.Contains("GPG: score " + game.Player.exp + " on ", output);
 		Assert.Contains("scene: Menu", output);
 		Assert.Contains("popup: TourneyListPopup", output);
 		Assert.Contains(game.Requests, r => r.StartsWith("req 2 ") && r.Contains(",1|0,"));
@@ -44,6 +46,7 @@ public class BattleTests
 	public void BossIntroCanBeSkippedOnTheSecondFightAndTheLeaderboardFollows()
 	{
 		using var game = WithAreas(1);
+		game.EditState(s => (s.players[0].areas[1].won, s.players[0].areas[1].generateTime) = (true, GameRun.Now - 60));
 		string output = game.Run(GameRun.Join("frames 300", "call PopupManager.ShowBossPopup 1", "frames 30", BossFight, "click SkipButton", "wait 13", Hud,
 			"call Boss.AddDamage 1000", "wait 4", "click ContinueButton", "wait 3", "call PopupManager.HideActualPopupByTappingElsewhere", "frames 30", "show",
 			BossFight, "click SkipButton", "wait 5", "call Boss.AddDamage 1000", "wait 4", "click ContinueButton", "wait 3", "show"));

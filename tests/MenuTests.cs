@@ -123,13 +123,14 @@ public class MenuTests
 	[Fact]
 	public void CoinUpgradeRunsItsTimeThenCompletes()
 	{
-		using var game = Menu(2);
-		game.ClockAheadAfter(5, 65);
-		string[] shows = Units(game, "click unitButton", "call UpgradeScreen.UpgradeWithCoins", "frames 30", "show", "wait 65", "frames 150", "show");
-		Has(shows[1], "timerGO/timer/label: 00:00:", "coinsText: 800");
+		// Level 2, which unlocked the Knight's first special, upgrades to level 3 in 300 s.
+		using var game = Menu(2, p => p.units[1] = new Unit { id = 103, level = 2, newLevel = 2, cards = 10, exp = 40 });
+		game.ClockAheadAfter(5, 305);
+		string[] shows = Units(game, "click unitButton", "call UpgradeScreen.UpgradeWithCoins", "frames 60", "show", "wait 305", "frames 150", "show");
+		Has(shows[1], "timerGO/timer/label: 00:04:", "coinsText: 500");
 		Sent(game, 7, "updateChar:ok;");
-		Assert.Contains("levelText: Level 2", shows[2]);
-		Assert.Equal(2, Saved(game, 103).level);
+		Assert.Contains("levelText: Level 3", shows[2]);
+		Assert.Equal(3, Saved(game, 103).level);
 	}
 
 	[Fact]

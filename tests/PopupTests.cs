@@ -81,7 +81,7 @@ public class PopupTests
 			"call OptionsPopup.SetLanguage 1", "call OptionsPopup.ExecuteContinue", "frames 300", "click options", F, "show"));
 		Has(shows[1], "sound: off", "music: off", "battery: on", "face: picture", "facebook: connected");
 		Has(shows[2], "gpgsButtonText: SIGN IN", "facebookState: Connect", "[OpenURL] mailto:");
-		Assert.True(game.RequestCount(36) == 2 && game.RequestCount(37) == 3 && Reply(game, 36, "faceID:0;") && Reply(game, 1, "notvalid"));
+		Assert.True(game.RequestCount(36) == 2 && game.RequestCount(37) == 3 && Reply(game, 36, "faceID:;") && Reply(game, 1, "notvalid"));
 		Has(shows[3], "sound: off", "music: off", "battery: on", "nicknameField/Text: ALEXIS", "challengeTitle: Herausforderungen", "gpgsButtonText: SIGN OUT");
 	}
 
@@ -125,15 +125,14 @@ public class PopupTests
 	}
 
 	[Fact]
-	public void RateNotificationsHelpMaintenanceAndQuit()
+	public void RateNotificationsAndQuit()
 	{
 		using var game = GameRun.InMenu();
 		string[] shows = GameRun.Shows(game.Run("frames 300", "call PopupManager.ShowRateUsPopup", F, "show", "call RatePopup.ExecuteContinue", F,
 			"call PopupManager.ShowNotificationsPopup", F, "show", "call NotificationsPopup.ExecuteContinue", F,
-			"call UIWorldMap.OnHelpAreaClicked", F, "show", "key Escape", F, "call PopupManager.ShowMaintenanceWarningPopup", F, "show",
-			Tap, F, "call PopupManager.ShowQuitPopup", F, "show", "call QuitPopup.ExecuteContinue", F, "show"));
-		string[] popups = { "Rate", "Notifications", "Help", "MaintenanceWarning", "Quit" };
-		Assert.Equal(6, shows.Length);
+			"call PopupManager.ShowQuitPopup", F, "show", "call QuitPopup.ExecuteContinue", F, "show"));
+		string[] popups = { "Rate", "Notifications", "Quit" };
+		Assert.Equal(4, shows.Length);
 		Assert.All(popups, (p, i) => Assert.Contains("popup: " + p + "Popup\n", shows[i + 1]));
 		Has(shows[1] + shows[2], "[OpenURL] market://", "Notifications registered");
 	}

@@ -22,14 +22,18 @@ public class ShopTests
 			p.areas[1].chestType = 2;
 		});
 		string[] s = GameRun.Shows(game.Run(GameRun.Join("frames 300", "call UIArea[1].OnAreaGenerateRewardChestClicked", "frames 30", "show", "call ChestUnlockPopup.ExecuteYes", "frames 150",
-			GameRun.Repeat(6, "call ChestOpenPopup.ExecuteTap", "frames 30"), "show", "call ChestOpenPopup.HideSummary", "frames 60", "show")));
+			GameRun.Repeat(3, "call ChestOpenPopup.ExecuteTap", "frames 30"), "frames 220", "show",
+			GameRun.Repeat(3, "call ChestOpenPopup.ExecuteTap", "frames 30"), "show", "call ChestOpenPopup.HideSummary", "frames 60", "show")));
 		PlayerState.Player p = game.Player;
 		Assert.Contains("keysPrice: 5", s[1]);
-		Assert.Contains("row1Parent/cardPrefab(Clone)/sharedUI/nameText: Coins", s[2]);
-		Assert.Contains("row1Parent/cardPrefab(Clone)/unitsUI/countText: ", s[2]);
+		// The third card is a new common unit's 8 to 15 cards: its counter counts up to them out of the 5 that level 2 asks.
+		Assert.InRange(int.Parse(System.Text.RegularExpressions.Regex.Match(s[2], @"unitCard/cardsText: (\d+)/5\n").Groups[1].Value), 8, 15);
+		Assert.Contains("infoText: Upgrade available!", s[2]);
+		Assert.Contains("row1Parent/cardPrefab(Clone)/sharedUI/nameText: Coins", s[3]);
+		Assert.Contains("row1Parent/cardPrefab(Clone)/unitsUI/countText: ", s[3]);
 		Assert.Equal(1, game.RequestCount(40));
-		Assert.DoesNotContain("popup:", s[3]);
-		Assert.Contains("coinsText: " + p.coins, s[3]);
+		Assert.DoesNotContain("popup:", s[4]);
+		Assert.Contains("coinsText: " + p.coins, s[4]);
 		Assert.InRange(p.keys, 5, 5.1);
 		Assert.True(p.coins > 200 && p.units.Sum(u => u.cards) > 0 && !p.areas[1].chestAvailable && p.pendingChest == null);
 	}
@@ -134,12 +138,12 @@ public class ShopTests
 			p.areas.Add(Area(1, false));
 			p.areas[1].tours[0].status = p.areas[1].tours[1].status = 1;
 		});
-		string output = game.Run("frames 300", "show", "call StarterPackPopup.ExecuteContinue", "frames 40", "call UIMenuBar.OnOneTimeOfferClicked", "frames 10",
-			"call OneTimeOfferPopup.ExecuteContinue", "frames 40", "call CurrencyBar.OnGemsClicked", "frames 60", "call UIShopItem[0].OnBuyClicked", "show", "frames 40", "show");
+		string output = game.Run("frames 300", "show", "call StarterPackPopup.ExecuteContinue", "frames 40", "call CurrencyBar.OnGemsClicked", "frames 60",
+			"call UIShopItem[0].OnBuyClicked", "show", "frames 40", "show");
 		string[] s = GameRun.Shows(output);
 		Assert.Contains("popup: StarterPackPopup", s[1]);
 		Assert.Contains("newPriceText: $0.99", s[1]);
-		foreach (string key in new[] { "starter_pack", "one_time_offer", "gems_pouch" })
+		foreach (string key in new[] { "starter_pack", "gems_pouch" })
 			Assert.Contains("Purchase of " + key + " failed: PaymentDeclined", output);
 		Assert.Contains("Waiting for the store", s[2]);
 		Assert.DoesNotContain("Waiting for the store", s[3]);

@@ -14,6 +14,8 @@ public class StartupTests
 		Assert.Contains("Received Pid: 1", output);
 		Assert.Contains("scene: Wildlands_Cliff", output);
 		Assert.Contains("GCM: register", output);
+		Assert.Single(game.Requests, r => r.StartsWith("req 45 pid=1 "));
+		Assert.Matches("^[0-9a-f]{64}$", game.Player.gcmid);
 	}
 
 	[Fact]

@@ -52,7 +52,6 @@ namespace GameServer
 			public List<int> claimedNews = new List<int>();
 			public List<Result> results = new List<Result>();
 			public List<Challenge> challenges = new List<Challenge>();
-			public List<string> receipts = new List<string>();
 		}
 
 		public class Unit

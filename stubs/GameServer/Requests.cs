@@ -237,6 +237,8 @@ namespace GameServer
 					break;
 				case 4:
 					Battle(p, ar, f);
+					// The battle's exp came with request 19 just before; the game reports it to Google Play on this answer.
+					A("addPlayerExp", "success");
 					PlayerBlock(p);
 					break;
 				case 5:
@@ -370,7 +372,7 @@ namespace GameServer
 					A("gems", p.gems);
 					break;
 				case 29:
-					InApp(p, f);
+					InApp();
 					break;
 				case 30:
 					Challenges(p);
@@ -410,7 +412,8 @@ namespace GameServer
 					A("lobby", Lobby(I(f, "id", -1)) != null ? "ok" : "failed");
 					break;
 				case 36:
-					s = (f.TryGetValue("id", out s) ? s : "").Replace(":", "").Replace(";", "").Replace(",", "");
+					// "0" (the logout) links no account: it clears the player's Facebook id.
+					s = (f.TryGetValue("id", out s) && s != "0" ? s : "").Replace(":", "").Replace(";", "").Replace(",", "");
 					Player owner = state.players.Find(x => x != p && s.Length > 0 && x.faceID == s);
 					if (owner != null)
 					{
@@ -917,38 +920,11 @@ namespace GameServer
 			}
 		}
 
-		void InApp(Player p, Dictionary<string, string> f)
+		// The stand-in cannot check a store's receipt: it refuses every purchase with the failed chest answer that the game reads.
+		void InApp()
 		{
-			string receipt = f.TryGetValue("receipt", out receipt) ? receipt : "";
-			if (I(f, "platform") == 1)
-			{
-				try
-				{
-					receipt = Encoding.UTF8.GetString(Convert.FromBase64String(receipt));
-				}
-				catch (FormatException)
-				{
-				}
-			}
-			int id = I(f, "id");
-			string[] deal = id == 100 || id == 101 ? Deals[id - 100] : null;
-			string[] gems = Purchases.Select(x => x.Split(',')).FirstOrDefault(x => x[1] == "2" && x[2] == id.ToString());
-			// Only a receipt from the store (which is paid for only when a test lets it) buys anything, once.
-			if (!receipt.Contains("\"Store\":\"StandInStore\"") || state.players.Any(x => x.receipts.Contains(receipt)) || deal == null && gems == null)
-				return;
-			p.receipts.Add(receipt);
-			p.boughtInapp = true;
-			if (deal != null)
-			{
-				if (id == 100)
-					p.starterPack = true;
-				else
-					p.oneTimeOffer = true;
-				OpenChest(p, int.Parse(deal[1]), 0, 3, int.Parse(deal[2]), int.Parse(deal[3]));
-				return;
-			}
-			p.gems += int.Parse(gems[6]);
-			A("gems", p.gems);
+			A("chestStatus", "failed");
+			A("chestType", 3);
 		}
 
 		void Challenges(Player p)

@@ -13,7 +13,6 @@ public class PhotonStream
 	}
 
 	public bool isWriting { get; private set; }
-	public bool isReading { get { return !isWriting; } }
 
 	public void SendNext(object obj)
 	{

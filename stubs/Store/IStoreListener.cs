@@ -22,12 +22,7 @@ namespace UnityEngine.Purchasing
 
 	public class PurchaseEventArgs
 	{
-		public Product purchasedProduct { get; private set; }
-
-		internal PurchaseEventArgs(Product product)
-		{
-			purchasedProduct = product;
-		}
+		public Product purchasedProduct { get; }
 	}
 
 	public enum InitializationFailureReason { NoProductsAvailable }

@@ -1,5 +1,5 @@
 // Stand-in for Unity IAP's products (UnityEngine.Purchasing.Product, ProductCollection): a product id, whether the
-// store sells it, its store price, and the receipt of its last purchase.
+// store sells it, its store price, and its receipt (none: the store stand-in never sells).
 using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
@@ -9,7 +9,7 @@ namespace UnityEngine.Purchasing
 		public ProductDefinition definition { get; private set; }
 		public ProductMetadata metadata { get; private set; }
 		public bool availableToPurchase { get; private set; }
-		public string receipt { get; internal set; }
+		public string receipt { get; }
 
 		internal Product(string id, decimal? price)
 		{

@@ -1,6 +1,5 @@
 // Stand-in for the app store behind Unity IAP: it sells the products of its own catalogue, in US dollars, and answers
-// every purchase unpaid (PaymentDeclined) after its purchase dialog. Only a test's own call may let the next purchase
-// through, with a receipt that the game server stand-in accepts once.
+// every purchase unpaid (PaymentDeclined) after its purchase dialog.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,9 +13,6 @@ namespace UnityEngine.Purchasing
 		{
 			{ "gems_pouch", 0.99m }, { "gems_sack", 4.99m }, { "gems_vault", 9.99m }, { "starter_pack", 0.99m }, { "one_time_offer", 0.99m },
 		};
-
-		// Set by tests only; it lets one purchase succeed and then falls back.
-		public static bool NextPurchaseSucceeds;
 
 		readonly IStoreListener listener;
 
@@ -36,14 +32,8 @@ namespace UnityEngine.Purchasing
 			{
 				if (Time.realtimeSinceStartup < end)
 					StandInFrames.Later(answer);
-				else if (!NextPurchaseSucceeds)
-					listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
 				else
-				{
-					NextPurchaseSucceeds = false;
-					product.receipt = "{\"Store\":\"StandInStore\",\"TransactionID\":\"" + Guid.NewGuid().ToString("N") + "\",\"Payload\":\"" + product.definition.id + "\"}";
-					listener.ProcessPurchase(new PurchaseEventArgs(product));
-				}
+					listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
 			};
 			StandInFrames.Later(answer);
 		}

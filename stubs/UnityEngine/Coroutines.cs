@@ -15,7 +15,6 @@ namespace UnityEngine
 		internal bool done;
 		object wait;
 		int waitFrame, waitTick;
-		float waitUntil;
 		List<Coroutine> waiters;
 
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -35,7 +34,7 @@ namespace UnityEngine
 				case WaitForEndOfFrame _: return phase == 1;
 				case WaitForFixedUpdate _: return phase == 2;
 				case AsyncOperation op: return phase == 0 && op.isDone;
-				default: return phase == 0 && Time.frameCount > waitFrame && Time.time >= waitUntil;
+				default: return phase == 0 && Time.frameCount > waitFrame;
 			}
 		}
 
@@ -78,16 +77,9 @@ namespace UnityEngine
 				wait = y;
 				waitFrame = Time.frameCount;
 				waitTick = EngineHost.tick;
-				waitUntil = y is WaitForSeconds s ? Time.time + s.seconds : 0f;
 				return;
 			}
 		}
-	}
-
-	public sealed class WaitForSeconds : YieldInstruction
-	{
-		internal readonly float seconds;
-		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
@@ -100,27 +92,6 @@ namespace UnityEngine
 		public object Current => null;
 		public bool MoveNext() => keepWaiting;
 		public void Reset() { }
-	}
-
-	public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		readonly float until;
-		public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting => Time.realtimeSinceStartup < until;
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting => !predicate();
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting => predicate();
 	}
 
 	public class AsyncOperation : YieldInstruction
