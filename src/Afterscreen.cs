@@ -2,8 +2,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 
-// The after-match screen: what the match brought (coins, gems, exp with bonus) and the exp bar; Continue
-// leaves for the menu.
+/// <summary>
+/// The after-match screen: what the match brought (coins, gems, exp with bonus) and the exp bar; Continue
+/// leaves for the menu.
+/// </summary>
 public class Afterscreen : MonoBehaviour {
 
 	// How a reward target shakes when a reward effect reaches it.

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-// Challenge analytics kept in the save until they are sent; the lists are indexed by ChallengeType.
+/// <summary>
+/// Challenge analytics kept in the save until they are sent; the lists are indexed by ChallengeType.
+/// </summary>
 [Serializable]
 public class AnalyticsData
 {

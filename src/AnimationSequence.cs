@@ -1,8 +1,10 @@
 using System.Collections;
 using UnityEngine;
 
-// Tweens that play one after another as one animation of a kind (type), run by the
-// AnimationSequenceController.
+/// <summary>
+/// Tweens that play one after another as one animation of a kind (type), run by the
+/// AnimationSequenceController.
+/// </summary>
 public class AnimationSequence : MonoBehaviour
 {
 	public AnimationSequenceType type;

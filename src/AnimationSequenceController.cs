@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-// Plays and resets together all active AnimationSequences of a type.
+/// <summary>
+/// Plays and resets together all active AnimationSequences of a type.
+/// </summary>
 public class AnimationSequenceController : Singleton<AnimationSequenceController>
 {
 	// onDone: every caller passes null, so nothing waits for the end.

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Owns a fighter's Animator; online the remote fighter gets a manual controller through it.
+/// <summary>
+/// Owns a fighter's Animator; online the remote fighter gets a manual controller through it.
+/// </summary>
 public class AnimatorManager : MonoBehaviour {
 
 	Animator								animator;

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-// What saving a lost tournament costs in an area (saves.dat), one price per save type.
+/// <summary>
+/// What saving a lost tournament costs in an area (saves.dat), one price per save type.
+/// </summary>
 [Serializable]
 public struct AreaSavesData
 {

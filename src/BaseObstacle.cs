@@ -1,10 +1,12 @@
 using UnityEngine;
 
-// An arena obstacle that ObstacleManager spawns from a row of the consumables table. A plain one (barrel,
-// catapult stone, trunk) lands fallTime seconds after it appears and hits every fighter within the row's
-// radius for the row's damage. A cage, freeze or tesla trap catches the first fighter that comes within
-// triggerRadius: it holds it for the row's duration (the tesla also shocks it for the row's damage) and
-// starts the mini-game when it caught the player.
+/// <summary>
+/// An arena obstacle that ObstacleManager spawns from a row of the consumables table. A plain one (barrel,
+/// catapult stone, trunk) lands fallTime seconds after it appears and hits every fighter within the row's
+/// radius for the row's damage. A cage, freeze or tesla trap catches the first fighter that comes within
+/// triggerRadius: it holds it for the row's duration (the tesla also shocks it for the row's damage) and
+/// starts the mini-game when it caught the player.
+/// </summary>
 public class BaseObstacle : MonoBehaviour {
 
 	public float							fallTime = 1f;

@@ -1,10 +1,12 @@
 using UnityEngine;
 
-// A fighter. Stats come from SetDefaultValues (or Boss.SetBossValues); armor takes hits before health, the
-// HUD bars of its side follow both, and its death scores a point for the other team in the same call.
-// While active it walks (speed), jumps, strikes the other fighter within reach (or shoots its projectile) at
-// its fire rate and fires its combo, on the commands of its TapController or Bot. It moves along x between
-// the arena's boundaries, not through the other fighter, and falls back to the ground.
+/// <summary>
+/// A fighter. Stats come from SetDefaultValues (or Boss.SetBossValues); armor takes hits before health, the
+/// HUD bars of its side follow both, and its death scores a point for the other team in the same call.
+/// While active it walks (speed), jumps, strikes the other fighter within reach (or shoots its projectile) at
+/// its fire rate and fires its combo, on the commands of its TapController or Bot. It moves along x between
+/// the arena's boundaries, not through the other fighter, and falls back to the ground.
+/// </summary>
 public class BaseUnit : MonoBehaviour, IPunObservable {
 
 	public Team								team;

@@ -1,9 +1,11 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-// A fighter's two combo attacks: their animations, damages and cooldowns, and the selected one. Fire
-// strikes the other fighter within twice its owner's reach (or shoots projectilePrefab) with the selected
-// combo's damage, then waits out that combo's cooldown.
+/// <summary>
+/// A fighter's two combo attacks: their animations, damages and cooldowns, and the selected one. Fire
+/// strikes the other fighter within twice its owner's reach (or shoots projectilePrefab) with the selected
+/// combo's damage, then waits out that combo's cooldown.
+/// </summary>
 public class BasicCombos : MonoBehaviour {
 
 	// Projectiles fired by combos; GameController destroys them at each round start.

@@ -8,30 +8,30 @@ using UnityEngine.UI;
 /// </summary>
 public class BattleResultsPopup : PopupTemplate
 {
-	public ScrollRect scroll;
-	public Transform content;
-	public Transform itemPrefab;
+    public ScrollRect scroll;
+    public Transform content;
+    public Transform itemPrefab;
 
-	public override void Show()
-	{
-		base.Show();
+    public override void Show()
+    {
+        base.Show();
 
-		Functions.RemoveAllChildren(content, 0);
+        Functions.RemoveAllChildren(content, 0);
 
-		List<AttackResult> results = Singleton<GameSettings>.Instance.battleResults;
-		for (int i = 0; i < results.Count; i++)
-		{
-			// Rows alternate their background, starting with the first one shaded.
-			Functions.AddItem<UIBattleResultItem>(itemPrefab, content).Init(results[i], i % 2 == 0);
-		}
+        List<AttackResult> results = Singleton<GameSettings>.Instance.battleResults;
+        for (int i = 0; i < results.Count; i++)
+        {
+            // Rows alternate their background, starting with the first one shaded.
+            Functions.AddItem<UIBattleResultItem>(itemPrefab, content).Init(results[i], i % 2 == 0);
+        }
 
-		scroll.verticalNormalizedPosition = 1f;
-	}
+        scroll.verticalNormalizedPosition = 1f;
+    }
 
-	public void ExecuteClose()
-	{
-		Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioMenu>.Instance.buttonTap);
-		Singleton<GameSettings>.Instance.battleResults.Clear();
-		Hide();
-	}
+    public void ExecuteClose()
+    {
+        Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioMenu>.Instance.buttonTap);
+        Singleton<GameSettings>.Instance.battleResults.Clear();
+        Hide();
+    }
 }

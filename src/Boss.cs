@@ -1,8 +1,10 @@
 using UnityEngine;
 
-// A boss fighter: stats from BossLevelData. Its strikes follow attackSequence (0 strike, 1 leaping strike,
-// 2 strike that flings the target away) at the attackInterval pauses, every hitInjuryCount hits stagger it for
-// hitInjuryDelay seconds, and its armor grows back once it has not been hit for armorHitTimeout seconds.
+/// <summary>
+/// A boss fighter: stats from BossLevelData. Its strikes follow attackSequence (0 strike, 1 leaping strike,
+/// 2 strike that flings the target away) at the attackInterval pauses, every hitInjuryCount hits stagger it for
+/// hitInjuryDelay seconds, and its armor grows back once it has not been hit for armorHitTimeout seconds.
+/// </summary>
 [RequireComponent(typeof(Bot))]
 public class Boss : BaseUnit {
 

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// An area's boss from bosses.dat.
+/// <summary>
+/// An area's boss from bosses.dat.
+/// </summary>
 [Serializable]
 public struct BossData
 {

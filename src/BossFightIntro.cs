@@ -2,7 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 
-// The banner with the boss's name shown before the first round of a boss fight.
+/// <summary>
+/// The banner with the boss's name shown before the first round of a boss fight.
+/// </summary>
 public class BossFightIntro : MonoBehaviour {
 
 	public GameObject						banner;

@@ -1,9 +1,11 @@
 using UnityEngine;
 
-// The AI that drives a computer-controlled fighter while enabled through SetActive. Every reaction seconds
-// of its BotSelector's row it walks toward the other fighter until within reach (shooters shoot from
-// anywhere), strikes at most every attackDelay seconds (the unit's fire rate may also hold a strike back),
-// and fires its combo when the row allows combos.
+/// <summary>
+/// The AI that drives a computer-controlled fighter while enabled through SetActive. Every reaction seconds
+/// of its BotSelector's row it walks toward the other fighter until within reach (shooters shoot from
+/// anywhere), strikes at most every attackDelay seconds (the unit's fire rate may also hold a strike back),
+/// and fires its combo when the row allows combos.
+/// </summary>
 [RequireComponent(typeof(BotSelector))]
 public class Bot : MonoBehaviour {
 

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Holds the row of GameSettings.botSettingsData for the bot's level (0-based, up to 10).
+/// <summary>
+/// Holds the row of GameSettings.botSettingsData for the bot's level (0-based, up to 10).
+/// </summary>
 public class BotSelector : MonoBehaviour {
 
 	public BotSettingsData					settings;

@@ -1,7 +1,9 @@
 using System;
 
-// A row of botSettings.dat: how a bot of that level plays (seconds between its decisions, extra seconds
-// between its strikes, whether it fires combos).
+/// <summary>
+/// A row of botSettings.dat: how a bot of that level plays (seconds between its decisions, extra seconds
+/// between its strikes, whether it fires combos).
+/// </summary>
 [Serializable]
 public struct BotSettingsData
 {

@@ -1,8 +1,10 @@
 using UnityEngine;
 using System.Collections;
 
-// The battle camera. While following it keeps its scene offset from the midpoint of the two fighters;
-// GoToTarget flies it to a camera spot (following off) and ResetCamera brings it back and follows again.
+/// <summary>
+/// The battle camera. While following it keeps its scene offset from the midpoint of the two fighters;
+/// GoToTarget flies it to a camera spot (following off) and ResetCamera brings it back and follows again.
+/// </summary>
 public class CameraControl : Singleton<CameraControl> {
 
 	public float							followSpeed = 3f;

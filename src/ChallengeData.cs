@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-// A challenge the player takes part in, as the server last sent it.
+/// <summary>
+/// A challenge the player takes part in, as the server last sent it.
+/// </summary>
 [Serializable]
 public class ChallengeData
 {

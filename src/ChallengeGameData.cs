@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 
-// The challenge match being played: the player fights the other participants one after another.
+/// <summary>
+/// The challenge match being played: the player fights the other participants one after another.
+/// </summary>
 public class ChallengeGameData
 {
 	public ChallengeType challengeType;

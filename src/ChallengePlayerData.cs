@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-// One participant of a challenge: per round played, the unit used, its level and the score.
+/// <summary>
+/// One participant of a challenge: per round played, the unit used, its level and the score.
+/// </summary>
 [Serializable]
 public struct ChallengePlayerData
 {

@@ -8,52 +8,52 @@ using UnityEngine;
 /// </summary>
 public class CheckingInternetPopup : Singleton<CheckingInternetPopup>
 {
-	public GameObject popup;
-	public GameObject checkingContent;
-	public GameObject offlineContent;
+    public GameObject popup;
+    public GameObject checkingContent;
+    public GameObject offlineContent;
 
-	private Coroutine checkCoroutine;
+    private Coroutine checkCoroutine;
 
-	void Awake()
-	{
-		popup.SetActive(false);
-	}
+    void Awake()
+    {
+        popup.SetActive(false);
+    }
 
-	public void CheckInternetStatus()
-	{
-		if (checkCoroutine == null)
-		{
-			checkCoroutine = StartCoroutine(IE_CheckInternetStatus());
-		}
-	}
+    public void CheckInternetStatus()
+    {
+        if (checkCoroutine == null)
+        {
+            checkCoroutine = StartCoroutine(IE_CheckInternetStatus());
+        }
+    }
 
-	public void ReloadWholeGameNonStatic()
-	{
-		popup.SetActive(false);
-		Singleton<GameSettings>.Instance.ReloadWholeGameNonStatic();
-	}
+    public void ReloadWholeGameNonStatic()
+    {
+        popup.SetActive(false);
+        Singleton<GameSettings>.Instance.ReloadWholeGameNonStatic();
+    }
 
-	private IEnumerator IE_CheckInternetStatus()
-	{
-		popup.SetActive(true);
-		checkingContent.SetActive(true);
-		offlineContent.SetActive(false);
+    private IEnumerator IE_CheckInternetStatus()
+    {
+        popup.SetActive(true);
+        checkingContent.SetActive(true);
+        offlineContent.SetActive(false);
 
-		yield return StartCoroutine(Singleton<ConnectivityCheck>.Instance.IE_CheckInternet());
-		checkCoroutine = null;
+        yield return StartCoroutine(Singleton<ConnectivityCheck>.Instance.IE_CheckInternet());
+        checkCoroutine = null;
 
-		if (!Singleton<ConnectivityCheck>.Instance.InternetAvailable)
-		{
-			checkingContent.SetActive(false);
-			offlineContent.SetActive(true);
-		}
-		else if (!AppLoader.isLoginOk)
-		{
-			ReloadWholeGameNonStatic();
-		}
-		else
-		{
-			popup.SetActive(false);
-		}
-	}
+        if (!Singleton<ConnectivityCheck>.Instance.InternetAvailable)
+        {
+            checkingContent.SetActive(false);
+            offlineContent.SetActive(true);
+        }
+        else if (!AppLoader.isLoginOk)
+        {
+            ReloadWholeGameNonStatic();
+        }
+        else
+        {
+            popup.SetActive(false);
+        }
+    }
 }

@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using UnityEngine;
 
-// A coin, gem or key icon that flies from where it was made to its counter, then is gone.
+/// <summary>
+/// A coin, gem or key icon that flies from where it was made to its counter, then is gone.
+/// </summary>
 public class CurrencyEffect : MonoBehaviour
 {
 	// One per Currency value.

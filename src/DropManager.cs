@@ -1,8 +1,10 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-// Drops coins, gems and exp into the arena while a round is on (one every dropInterval seconds of unpaused
-// play, while canGenerate). A won round collects them into GameSettings' drop counters; a new round clears them.
+/// <summary>
+/// Drops coins, gems and exp into the arena while a round is on (one every dropInterval seconds of unpaused
+/// play, while canGenerate). A won round collects them into GameSettings' drop counters; a new round clears them.
+/// </summary>
 public class DropManager : Singleton<DropManager> {
 
 	public bool								canGenerate = true;

@@ -2,8 +2,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using I2.Loc;
 
-// The banners after a round or a match. Each Play shows its banner for showTime (real time) and returns the
-// running coroutine, so callers may wait for it or not.
+/// <summary>
+/// The banners after a round or a match. Each Play shows its banner for showTime (real time) and returns the
+/// running coroutine, so callers may wait for it or not.
+/// </summary>
 public class EndOutro : MonoBehaviour {
 
 	public GameObject						flawless;

@@ -1,8 +1,10 @@
 using UnityEngine;
 using System.Collections;
 
-// A barrel that blows up once, the row's duration after it appears or when an explosion reaches it, hitting
-// the fighters within the row's radius for its damage and setting off barrels and mines nearby.
+/// <summary>
+/// A barrel that blows up once, the row's duration after it appears or when an explosion reaches it, hitting
+/// the fighters within the row's radius for its damage and setting off barrels and mines nearby.
+/// </summary>
 public class ExplodingBarrel : BaseObstacle {
 
 	protected override void Update(){

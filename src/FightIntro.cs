@@ -1,7 +1,9 @@
 using UnityEngine;
 using System.Collections;
 
-// The "ready... fight!" banners before a round (about 2.1 s, 1.3 s before a boss, whose intro came just before).
+/// <summary>
+/// The "ready... fight!" banners before a round (about 2.1 s, 1.3 s before a boss, whose intro came just before).
+/// </summary>
 public class FightIntro : MonoBehaviour {
 
 	public GameObject						readyBanner;

@@ -1,6 +1,8 @@
 using System;
 
-// Statistics of the current match and round for the analytics events.
+/// <summary>
+/// Statistics of the current match and round for the analytics events.
+/// </summary>
 [Serializable]
 public class GameAnalyticsData
 {

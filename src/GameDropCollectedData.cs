@@ -1,6 +1,8 @@
 using System;
 
-// What the player picked up in the current match, sent to the server when it ends.
+/// <summary>
+/// What the player picked up in the current match, sent to the server when it ends.
+/// </summary>
 [Serializable]
 public class GameDropCollectedData
 {

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Switches the battle GUI between the fight HUD and the after-match screen (GameController.afterscreenRef).
+/// <summary>
+/// Switches the battle GUI between the fight HUD and the after-match screen (GameController.afterscreenRef).
+/// </summary>
 public class GameScreenController : Singleton<GameScreenController> {
 
 	public enum ScreenType {

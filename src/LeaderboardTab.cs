@@ -10,103 +10,103 @@ using UnityEngine.UI;
 /// </summary>
 public class LeaderboardTab : MonoBehaviour
 {
-	const float requestInterval = 60f;
+    const float requestInterval = 60f;
 
-	public Transform content;
-	public Transform itemPrefab;
-	public GameObject loading;
-	public Text seasonTime;
-	public Timer timer;
+    public Transform content;
+    public Transform itemPrefab;
+    public GameObject loading;
+    public Text seasonTime;
+    public Timer timer;
 
-	[Header("Last season")]
-	public GameObject resultGroup;
-	public Text resultRank;
-	public Image resultChest;
-	public Button claimButton;
+    [Header("Last season")]
+    public GameObject resultGroup;
+    public Text resultRank;
+    public Image resultChest;
+    public Button claimButton;
 
-	private float nextRequestTime;
-	private int rewardRarity;
+    private float nextRequestTime;
+    private int rewardRarity;
 
-	// DatabaseHandler reaches the claim handling through the tab's leaderboard, which is the tab itself.
-	public LeaderboardTab leaderboard
-	{
-		get { return this; }
-	}
+    // DatabaseHandler reaches the claim handling through the tab's leaderboard, which is the tab itself.
+    public LeaderboardTab leaderboard
+    {
+        get { return this; }
+    }
 
-	void OnEnable()
-	{
-		if (Time.realtimeSinceStartup >= nextRequestTime)
-			StartCoroutine(RequestData());
-	}
+    void OnEnable()
+    {
+        if (Time.realtimeSinceStartup >= nextRequestTime)
+            StartCoroutine(RequestData());
+    }
 
-	private IEnumerator RequestData()
-	{
-		loading.SetActive(true);
-		resultGroup.SetActive(false);
-		Functions.RemoveAllChildren(content, 0);
+    private IEnumerator RequestData()
+    {
+        loading.SetActive(true);
+        resultGroup.SetActive(false);
+        Functions.RemoveAllChildren(content, 0);
 
-		yield return StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestChallengeLeaderboard());
-		yield return StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestChallengeLeaderboardResults());
-		nextRequestTime = Time.realtimeSinceStartup + requestInterval;
-		loading.SetActive(false);
+        yield return StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestChallengeLeaderboard());
+        yield return StartCoroutine(Singleton<DatabaseHandler>.Instance.IE_RequestChallengeLeaderboardResults());
+        nextRequestTime = Time.realtimeSinceStartup + requestInterval;
+        loading.SetActive(false);
 
-		GameSettings gs = Singleton<GameSettings>.Instance;
-		for (int i = 0; i < gs.leaderboardChallengeData.Count; i++)
-			Functions.AddItem<UILeaderboardScoreItem>(itemPrefab, content).Init(gs.leaderboardChallengeData[i]);
+        GameSettings gs = Singleton<GameSettings>.Instance;
+        for (int i = 0; i < gs.leaderboardChallengeData.Count; i++)
+            Functions.AddItem<UILeaderboardScoreItem>(itemPrefab, content).Init(gs.leaderboardChallengeData[i]);
 
-		// The season ends seasonDuration seconds after lastStart; its end brings new results.
-		int secondsLeft = gs.challengeLeaderboardSettings.lastStart + gs.challengeLeaderboardSettings.seasonDuration - Singleton<TimeManager>.Instance.ServerTime;
-		timer.enabled = secondsLeft > 0;
-		if (secondsLeft > 0)
-			timer.Init(secondsLeft, seasonTime, true, SeasonEnded, true);
-		else
-			seasonTime.text = string.Empty;
+        // The season ends seasonDuration seconds after lastStart; its end brings new results.
+        int secondsLeft = gs.challengeLeaderboardSettings.lastStart + gs.challengeLeaderboardSettings.seasonDuration - Singleton<TimeManager>.Instance.ServerTime;
+        timer.enabled = secondsLeft > 0;
+        if (secondsLeft > 0)
+            timer.Init(secondsLeft, seasonTime, true, SeasonEnded, true);
+        else
+            seasonTime.text = string.Empty;
 
-		ShowResult();
-	}
+        ShowResult();
+    }
 
-	private void SeasonEnded()
-	{
-		StartCoroutine(RequestData());
-	}
+    private void SeasonEnded()
+    {
+        StartCoroutine(RequestData());
+    }
 
-	/// <summary>
-	/// The first four of the last season win a chest, rank 1 the biggest one.
-	/// </summary>
-	private void ShowResult()
-	{
-		GameSettings gs = Singleton<GameSettings>.Instance;
-		List<LeaderboardRecord> results = gs.leaderboardChallengeResultsData;
-		int index = results.FindIndex(r => r.playerID == gs.playerData.id);
-		if (index < 0 || results[index].rank < 1 || results[index].rank > 4)
-			return;
+    /// <summary>
+    /// The first four of the last season win a chest, rank 1 the biggest one.
+    /// </summary>
+    private void ShowResult()
+    {
+        GameSettings gs = Singleton<GameSettings>.Instance;
+        List<LeaderboardRecord> results = gs.leaderboardChallengeResultsData;
+        int index = results.FindIndex(r => r.playerID == gs.playerData.id);
+        if (index < 0 || results[index].rank < 1 || results[index].rank > 4)
+            return;
 
-		rewardRarity = 4 - results[index].rank;
-		resultRank.text = results[index].rank + ".";
-		resultChest.sprite = Resources.Load(Functions.GetRewardChestSpriteNameByIndex(rewardRarity), typeof(Sprite)) as Sprite;
-		claimButton.interactable = true;
-		resultGroup.SetActive(true);
-	}
+        rewardRarity = 4 - results[index].rank;
+        resultRank.text = results[index].rank + ".";
+        resultChest.sprite = Resources.Load(Functions.GetRewardChestSpriteNameByIndex(rewardRarity), typeof(Sprite)) as Sprite;
+        claimButton.interactable = true;
+        resultGroup.SetActive(true);
+    }
 
-	/// <summary>
-	/// The popup stays until the server answers; a claimed chest then closes it to be opened.
-	/// </summary>
-	public void ExecuteClaim()
-	{
-		Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioMenu>.Instance.buttonTap);
-		claimButton.interactable = false;
-		Singleton<PopupManager>.Instance.CanHide = false;
-		Singleton<DatabaseHandler>.Instance.SendChestRewardRequest(-1, 0, (int)ChestType.challenge, rewardRarity);
-	}
+    /// <summary>
+    /// The popup stays until the server answers; a claimed chest then closes it to be opened.
+    /// </summary>
+    public void ExecuteClaim()
+    {
+        Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioMenu>.Instance.buttonTap);
+        claimButton.interactable = false;
+        Singleton<PopupManager>.Instance.CanHide = false;
+        Singleton<DatabaseHandler>.Instance.SendChestRewardRequest(-1, 0, (int)ChestType.challenge, rewardRarity);
+    }
 
-	public void OnFailedClaim()
-	{
-		Singleton<PopupManager>.Instance.CanHide = true;
-		claimButton.interactable = true;
-	}
+    public void OnFailedClaim()
+    {
+        Singleton<PopupManager>.Instance.CanHide = true;
+        claimButton.interactable = true;
+    }
 
-	public void ResetRequestTimer()
-	{
-		nextRequestTime = 0f;
-	}
+    public void ResetRequestTimer()
+    {
+        nextRequestTime = 0f;
+    }
 }

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// A mine that explodes once when a fighter steps within triggerRadius of it, or when an explosion reaches it.
+/// <summary>
+/// A mine that explodes once when a fighter steps within triggerRadius of it, or when an explosion reaches it.
+/// </summary>
 public class MineTrap : BaseObstacle {
 
 	protected override void Update(){

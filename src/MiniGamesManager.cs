@@ -1,9 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// Runs the trap mini-games (cage, freeze, tesla) that a trap starts when it catches the player: a fader over
-// the battle while the trap holds the player (duration seconds), input taps that end a wait for input, and the
-// first-time tutorial for each kind. With force update it keeps running while the game is paused.
+/// <summary>
+/// Runs the trap mini-games (cage, freeze, tesla) that a trap starts when it catches the player: a fader over
+/// the battle while the trap holds the player (duration seconds), input taps that end a wait for input, and the
+/// first-time tutorial for each kind. With force update it keeps running while the game is paused.
+/// </summary>
 public class MiniGamesManager : Singleton<MiniGamesManager> {
 
 	public TutorialManager					tutorialManager;

@@ -1,4 +1,6 @@
-// A value held by reference (GameStateManager.GamePaused); nothing watches it for changes.
+/// <summary>
+/// A value held by reference (GameStateManager.GamePaused); nothing watches it for changes.
+/// </summary>
 public class Observable<T>
 {
 	public T Value { get; set; }

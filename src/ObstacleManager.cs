@@ -2,10 +2,12 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-// Spawns arena obstacles during a round: every spawnInterval seconds of unpaused play, while fewer than
-// GameController.obstaclesToSpawn are out, one row of the area's consumables table may come up (a row's
-// spawnConsumable chance while the player's active consumables last, else its spawnStandart chance). Boss
-// fights and two-player games use no consumables.
+/// <summary>
+/// Spawns arena obstacles during a round: every spawnInterval seconds of unpaused play, while fewer than
+/// GameController.obstaclesToSpawn are out, one row of the area's consumables table may come up (a row's
+/// spawnConsumable chance while the player's active consumables last, else its spawnStandart chance). Boss
+/// fights and two-player games use no consumables.
+/// </summary>
 public class ObstacleManager : Singleton<ObstacleManager> {
 
 	public BaseObstacle[]					obstaclePrefabs;		// indexed by Consumables

@@ -1,7 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// The battle's pause button and menu: pausing, resuming, and quitting the match (counted as a loss).
+/// <summary>
+/// The battle's pause button and menu: pausing, resuming, and quitting the match (counted as a loss).
+/// </summary>
 public class PauseManager : MonoBehaviour {
 
 	public Button							pauseButton;

@@ -1,7 +1,9 @@
 using System;
 using UnityEngine;
 
-// The player's account as the server last sent it.
+/// <summary>
+/// The player's account as the server last sent it.
+/// </summary>
 [Serializable]
 public class PlayerData
 {

@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// A shot that flies along velocity (speed along x, set by its shooter), hits the other team's fighter within
-// hitRadius, and expires after lifeTime.
+/// <summary>
+/// A shot that flies along velocity (speed along x, set by its shooter), hits the other team's fighter within
+/// hitRadius, and expires after lifeTime.
+/// </summary>
 public class Projectile : MonoBehaviour {
 
 	public float							damage;

@@ -1,6 +1,8 @@
 using System;
 
-// One player rank from ranks.dat; reqXP is the experience where the rank starts.
+/// <summary>
+/// One player rank from ranks.dat; reqXP is the experience where the rank starts.
+/// </summary>
 [Serializable]
 public struct RankData
 {

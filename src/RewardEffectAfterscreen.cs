@@ -2,8 +2,10 @@ using System;
 using System.Collections;
 using UnityEngine;
 
-// The burst of reward icons flying to a counter (chest and rank-up screens): one particle system per
-// RewardEffectType, carried to the target. When the icons arrive, onHit runs and the shake's target shakes.
+/// <summary>
+/// The burst of reward icons flying to a counter (chest and rank-up screens): one particle system per
+/// RewardEffectType, carried to the target. When the icons arrive, onHit runs and the shake's target shakes.
+/// </summary>
 public class RewardEffectAfterscreen : MonoBehaviour
 {
 	public ParticleSystem[] effects;

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Brings a chest card in: it flies from from to to (world positions) while turning face up.
+/// <summary>
+/// Brings a chest card in: it flies from from to to (world positions) while turning face up.
+/// </summary>
 public class RotateScript : MonoBehaviour
 {
 	public Vector3 from;

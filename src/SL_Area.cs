@@ -1,6 +1,8 @@
 using System;
 
-// The saved boss progress and claim state of one area.
+/// <summary>
+/// The saved boss progress and claim state of one area.
+/// </summary>
 [Serializable]
 public struct SL_Area
 {

@@ -1,6 +1,8 @@
 using System;
 
-// Everything the game keeps on the device, stored as one encrypted entry by GameSettings.
+/// <summary>
+/// Everything the game keeps on the device, stored as one encrypted entry by GameSettings.
+/// </summary>
 [Serializable]
 public class SaveData
 {

@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// While enabled, pulses this object's scale, one beat per pulseDuration; with a totalDuration above 0 it
-// stops (and disables itself) after that long.
+/// <summary>
+/// While enabled, pulses this object's scale, one beat per pulseDuration; with a totalDuration above 0 it
+/// stops (and disables itself) after that long.
+/// </summary>
 public class ScalePulseUIObject : MonoBehaviour
 {
 	public float pulseDuration = 0.35f;

@@ -2,8 +2,10 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-// Passes drags on an inner scroll view up to the outer parentScrollRect, so dragging over a shop card
-// scrolls the shop.
+/// <summary>
+/// Passes drags on an inner scroll view up to the outer parentScrollRect, so dragging over a shop card
+/// scrolls the shop.
+/// </summary>
 public class ScrollViewEventsUpsender : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
 	public ScrollRect parentScrollRect;

@@ -1,6 +1,8 @@
 using System.Text.Json;
 
-// Turns save data (public fields and properties of classes and structs) into a JSON string and back.
+/// <summary>
+/// Turns save data (public fields and properties of classes and structs) into a JSON string and back.
+/// </summary>
 public static class Serializer
 {
 	static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };

@@ -1,4 +1,6 @@
-// Numbered as the shop's category tabs and the server's product type.
+/// <summary>
+/// Numbered as the shop's category tabs and the server's product type.
+/// </summary>
 public enum ShopItemType
 {
 	chest = 0,

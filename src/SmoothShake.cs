@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// While enabled, shakes this object sideways for a moment every few seconds to draw the eye; Activate
-// shakes it at once.
+/// <summary>
+/// While enabled, shakes this object sideways for a moment every few seconds to draw the eye; Activate
+/// shakes it at once.
+/// </summary>
 public class SmoothShake : MonoBehaviour
 {
 	const float period = 2.5f;

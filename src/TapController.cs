@@ -2,8 +2,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 
-// One set of on-screen fighting controls (joystick, attack, jump, combo) and the fighter they drive: the
-// joystick walks it every frame, and each button press strikes, jumps or fires its combo while interactable.
+/// <summary>
+/// One set of on-screen fighting controls (joystick, attack, jump, combo) and the fighter they drive: the
+/// joystick walks it every frame, and each button press strikes, jumps or fires its combo while interactable.
+/// </summary>
 public class TapController : MonoBehaviour {
 
 	[Serializable]

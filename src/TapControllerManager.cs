@@ -1,10 +1,12 @@
 using UnityEngine;
 using System;
 
-// Hands fighters to the on-screen controls: single player uses the layout for the unit's control type (with
-// none, the slot of GameController's redTapController) and makes it the redTapController that GameController
-// drives, as local two-player does with Player1; local two-player uses Player1 and Player2. Also holds the
-// animator controller sets by body type.
+/// <summary>
+/// Hands fighters to the on-screen controls: single player uses the layout for the unit's control type (with
+/// none, the slot of GameController's redTapController) and makes it the redTapController that GameController
+/// drives, as local two-player does with Player1; local two-player uses Player1 and Player2. Also holds the
+/// animator controller sets by body type.
+/// </summary>
 public class TapControllerManager : Singleton<TapControllerManager> {
 
 	[Serializable]

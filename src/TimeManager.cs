@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// The server clock (unix seconds, set from each server reply and advanced with real time) and the events
-// that are due at a server time or every few seconds.
+/// <summary>
+/// The server clock (unix seconds, set from each server reply and advanced with real time) and the events
+/// that are due at a server time or every few seconds.
+/// </summary>
 public class TimeManager : Singleton<TimeManager>
 {
 	public enum EventID

@@ -2,7 +2,9 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-// A countdown in real time, shown in label ("01:02:03", or "02:03" without hours); calls onExpire at zero.
+/// <summary>
+/// A countdown in real time, shown in label ("01:02:03", or "02:03" without hours); calls onExpire at zero.
+/// </summary>
 public class Timer : MonoBehaviour
 {
 	public Text label;

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-// One tournament of an area as the server last sent it.
+/// <summary>
+/// One tournament of an area as the server last sent it.
+/// </summary>
 [Serializable]
 public struct TournamentSettings
 {

@@ -1,4 +1,6 @@
-// The server sends 1 for won and 2 for lost (DatabaseHandler.ParseAreasData).
+/// <summary>
+/// The server sends 1 for won and 2 for lost (DatabaseHandler.ParseAreasData).
+/// </summary>
 public enum TournamentStatus
 {
 	None = 0,

@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// Base of the game's tweens: after delay, moves a value between its from (0) and to (1) ends over
-// duration seconds of real time, forward or back, and sets it on the target every frame.
+/// <summary>
+/// Base of the game's tweens: after delay, moves a value between its from (0) and to (1) ends over
+/// duration seconds of real time, forward or back, and sets it on the target every frame.
+/// </summary>
 public abstract class Tween : MonoBehaviour
 {
 	public float duration = 1f;

@@ -1,7 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// Fades the CanvasGroup or the Graphic on this object.
+/// <summary>
+/// Fades the CanvasGroup or the Graphic on this object.
+/// </summary>
 public class TweenAlpha : Tween
 {
 	public float from;

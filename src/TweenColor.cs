@@ -1,7 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// Blends the colour of currentImage (the Image on this object unless set).
+/// <summary>
+/// Blends the colour of currentImage (the Image on this object unless set).
+/// </summary>
 public class TweenColor : Tween
 {
 	public Color from = Color.white;

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Moves this object between two local positions.
+/// <summary>
+/// Moves this object between two local positions.
+/// </summary>
 public class TweenPosition : Tween
 {
 	public Vector3 from;

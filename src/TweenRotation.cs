@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Turns this object between two local rotations given as Euler angles.
+/// <summary>
+/// Turns this object between two local rotations given as Euler angles.
+/// </summary>
 public class TweenRotation : Tween
 {
 	public Vector3 from;

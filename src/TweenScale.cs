@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Scales currentTransform (this object's transform unless set).
+/// <summary>
+/// Scales currentTransform (this object's transform unless set).
+/// </summary>
 public class TweenScale : Tween
 {
 	public Vector3 from = Vector3.one;

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Switches target (this object unless set) on or off: from until the tween reaches its end, then to.
+/// <summary>
+/// Switches target (this object unless set) on or off: from until the tween reaches its end, then to.
+/// </summary>
 public class TweenState : Tween
 {
 	public bool from = true;

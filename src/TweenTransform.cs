@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Moves this object from the position of one transform to that of another.
+/// <summary>
+/// Moves this object from the position of one transform to that of another.
+/// </summary>
 public class TweenTransform : Tween
 {
 	public Transform from;

@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// Keeps this UI element over objectToFollow: a UI element directly, a world object through the main
-// camera's screen position. The element keeps its own z.
+/// <summary>
+/// Keeps this UI element over objectToFollow: a UI element directly, a world object through the main
+/// camera's screen position. The element keeps its own z.
+/// </summary>
 public class UIFollow : MonoBehaviour
 {
 	public Transform objectToFollow;

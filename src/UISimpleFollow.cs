@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Keeps this UI element level with another one (same height, own x and z).
+/// <summary>
+/// Keeps this UI element level with another one (same height, own x and z).
+/// </summary>
 public class UISimpleFollow : MonoBehaviour
 {
 	public RectTransform objectToFollow;

@@ -1,7 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// A fighter's floating canvas: follows the unit and shows the damage of its last hit for a moment.
+/// <summary>
+/// A fighter's floating canvas: follows the unit and shows the damage of its last hit for a moment.
+/// </summary>
 public class UnitCanvas : MonoBehaviour {
 
 	public Text								damageText;

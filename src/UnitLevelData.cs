@@ -1,6 +1,8 @@
 using System;
 
-// The stats and upgrade price of one level of a unit.
+/// <summary>
+/// The stats and upgrade price of one level of a unit.
+/// </summary>
 [Serializable]
 public struct UnitLevelData
 {

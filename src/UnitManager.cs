@@ -1,7 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-// Spawns the fighters of a round from Resources "Units/<prefab>" and keeps them until the next reset.
+/// <summary>
+/// Spawns the fighters of a round from Resources "Units/<prefab>" and keeps them until the next reset.
+/// </summary>
 public class UnitManager : Singleton<UnitManager> {
 
 	readonly List<BaseUnit>					units = new List<BaseUnit>();

@@ -1,8 +1,10 @@
 using UnityEngine;
 
-// The game's own wait: in game time (Time.time) or, with realtime set, in real time
-// (Time.realtimeSinceStartup). Like Unity's, the wait starts when it is yielded, so one instance can be
-// yielded again and again.
+/// <summary>
+/// The game's own wait: in game time (Time.time) or, with realtime set, in real time
+/// (Time.realtimeSinceStartup). Like Unity's, the wait starts when it is yielded, so one instance can be
+/// yielded again and again.
+/// </summary>
 public class WaitForSeconds : CustomYieldInstruction
 {
 	readonly float seconds;
