@@ -8,7 +8,7 @@ namespace Facebook.Unity
 	{
 		public string Error { get; set; }
 		public bool Cancelled { get; set; }
-		public IDictionary<string, object> ResultDictionary { get; set; } = new Dictionary<string, object>();
+		public IDictionary<string, object> ResultDictionary { get; } = new Dictionary<string, object>();
 		public Texture2D Texture { get; set; }
 		public string RequestID { get; set; }
 	}

@@ -67,17 +67,12 @@ namespace UnityEngine
 
 	public class Animation : Behaviour
 	{
-		float end = float.NegativeInfinity;
-
 		public AnimationClip clip;
-
-		public bool isPlaying => Time.time < end;
 
 		public bool Play()
 		{
 			if (clip == null)
 				return false;
-			end = Time.time + clip.length;
 			return true;
 		}
 	}

@@ -11,9 +11,9 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform { OSXEditor = 0, IPhonePlayer = 8, Android = 11, tvOS = 31 }
 
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum LogType { Error, Log, Exception }
 
-	public enum StackTraceLogType { None, ScriptOnly, Full }
+	public enum StackTraceLogType { ScriptOnly }
 
 	public static class Application
 	{

@@ -4,7 +4,7 @@ namespace UnityEngine
 {
 	public class AudioClip : Object
 	{
-		public float length { get; set; }
+		public float length { get; }
 	}
 
 	public class AudioSource : Behaviour

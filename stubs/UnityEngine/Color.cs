@@ -22,11 +22,10 @@ namespace UnityEngine
 
 	public struct Color32
 	{
-		public byte r, g, b, a;
+		public byte r, g, b;
 
-		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; }
 
-		public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
 		public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
 
 		static byte ToByte(float f) => (byte)Mathf.RoundToInt(Mathf.Clamp01(f) * 255f);

@@ -10,20 +10,10 @@ namespace UnityEngine
 			public MinMaxCurve(float min, float max) { constantMin = min; constantMax = max; }
 		}
 
-		public bool isPlaying { get; private set; }
-
 		// As in Unity, these act on the particle systems of the children too.
-		public void Play()
-		{
-			foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>())
-				p.isPlaying = true;
-		}
+		public void Play() { }
 
-		public void Stop()
-		{
-			foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>())
-				p.isPlaying = false;
-		}
+		public void Stop() { }
 
 		public void Clear() { }
 

@@ -13,9 +13,9 @@ namespace UnityEngine
 	[System.Serializable]
 	public class RectOffset
 	{
-		public int left, right, top, bottom;
+		public int right, top, bottom;
 
 		public RectOffset() { }
-		public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
+		public RectOffset(int left, int right, int top, int bottom) { this.right = right; this.top = top; this.bottom = bottom; }
 	}
 }

@@ -24,11 +24,10 @@ namespace UnityEngine
 
 	public class CanvasRenderer : Component
 	{
-		Mesh m_Mesh;
 		Material[] m_Materials = new Material[0];
 
 		public int materialCount { get => m_Materials.Length; set => Array.Resize(ref m_Materials, value); }
-		public void SetMesh(Mesh mesh) => m_Mesh = mesh;
+		public void SetMesh(Mesh mesh) { }
 		public void SetMaterial(Material material, int index) => m_Materials[index] = material;
 	}
 
@@ -37,7 +36,7 @@ namespace UnityEngine
 		Material m_Material;
 
 		// A renderer set up without a material still answers one to write to, as Unity's gives an instance.
-		public Material material { get => m_Material != null ? m_Material : (m_Material = new Material()); set => m_Material = value; }
+		public Material material { get => m_Material != null ? m_Material : (m_Material = new Material()); }
 	}
 
 	public class MeshRenderer : Renderer { }
@@ -77,7 +76,6 @@ namespace UnityEngine
 	{
 		byte[] png;
 
-		internal Texture2D() { }
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 
 		// Takes the size from PNG or JPEG data; a PNG is kept to be written back as it came.
@@ -169,9 +167,7 @@ namespace UnityEngine
 
 	public class RenderTexture : Texture
 	{
-		public int depth;
-
-		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
+		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
 	}
 
 	public class Sprite : Object

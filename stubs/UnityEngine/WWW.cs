@@ -68,7 +68,6 @@ namespace UnityEngine
 		public override bool keepWaiting => !done;
 		public string error => done ? fault : null;
 		public string text => done ? Encoding.UTF8.GetString(data) : "";
-		public byte[] bytes => done ? data : new byte[0];
 
 		public Texture2D texture
 		{

@@ -16,7 +16,6 @@ namespace UnityEngine.UI
 		// As in Unity, a graphic without its own material answers the shared default one.
 		public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set => m_Material = value; }
 		public RectTransform rectTransform => (RectTransform)transform;
-		public virtual void SetNativeSize() { }
 	}
 
 	public abstract class MaskableGraphic : Graphic { }
@@ -38,7 +37,7 @@ namespace UnityEngine.UI
 		public bool preserveAspect;
 		public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
 
-		public override void SetNativeSize()
+		public void SetNativeSize()
 		{
 			if (sprite == null)
 				return;
@@ -51,7 +50,7 @@ namespace UnityEngine.UI
 	{
 		public Texture texture;
 
-		public override void SetNativeSize()
+		public void SetNativeSize()
 		{
 			if (texture == null)
 				return;

@@ -13,12 +13,11 @@ namespace UnityEngine.UI
 		public Scrollbar verticalScrollbar;
 		public bool horizontal = true;
 		public bool vertical = true;
-		public Vector2 velocity;
 
 		public Vector2 normalizedPosition { get => m_Position; set => m_Position = value; }
 		public float verticalNormalizedPosition { get => m_Position.y; set => normalizedPosition = new Vector2(m_Position.x, value); }
 
-		public void StopMovement() => velocity = Vector2.zero;
+		public void StopMovement() { }
 
 		public void OnBeginDrag(PointerEventData eventData) => StopMovement();
 		public void OnEndDrag(PointerEventData eventData) { }
