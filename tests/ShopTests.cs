@@ -27,7 +27,7 @@ public class ShopTests
 		PlayerState.Player p = game.Player;
 		Assert.Contains("keysPrice: 5", s[1]);
 		// The third card is a new common unit's 8 to 15 cards: its counter counts up to them out of the 5 that level 2 asks.
-		Assert.InRange(int.Parse(System.Text.RegularExpressions.Regex.Match(s[2], @"unitCard/cardsText: (\d+)/5\n").Groups[1].Value), 8, 15);
+		Assert.Matches(@"unitCard/cardsText: ([89]|1[0-5])/5\n", s[2]);
 		Assert.Contains("infoText: Upgrade available!", s[2]);
 		Assert.Contains("row1Parent/cardPrefab(Clone)/sharedUI/nameText: Coins", s[3]);
 		Assert.Contains("row1Parent/cardPrefab(Clone)/unitsUI/countText: ", s[3]);

@@ -1,7 +1,4 @@
-// Stand-in for PUN classic's PhotonMessageInfo: who sent the state being read.
+// Stand-in for PUN classic's PhotonMessageInfo, handed with the state being read; the game reads none of it.
 public struct PhotonMessageInfo
 {
-	public PhotonMessageInfo(PhotonPlayer sender)
-	{
-	}
 }

@@ -125,7 +125,7 @@ public sealed class PhotonRelay
 				Others(c, true, "event", m[1], m[2], c.ID);
 				break;
 			case "view":
-				Others(c, false, "view", m[1], m[2], c.ID);
+				Others(c, false, "view", m[1], m[2]);
 				break;
 		}
 	}

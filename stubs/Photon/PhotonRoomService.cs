@@ -232,7 +232,7 @@ public static class PhotonRoomService
 				{
 					var stream = new PhotonStream(false, (object[])m[2]);
 					foreach (IPunObservable observed in view.ObservedComponents.OfType<IPunObservable>())
-						observed.OnPhotonSerializeView(stream, new PhotonMessageInfo(Find((int)m[3])));
+						observed.OnPhotonSerializeView(stream, new PhotonMessageInfo());
 				}
 				break;
 			case "lost":
@@ -270,7 +270,7 @@ public static class PhotonRoomService
 				continue;
 			var stream = new PhotonStream(true, null);
 			foreach (IPunObservable observed in view.ObservedComponents.OfType<IPunObservable>())
-				observed.OnPhotonSerializeView(stream, new PhotonMessageInfo(LocalPlayer));
+				observed.OnPhotonSerializeView(stream, new PhotonMessageInfo());
 			object[] values = stream.ToArray();
 			object[] last;
 			if (view.synchronization == ViewSynchronization.UnreliableOnChange && lastSent.TryGetValue(view.viewID, out last) && last.SequenceEqual(values))

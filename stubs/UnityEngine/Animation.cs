@@ -69,11 +69,6 @@ namespace UnityEngine
 	{
 		public AnimationClip clip;
 
-		public bool Play()
-		{
-			if (clip == null)
-				return false;
-			return true;
-		}
+		public bool Play() => clip != null;
 	}
 }

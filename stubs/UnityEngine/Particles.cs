@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.ParticleSystem: no particles are simulated; it keeps whether it plays.
+// Stand-in for Unity's UnityEngine.ParticleSystem: no particles are simulated.
 namespace UnityEngine
 {
 	public class ParticleSystem : Component
@@ -10,7 +10,6 @@ namespace UnityEngine
 			public MinMaxCurve(float min, float max) { constantMin = min; constantMax = max; }
 		}
 
-		// As in Unity, these act on the particle systems of the children too.
 		public void Play() { }
 
 		public void Stop() { }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.ScrollRect: keeps the scroll position and velocity it is given and follows drags
+// Stand-in for Unity's UnityEngine.UI.ScrollRect: keeps the scroll position it is given and follows drags
 // it is handed; nothing scrolls by itself.
 using UnityEngine.EventSystems;
 
