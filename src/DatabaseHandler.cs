@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class DatabaseHandler : Singleton<DatabaseHandler>
 {
@@ -2463,7 +2464,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
         if (receivedData.ContainsKey("keys"))
         {
-            float keys = float.Parse(receivedData["keys"]);
+            float keys = float.Parse(receivedData["keys"], CultureInfo.InvariantCulture);
 
             if (Mathf.Floor(GameSettings.Instance.playerData.keys) != Mathf.Floor(keys) && CurrencyBar.Instance != null)
             {
@@ -3002,12 +3003,12 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                 d.mpMin = int.Parse(pieces[14]);
                 d.mpMax = int.Parse(pieces[15]);
                 d.areaRates = new List<float>();
-                d.areaRates.Add(float.Parse(pieces[16]));
-                d.areaRates.Add(float.Parse(pieces[17]));
-                d.areaRates.Add(float.Parse(pieces[18]));
-                d.areaRates.Add(float.Parse(pieces[19]));
-                d.areaRates.Add(float.Parse(pieces[20]));
-                d.areaRates.Add(float.Parse(pieces[21]));
+                d.areaRates.Add(float.Parse(pieces[16], CultureInfo.InvariantCulture));
+                d.areaRates.Add(float.Parse(pieces[17], CultureInfo.InvariantCulture));
+                d.areaRates.Add(float.Parse(pieces[18], CultureInfo.InvariantCulture));
+                d.areaRates.Add(float.Parse(pieces[19], CultureInfo.InvariantCulture));
+                d.areaRates.Add(float.Parse(pieces[20], CultureInfo.InvariantCulture));
+                d.areaRates.Add(float.Parse(pieces[21], CultureInfo.InvariantCulture));
 
                 GameSettings.Instance.chestData.Add(d);
             }

@@ -118,6 +118,12 @@ public class GameSettings : Singleton<GameSettings>
             }
         }
 
+        // At or above the highest threshold the player holds the top rank.
+        if (ranksData.Count > 0)
+        {
+            return ranksData[ranksData.Count - 1];
+        }
+
         Debug.Log("<color=red>not found, returning null rankData!!!</color>");
         return new RankData();
     }
@@ -332,11 +338,11 @@ public class GameSettings : Singleton<GameSettings>
             if (unitsData[i].uniqueID == selectedOpponentUniqueID)
             {
                 var temp = unitsData[i];
-                if (!isLocalMultiplayerGame)
+                if (!isLocalMultiplayerGame && Tournament.currentOpponentIndex < Tournament.opponents.Count)
                 {
                     // Works on a copy and sets the tournament's skin on it, so the stored unit
-                    // keeps its own skin. In a local multiplayer game the copy keeps the stored
-                    // skin.
+                    // keeps its own skin. In a local multiplayer game, or past the tournament's
+                    // last opponent, the copy keeps the stored skin.
                     temp.skinIndex = Tournament.opponents[Tournament.currentOpponentIndex].skin;
                 }
                 return temp;
@@ -1272,12 +1278,12 @@ public class GameSettings : Singleton<GameSettings>
             // Makes sure each analytics list holds at least one entry before other code reads it.
             if (saveData.analyticsData.challengeStartList == null || saveData.analyticsData.challengeStartList.Count == 0)
             {
-                saveData.analyticsData.challengeStartList.Add(new AnalyticsData.challenge_start());
+                saveData.analyticsData.challengeStartList = new List<AnalyticsData.challenge_start> { new AnalyticsData.challenge_start() };
             }
 
             if (saveData.analyticsData.challengeEndList == null || saveData.analyticsData.challengeEndList.Count == 0)
             {
-                saveData.analyticsData.challengeEndList.Add(new AnalyticsData.challenge_end());
+                saveData.analyticsData.challengeEndList = new List<AnalyticsData.challenge_end> { new AnalyticsData.challenge_end() };
             }
 
             // Only boss progress is copied back into the area settings. claimState stays in
@@ -1333,9 +1339,9 @@ public class GameSettings : Singleton<GameSettings>
 
         if (Singleton<GameSettings>.Instance.saveData.starterPackClaimed == false)
         {
-            if (!(Singleton<UIMenuBar>.Instance.dealController.GetRemainingTime(DealController.DealType.StarterPack) <= 0))
+            if (UIMenuBar.Instance != null)
             {
-                if (UIMenuBar.Instance != null)
+                if (!(Singleton<UIMenuBar>.Instance.dealController.GetRemainingTime(DealController.DealType.StarterPack) <= 0))
                 {
                     Singleton<UIMenuBar>.Instance.ShowStarterPack();
                 }
@@ -1369,9 +1375,9 @@ public class GameSettings : Singleton<GameSettings>
 
         if (Singleton<GameSettings>.Instance.saveData.oneTimeOfferClaimed == false)
         {
-            if (!(Singleton<UIMenuBar>.Instance.dealController.GetRemainingTime(DealController.DealType.OneTimeOffer) <= 0))
+            if (UIMenuBar.Instance != null)
             {
-                if (UIMenuBar.Instance != null)
+                if (!(Singleton<UIMenuBar>.Instance.dealController.GetRemainingTime(DealController.DealType.OneTimeOffer) <= 0))
                 {
                     Singleton<UIMenuBar>.Instance.ShowOneTimeOffer();
                 }
@@ -1475,7 +1481,7 @@ public class GameSettings : Singleton<GameSettings>
                 {
                     if (id == characterSkins[i].charID)
                     {
-                        if (!data.unlockedSkins.Contains(characterSkins[i].id))
+                        if (data.unlockedSkins == null || !data.unlockedSkins.Contains(characterSkins[i].id))
                         {
                             skinID = characterSkins[i].id;
                             break;

@@ -80,9 +80,12 @@ public static class WebDataDownloader
 			{
 				downloadWithErrors = true;
 			}
-			downloadedData = "data:" + dataRequest.text + ";";
-			Dictionary<string, string> splitData = DatabaseHandler.SplitDataFromRequest(downloadedData);
-			SaveDownloadedData(WebSettings.unitsDataPath, splitData["data"]);
+			else
+			{
+				downloadedData = "data:" + dataRequest.text + ";";
+				Dictionary<string, string> splitData = DatabaseHandler.SplitDataFromRequest(downloadedData);
+				SaveDownloadedData(WebSettings.unitsDataPath, splitData["data"]);
+			}
 		}
 		
 		var bossesLocalHash = GetFileHash(WebSettings.bossesDataPath);
@@ -99,9 +102,12 @@ public static class WebDataDownloader
 			{
 				downloadWithErrors = true;
 			}
-			downloadedData = "data:" + dataRequest.text + ";";
-			Dictionary<string, string> splitData = DatabaseHandler.SplitDataFromRequest(downloadedData);
-			SaveDownloadedData(WebSettings.bossesDataPath, splitData["data"]);
+			else
+			{
+				downloadedData = "data:" + dataRequest.text + ";";
+				Dictionary<string, string> splitData = DatabaseHandler.SplitDataFromRequest(downloadedData);
+				SaveDownloadedData(WebSettings.bossesDataPath, splitData["data"]);
+			}
 		}
 		
 		var consumablesLocalHash = GetFileHash(WebSettings.consumablesDataPath);
@@ -118,9 +124,12 @@ public static class WebDataDownloader
 			{
 				downloadWithErrors = true;
 			}
-			downloadedData = "data:" + dataRequest.text + ";";
-			Dictionary<string, string> splitData = DatabaseHandler.SplitDataFromRequest(downloadedData);
-			SaveDownloadedData(WebSettings.consumablesDataPath, splitData["data"]);
+			else
+			{
+				downloadedData = "data:" + dataRequest.text + ";";
+				Dictionary<string, string> splitData = DatabaseHandler.SplitDataFromRequest(downloadedData);
+				SaveDownloadedData(WebSettings.consumablesDataPath, splitData["data"]);
+			}
 		}
 
 		var challengeConsumablesLocalHash = GetFileHash(WebSettings.challengeConsumablesDataPath);
@@ -137,9 +146,12 @@ public static class WebDataDownloader
 			{
 				downloadWithErrors = true;
 			}
-			downloadedData = "data:" + dataRequest.text + ";";
-			Dictionary<string, string> splitData = DatabaseHandler.SplitDataFromRequest(downloadedData);
-			SaveDownloadedData(WebSettings.challengeConsumablesDataPath, splitData["data"]);
+			else
+			{
+				downloadedData = "data:" + dataRequest.text + ";";
+				Dictionary<string, string> splitData = DatabaseHandler.SplitDataFromRequest(downloadedData);
+				SaveDownloadedData(WebSettings.challengeConsumablesDataPath, splitData["data"]);
+			}
 		}
 		
 		var savesLocalHash = GetFileHash(WebSettings.savesDataPath);
@@ -156,9 +168,12 @@ public static class WebDataDownloader
 			{
 				downloadWithErrors = true;
 			}
-			downloadedData = "data:" + dataRequest.text + ";";
-			Dictionary<string, string> splitData = DatabaseHandler.SplitDataFromRequest(downloadedData);
-			SaveDownloadedData(WebSettings.savesDataPath, splitData["data"]);
+			else
+			{
+				downloadedData = "data:" + dataRequest.text + ";";
+				Dictionary<string, string> splitData = DatabaseHandler.SplitDataFromRequest(downloadedData);
+				SaveDownloadedData(WebSettings.savesDataPath, splitData["data"]);
+			}
 		}
 		
 		var botSettingsLocalHash = GetFileHash(WebSettings.botSettingsDataPath);
@@ -175,8 +190,10 @@ public static class WebDataDownloader
 			{
 				downloadWithErrors = true;
 			}
-			
-			SaveDownloadedData(WebSettings.botSettingsDataPath, dataRequest.text);
+			else
+			{
+				SaveDownloadedData(WebSettings.botSettingsDataPath, dataRequest.text);
+			}
 		}
 		
 		var ranksLocalHash = GetFileHash(WebSettings.ranksDataPath);
@@ -193,8 +210,10 @@ public static class WebDataDownloader
 			{
 				downloadWithErrors = true;
 			}
-			
-			SaveDownloadedData(WebSettings.ranksDataPath, dataRequest.text);
+			else
+			{
+				SaveDownloadedData(WebSettings.ranksDataPath, dataRequest.text);
+			}
 		}
 
 		WWW hashRequest = new WWW(WebSettings.newsHashAddr, requestForm);
@@ -231,8 +250,10 @@ public static class WebDataDownloader
 			{
 				downloadWithErrors = true;
 			}
-			
-			SaveDownloadedData(WebSettings.newsDataPath, newsRequest.text);
+			else
+			{
+				SaveDownloadedData(WebSettings.newsDataPath, newsRequest.text);
+			}
 		}
 		
 		downloadFinished = true;
@@ -307,7 +328,7 @@ public static class WebDataDownloader
 		}
 
 
-		if (www == null || (string.IsNullOrEmpty(www.error) && www.texture == null))
+		if (www == null || !string.IsNullOrEmpty(www.error) || www.texture == null)
 		{
 			// NOT FROM FILE ->
 			www = new WWW(WebSettings.serverAddress + urlPath);

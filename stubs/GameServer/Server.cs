@@ -27,6 +27,8 @@ namespace GameServer
 		public int TimeOffset { get; set; }
 		// Where the server's seconds come from, when not the wall clock (a host whose frames run faster than real time).
 		public Func<int> Clock { get; set; }
+		// A path answered as missing (404), so that a test can make one download fail.
+		public string FailPath { get; set; }
 		public Action<string> Log { get; set; }
 		public string Address { get; private set; }
 
@@ -114,7 +116,7 @@ namespace GameServer
 			}
 			else
 			{
-				data = File(path);
+				data = path == FailPath ? null : File(path);
 				Write("get " + path + (data == null ? " (404)" : ""));
 				if (data == null)
 				{
