@@ -820,6 +820,7 @@ public class GameController : Singleton<GameController> {
 			if (PhotonNetwork.otherPlayers.Length == 0) {
 				PhotonController.Instance.Disconnect();
 				SceneManager.LoadScene ("Menu");
+				yield break;
 			}
 
 			// Both clients must first have the "sceneReady" key and then have it set to true
@@ -1187,7 +1188,7 @@ public class GameController : Singleton<GameController> {
 					Analytics.Instance.logChallengeEvent(eventName, "round" + (chRoundNumber+1), chRoundResult);
 				}
 
-			} else {
+			} else if (GameSettings.Instance.isLocalMultiplayerGame) {
 				Analytics.Instance.logBattleEndEvent ("LocalGame", String.Empty);
 
 				string result = String.Empty;

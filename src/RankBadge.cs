@@ -14,7 +14,7 @@ public class RankBadge : MonoBehaviour
     {
         Debug.Log("SEtting badge " + exp);
         InstantUpdateBadgeUI(exp);
-        GetLocalRank().transform.localScale = Vector3.one;
+        (exp < 0 ? GetLocalRank() : GetRankFromExp(exp)).transform.localScale = Vector3.one;
     }
 
     public void InstantUpdateBadgeUI(float exp)
@@ -91,7 +91,7 @@ public class RankBadge : MonoBehaviour
             }
         }
 
-        // Falls back to the first entry here, unlike GetLocalRank, which falls back to the last.
-        return ranks[0];
+        // Past the last limit the last entry is used, as in GetLocalRank.
+        return ranks[ranks.Count - 1];
     }
 }

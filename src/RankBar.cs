@@ -334,13 +334,13 @@ public class RankBar : MonoBehaviour
 
     IEnumerator IE_RankUp()
     {
-        // Blocks the summary while the rank-up overlay plays; ResetRankScalePos also sets this
-        // back if the sequence is interrupted.
-        canShowSummary = false;
+        // Closes an open summary, then blocks it while the rank-up overlay plays;
+        // ResetRankScalePos also sets this back if the sequence is interrupted.
         if (summaryShowing)
         {
             ShowHideSummary();
         }
+        canShowSummary = false;
 
         dimmBG.enabled = true;
         float startAlpha = 0;

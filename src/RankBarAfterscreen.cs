@@ -77,7 +77,7 @@ public class RankBarAfterscreen : MonoBehaviour
             UpdatePercent();
             RefreshRankExpText();
 
-            if (actualExp > finalExp)
+            if (actualExp >= finalExp)
             {
                 actualExp = finalExp;
                 // Reaching exactly the old next threshold shows a full ring and the rank-up title

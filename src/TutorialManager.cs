@@ -1215,7 +1215,7 @@ public class TutorialManager : MonoBehaviour {
 			while ( delay < 5 ) {
 				delay += Time.deltaTime;
 
-				if ( Singleton<UIScreenController>.Instance.currentScreen != null && ( Singleton<UIScreenController>.Instance.currentScreen as UIWorldMap ).areas[ 1 ] != null
+				if ( Singleton<UIScreenController>.Instance.currentScreen is UIWorldMap && ( Singleton<UIScreenController>.Instance.currentScreen as UIWorldMap ).areas[ 1 ] != null
 					&& ( Singleton<UIScreenController>.Instance.currentScreen as UIWorldMap ).areas[ 1 ].generate != null
 					&& ( Singleton<UIScreenController>.Instance.currentScreen as UIWorldMap ).areas[ 1 ].generate.activeInHierarchy
 				) {
@@ -1225,7 +1225,7 @@ public class TutorialManager : MonoBehaviour {
 			}
 			// If the area never became active in time, the step is dropped for this session, and
 			// sd.tutorialState brings it back on the next start.
-			if ( !( Singleton<UIScreenController>.Instance.currentScreen as UIWorldMap ).areas[ 1 ].generate.activeInHierarchy ) {
+			if ( !( Singleton<UIScreenController>.Instance.currentScreen is UIWorldMap ) || !( Singleton<UIScreenController>.Instance.currentScreen as UIWorldMap ).areas[ 1 ].generate.activeInHierarchy ) {
 				yield break;
 			}
 
@@ -1564,6 +1564,7 @@ public class TutorialManager : MonoBehaviour {
 		Singleton<UIMenuBar>.Instance.SetButtonsInteractable( true );
 		Singleton<CurrencyBar>.Instance.SetVisibility( true );
 		isActive = false;
+		ResetRenderQueues();
 		challengeStepGO.SetActive( false );
 		challengeScale.PlayReverse();
 		Singleton<UIMenuBar>.Instance.OnChallengesClicked();
@@ -1575,6 +1576,7 @@ public class TutorialManager : MonoBehaviour {
 		Singleton<UIMenuBar>.Instance.SetButtonsInteractable( true );
 		Singleton<CurrencyBar>.Instance.SetVisibility( true );
 		isActive = false;
+		ResetRenderQueues();
 		multiplayerStepGO.SetActive( false );
 		multiplayerScale.PlayReverse();
 		Singleton<UIMenuBar>.Instance.OnMultiplayerClicked();

@@ -36,6 +36,9 @@ public class UILobby : UIScreen
 
         // The opponent panel stays hidden until a second player with properties is in the room.
         remotePlayer.canvasGroup.alpha = 0;
+        _refreshOpponent = true;
+        // Hiding the screen stops a countdown that was running, so a new one may start.
+        _goToGameEventSent = false;
 
         localPlayer.name.text = PhotonNetwork.player.NickName;
         localPlayer.rank.SetBadge(Singleton<GameSettings>.Instance.playerData.exp);
@@ -73,7 +76,7 @@ public class UILobby : UIScreen
                 if (PhotonNetwork.otherPlayers[0].CustomProperties.ContainsKey("characterID"))
                 {
                     // Fills the opponent panel once per pairing; it is reset when the count leaves
-                    // 2.
+                    // 2 and on each Show.
                     if (_refreshOpponent)
                     {
                         remotePlayer.name.text = PhotonNetwork.otherPlayers[0].NickName;
@@ -129,7 +132,7 @@ public class UILobby : UIScreen
 
         while (timer > 0)
         {
-            if (PhotonNetwork.room.PlayerCount != 2)
+            if (PhotonNetwork.room == null || PhotonNetwork.room.PlayerCount != 2)
             {
                 _goToGameEventSent = false;
                 waitForPlayCoroutine = null;

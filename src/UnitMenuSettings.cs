@@ -91,8 +91,7 @@ public class UnitMenuSettings : MonoBehaviour {
 		levelUpAnimCoroutine;
 	#region Init
 	/// <summary>
-	/// Runs again on the same card, so each button's listeners are cleared before being added;
-	/// tryButton is never cleared, so repeated calls with tryMe stack duplicate handlers.
+	/// Runs again on the same card, so each button's listeners are cleared before being added.
 	/// </summary>
 	public void Init (UnitData data, bool initButtons = true, bool tryMe = false) {
 		if (messageText != null){ 
@@ -223,6 +222,7 @@ public class UnitMenuSettings : MonoBehaviour {
 
 		} else {
 			unitButton.enabled = false;
+			unitButton.onClick.RemoveAllListeners();
 			upgradeButton.gameObject.SetActive(false);
 			if (Singleton<GameSettings>.Instance.isLocalGameOnly) {
 				playButton.onClick.RemoveAllListeners();
@@ -242,6 +242,7 @@ public class UnitMenuSettings : MonoBehaviour {
 				playButton.gameObject.SetActive(false);
 				if (tryMe) {
 					tryButton.gameObject.SetActive(true);
+					tryButton.onClick.RemoveAllListeners();
 					tryButton.onClick.AddListener(() => {
 						//select unit on preview
 						selectionScreen.SelectUnit(unitData.uniqueID);
@@ -449,7 +450,7 @@ public class UnitMenuSettings : MonoBehaviour {
 			StopCoroutine(levelUpAnimCoroutine);
 			levelUpAnimCoroutine = null;
 		}
-		StartCoroutine(IE_LevelUpAnim(delay));
+		levelUpAnimCoroutine = StartCoroutine(IE_LevelUpAnim(delay));
 		Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioMenu>.Instance.charLevelUp);
 	}
 

@@ -66,6 +66,7 @@ public class UnitSelectionScreen : UIScreen
 
         // The trial offer is only for single-player tournament matches that are not the last
         // opponent, and only when a rewarded ad is ready.
+        shouldShowTryCharacters = false;
         if (!Singleton<GameSettings>.Instance.isLocalMultiplayerGame &&
             !Singleton<GameSettings>.Instance.isOnlineMultiplayerGame &&
             !Singleton<GameSettings>.Instance.isChallengeGame &&

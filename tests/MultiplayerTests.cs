@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using GameServer;
 using Xunit;
 
 public class MultiplayerTests
@@ -51,6 +52,22 @@ public class MultiplayerTests
 		Assert.All(o, output => Assert.EndsWith("screen: MultiplayerSelect", output.Split("scene: ").Last().Split('\n')[1]));
 	}
 
+	// The opponent leaves during the master's countdown and comes back: the master starts a new countdown, and the
+	// returning player's lobby shows the master's panel again.
+	[Fact]
+	public void AnOpponentWhoLeavesTheCountdownAndComesBackIsShownAndTheMatchStarts()
+	{
+		using var a = GameRun.InMenu(p => p.nickname = "Anna");
+		using var b = GameRun.InMenu(p => p.nickname = "Bob");
+		string[] o = Pair(a, GameRun.Join(ToMultiplayer, "call UIMultiplayerSelect.OnOnlineMultiplayerClicked", Pick(100), "wait 30",
+				"call UIMultiplayerSelect.OnOnlineMultiplayerClicked", Pick(100), "wait 20", "show"),
+			b, GameRun.Join(ToMultiplayer, "call UIMultiplayerSelect.OnOnlineMultiplayerClicked", Pick(101), "wait 1", "key Escape", "wait 1000", Pick(101), "wait 1.5",
+				"call CanvasGroup.get_alpha", "call CanvasGroup[1].get_alpha", "call CanvasGroup[2].get_alpha", "wait 10", "show"));
+		Assert.Equal(2, o[1].Split("COnJoinedRoom").Length - 1);
+		Assert.Equal(2, Regex.Matches(o[1], "=> 1\n").Count);
+		Same(o, "Starting Scene: \\w+");
+	}
+
 	[Fact]
 	public void InvitedFriendAcceptsAndJoinsTheNamedRoom()
 	{
@@ -82,6 +99,19 @@ public class MultiplayerTests
 		Assert.DoesNotContain("app request", output);
 		Assert.DoesNotContain("Connecting to photon", output);
 		Assert.DoesNotContain("command failed", output);
+	}
+
+	// The trial that a tournament's pick offers (an ad is ready) is not offered to the local players afterwards.
+	[Fact]
+	public void ATournamentsTrialOfferIsNotCarriedToLocalPlayers()
+	{
+		using var game = GameRun.InMenu(p => p.areas.Add(new PlayerState.Area { id = 1, unlockedTournaments = 2,
+			tours = Enumerable.Range(0, 4).Select(_ => new PlayerState.Tournament()).ToList() }));
+		string output = game.Run("frames 300", "call UIArea[1].OnAreaCellClicked 1", "frames 30", "call TourneyListPopup.ExecutePlay", "frames 60", "key Escape", "frames 30",
+			"call PopupManager.HideActualPopupByTappingElsewhere", "frames 10", "call UIMenuBar.OnMultiplayerClicked", "frames 10",
+			"call UIMultiplayerSelect.OnLocalMultiplayerClicked", "frames 60", "click tryButton", "frames 30");
+		Assert.Contains("AREA: -1", output);
+		Assert.DoesNotContain("OnAdStarted", output);
 	}
 
 	[Fact]
