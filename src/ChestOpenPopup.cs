@@ -95,6 +95,7 @@ public class ChestOpenPopup : PopupTemplate
 	private Coroutine lockUpdateCoroutine;
 	private Coroutine containerUpdateCoroutine;
 	private Coroutine plusContainerCoroutine;
+	private Coroutine cardScaleCoroutine;
 
 	public override void Show ()
 	{
@@ -226,7 +227,7 @@ public class ChestOpenPopup : PopupTemplate
 			}
 		}
 
-		chestShadow.parent = chestObjects[index].transform;
+		chestShadow.parent = chestObjects[chestFound ? index : 0].transform;
 		chestShadow.localScale = Vector3.zero;
 		chestShadow.localPosition = Vector3.zero;
 
@@ -475,13 +476,15 @@ public class ChestOpenPopup : PopupTemplate
 						}
 					}
 
-					// The previous card's container animation is stopped before the next card
-					// begins, so two coroutines never drive the same container.
+					// The previous card's container animation and shrink are stopped before the next
+					// card begins, so two coroutines never drive the same container or card.
 					if(containerUpdateCoroutine != null)
 					{
 						StopCoroutine(containerUpdateCoroutine);
 						containerUpdateCoroutine = null;
 					}
+					if(cardScaleCoroutine != null)
+						StopCoroutine(cardScaleCoroutine);
 
 					if(cardsList.Count > 0)
 					{
@@ -779,7 +782,7 @@ public class ChestOpenPopup : PopupTemplate
 
 		yield return new WaitForSeconds(0.4f);
 
-		StartCoroutine(IE_CardScale());
+		cardScaleCoroutine = StartCoroutine(IE_CardScale());
 
 		plusContainerCoroutine = StartCoroutine(IE_PlusContainerUpdate(type, count));
 
@@ -789,7 +792,7 @@ public class ChestOpenPopup : PopupTemplate
 		}
 		else if(type == RewardEffectType.gem)
 		{
-			yield return rewardEffect.Play(type, coinsIcon.transform, gemsShake, () => { StartRewardCountUp(gemsText, count, RewardEffectType.gem); });
+			yield return rewardEffect.Play(type, gemsIcon.transform, gemsShake, () => { StartRewardCountUp(gemsText, count, RewardEffectType.gem); });
 		}
 		else if(type == RewardEffectType.consumable)
 		{

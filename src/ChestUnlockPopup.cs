@@ -80,7 +80,7 @@ public class ChestUnlockPopup : PopupTemplate
 
         // The free-keys offer needs an ad ready, a key shortfall and a finished tutorial, so it
         // never appears alongside the tutorial.
-        if (Singleton<GameSettings>.Instance.freeKeyAds > 0 && Singleton<AdsController>.Instance.IsRewardedAdsReady() && Singleton<GameSettings>.Instance.saveData.chestUnlockPopupShowed && Singleton<GameSettings>.Instance.playerData.keys < popupData.keys) {
+        if (Singleton<GameSettings>.Instance.freeKeyAds > 0 && Singleton<AdsController>.Instance.IsRewardedAdsReady() && Singleton<GameSettings>.Instance.saveData.chestUnlockPopupShowed && !isTutorialActive && Singleton<GameSettings>.Instance.playerData.keys < popupData.keys) {
             bgFreeKeys.SetActive(true);
         } else {
             bgFreeKeys.SetActive(false);

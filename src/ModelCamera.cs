@@ -36,4 +36,10 @@ public class ModelCamera : MonoBehaviour
 				modelImage.rectTransform.offsetMax = new Vector2(75f, 0f);
 				modelImage.rectTransform.offsetMin = new Vector2(-65, -120);
 		}
+
+		void OnDestroy()
+		{
+				// The texture is not freed with the camera, so it goes with this object.
+				Destroy(rt);
+		}
 }

@@ -116,10 +116,12 @@ public class PopupManager : Singleton<PopupManager>
                 popupBackAction = null;
             }
         }
+#if UNITY_EDITOR
         if (Input.GetKeyDown(KeyCode.Keypad5))
         {
             ShowDailyBonusPopup();
         }
+#endif
 
     }
 

@@ -462,7 +462,7 @@ public class TourneyListPopup : PopupTemplate
         if (currencyToExpendString.Equals("coins"))
         {
             // coins log
-            if (Singleton<GameSettings>.Instance.playerData.coins > costToExpend)
+            if (Singleton<GameSettings>.Instance.playerData.coins >= costToExpend)
             {
                 Analytics.Instance.logPurchaseEvent("save progress", Currency.coins, costToExpend, "save");
                 executeAnalytics = true;
@@ -472,7 +472,7 @@ public class TourneyListPopup : PopupTemplate
         else if (currencyToExpendString.Equals("gems"))
         {
             // gems log
-            if (Singleton<GameSettings>.Instance.playerData.gems > costToExpend)
+            if (Singleton<GameSettings>.Instance.playerData.gems >= costToExpend)
             {
                 Analytics.Instance.logPurchaseEvent("save progress", Currency.gems, costToExpend, "save");
                 executeAnalytics = true;

@@ -303,7 +303,7 @@ public class UIShop : UIScreen
         float t = 0f;
         while(t < 1f)
         {
-            t += Time.deltaTime;
+            t += Time.unscaledDeltaTime;
             myScrollRect.normalizedPosition = Vector2.Lerp(myScrollRect.normalizedPosition,pos,0.25f);
             yield return null;
         }

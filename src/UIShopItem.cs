@@ -317,9 +317,10 @@ public class UIShopItem : MonoBehaviour
                 buy.spriteState = chestBuySS;
                 gemsIconGO.GetComponent<Image>().sprite = iconWhiteButton;
 
-                // A camera icon is created on top of the gem icon slot. Nothing removes it on a
-                // later Init, so each call on the same card would add another one.
-                GameObject cameraIconGo = new GameObject("cameraIconGo", typeof(Image));
+                // A camera icon is created on top of the gem icon slot once; a later Init on the
+                // same card reuses it.
+                Transform oldCameraIcon = gemsIconGO.transform.Find("cameraIconGo");
+                GameObject cameraIconGo = oldCameraIcon != null ? oldCameraIcon.gameObject : new GameObject("cameraIconGo", typeof(Image));
                 cameraIconGo.transform.SetParent(gemsIconGO.transform, false);
                 Image cameraIconImage = cameraIconGo.GetComponent<Image>();
                 cameraIconImage.color = blue;

@@ -192,7 +192,7 @@ public class UpgradeScreen : UIScreen
       }
       if (i > 0)
       {
-        armorLockedText.text = "lvl " + i;
+        armorLockedText.text = "lvl " + (i + 1);
       }
     }
     ult1DmgText.text = (level.combo1Dmg * 10f).ToString("0") + (nextLevel.combo1Dmg - level.combo1Dmg > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.combo1Dmg - level.combo1Dmg) * 10f).ToString("0") + "</color>" + " " + I2.Loc.ScriptLocalization.Get("statsDmg") : " " + I2.Loc.ScriptLocalization.Get("statsDmg"));
@@ -221,9 +221,8 @@ public class UpgradeScreen : UIScreen
         // For a locked special, the damage and cooldown texts set above are replaced with the
         // values of the level that unlocks it.
         ult1DmgText.text = (unitData.levelData[i].combo1Dmg * 10f) + " " + I2.Loc.ScriptLocalization.Get("statsDmg");
-        // This concatenates the cooldown and the localized label with no space between them,
-        // unlike the damage line above.
-        ult1CooldownText.text = unitData.levelData[i].combo1Cooldown + I2.Loc.ScriptLocalization.Get("statsSecondsCooldown");
+        // The cooldown and its label are joined with a space, like the damage line above.
+        ult1CooldownText.text = unitData.levelData[i].combo1Cooldown + " " + I2.Loc.ScriptLocalization.Get("statsSecondsCooldown");
       }
     }
     else
@@ -251,7 +250,7 @@ public class UpgradeScreen : UIScreen
       {
         ult2LockText.text = I2.Loc.ScriptLocalization.Get("levelShortTitle") + " " + (i + 1);
         ult2DmgText.text = (unitData.levelData[i].combo2Dmg * 10f) + " " + I2.Loc.ScriptLocalization.Get("statsDmg");
-        ult2CooldownText.text = unitData.levelData[i].combo2Cooldown + I2.Loc.ScriptLocalization.Get("statsSecondsCooldown");
+        ult2CooldownText.text = unitData.levelData[i].combo2Cooldown + " " + I2.Loc.ScriptLocalization.Get("statsSecondsCooldown");
       }
     }
     else
@@ -466,12 +465,12 @@ public class UpgradeScreen : UIScreen
 
   IEnumerator IE_CheckRequestUpgrade(bool upgradeWithGems)
   {
-    // levelIndex is taken before the request, so the price and the analytics values below describe
-    // the level being upgraded from.
+    // levelIndex is taken before the request, so the analytics values below describe the level being
+    // upgraded from; the price is the next level's, as shown and charged.
     int levelIndex = unitData.Level - 1;
     if (levelIndex >= unitData.levelData.Count)
       levelIndex = unitData.levelData.Count;
-    int upgradePrice = upgradeWithGems ? instantiatedUnitCard.unitData.levelData[levelIndex].gemPrice : instantiatedUnitCard.unitData.levelData[levelIndex].coinsPrice;
+    int upgradePrice = upgradeWithGems ? instantiatedUnitCard.unitData.GetLevelData(levelIndex + 1).gemPrice : instantiatedUnitCard.unitData.GetLevelData(levelIndex + 1).coinsPrice;
     Analytics.Instance.logUpgradeEvent(instantiatedUnitCard.unitData.unitName + ": " + levelIndex, upgradeWithGems ? Currency.gems : Currency.coins, upgradePrice);
     Analytics.Instance.logPurchaseEvent("upgrade_" + instantiatedUnitCard.unitData.unitName, upgradeWithGems ? Currency.gems : Currency.coins, upgradePrice, "upgrade");
 

@@ -39,6 +39,18 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void ChestOfNoRarityOpensOnTheFirstChestAndIsCollected()
+	{
+		// A chest left uncollected at the last start, of the none rarity (4), which has no chest object of its own.
+		using var game = GameRun.InMenu(p => p.pendingChest = "chestStatus:success;chestType:5;chestRarity:4;chestArea:0;coinsReward:10;gemsReward:0;consumables:0;");
+		string[] s = GameRun.Shows(game.Run("frames 300", "call ChestOpenPopup.ExecuteTap", "frames 60", "call ChestOpenPopup.ExecuteTap", "frames 60", "show",
+			"call ChestOpenPopup.HideSummary", "frames 60"));
+		Assert.Contains("row1Parent/cardPrefab(Clone)/currencyUI/currencyCountText: 10x", s[1]);
+		Assert.Equal(1, game.RequestCount(40));
+		Assert.Null(game.Player.pendingChest);
+	}
+
+	[Fact]
 	public void BossChestWithoutKeysOrGemsTellsWhatIsMissingAndOpensTheGemShop()
 	{
 		using var game = GameRun.InMenu(p =>
