@@ -544,7 +544,7 @@ public class UnitMenuSettings : MonoBehaviour {
 		if (isPreviewingSkin) {
 			Singleton<PopupManager>.Instance.ShowSkinPopup(previewSkinIndex, unitData.uniqueID, models[previewSkinIndex]);
 			isPreviewingSkin = false;
-		} else if (_nextIndex > 0 && !unitData.unlockedSkins.Contains(_nextIndex)) {
+		} else if (_nextIndex > 0 && (unitData.unlockedSkins == null || !unitData.unlockedSkins.Contains(_nextIndex))) {
 			isPreviewingSkin = true;
 			SetSkin(_nextIndex);
 		} else {
