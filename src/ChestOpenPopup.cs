@@ -484,7 +484,10 @@ public class ChestOpenPopup : PopupTemplate
 						containerUpdateCoroutine = null;
 					}
 					if(cardScaleCoroutine != null)
+					{
 						StopCoroutine(cardScaleCoroutine);
+						cardScaleCoroutine = null;
+					}
 
 					if(cardsList.Count > 0)
 					{

@@ -14,7 +14,7 @@ public class RankBadge : MonoBehaviour
     {
         Debug.Log("SEtting badge " + exp);
         InstantUpdateBadgeUI(exp);
-        (exp < 0 ? GetLocalRank() : GetRankFromExp(exp)).transform.localScale = Vector3.one;
+        GetRankFromExp(exp).transform.localScale = Vector3.one;
     }
 
     public void InstantUpdateBadgeUI(float exp)
