@@ -61,7 +61,7 @@ public struct ChallengePlayerData
 	}
 
 	// Counts from 1.
-	public int GetLevelFofBiggestScore()
+	public int GetLevelForBiggestScore()
 	{
 		int i = BiggestScoreIndex();
 		return levels != null && i < levels.Count && levels[i] > 0 ? levels[i] : 1;

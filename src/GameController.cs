@@ -407,7 +407,7 @@ public class GameController : Singleton<GameController> {
 				ChallengeGameData chgd = GameSettings.Instance.challengeGameData;
 				ChallengePlayerData chpd = chgd.GetOpponentPlayerData();
 				int biggestPlayerID = chpd.GetCharIDForBiggestScore();
-				int biggestPlayerLevel = chpd.GetLevelFofBiggestScore();
+				int biggestPlayerLevel = chpd.GetLevelForBiggestScore();
 				UnitData opp = GameSettings.Instance.GetUnitData(biggestPlayerID);
 				opp.skinIndex = chpd.skin;
 
