@@ -24,12 +24,12 @@ public class AppLoader : MonoBehaviour
 	public Text progressText;
 	public GameObject loadingGO;
 
-	private float _targetProgess;
+	private float _targetProgress;
 
 	private float TargetProgress
 	{
-		get { return _targetProgess; }
-		set { _targetProgess = value; }
+		get { return _targetProgress; }
+		set { _targetProgress = value; }
 	}
 
 	public static bool isLoginOk = false;
@@ -253,14 +253,14 @@ public class AppLoader : MonoBehaviour
 		// bar nears the target without ever reaching it.
 		progressBar.sizeDelta = Vector2.Lerp(
 			progressBar.sizeDelta,
-			new Vector2(progressBar.sizeDelta.x, (_targetProgess / 100f)*width),
+			new Vector2(progressBar.sizeDelta.x, (_targetProgress / 100f)*width),
 			0.15f);
 
 		// Keeps the remaining bar the exact complement of the target, so the two heights always
 		// sum toward width.
 		remainingBar.sizeDelta = Vector2.Lerp(
 			remainingBar.sizeDelta,
-			new Vector2(remainingBar.sizeDelta.x, width - (_targetProgess / 100f) * width),
+			new Vector2(remainingBar.sizeDelta.x, width - (_targetProgress / 100f) * width),
 			0.15f);
 
 		loadingFollow.ForceUpdate();
