@@ -2182,7 +2182,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
         form.AddField("pid", GetUserPid());
         form.AddField("secret", GetUserSecret());
         form.AddField("udid", ReadUDID());
-        form.AddField("version", 18);
+        form.AddField("version", GameSettings.gameVersion);
     }
 
     public void SendClaimArea(int areaID, bool doubleCoins = false)

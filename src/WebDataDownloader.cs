@@ -54,7 +54,7 @@ public static class WebDataDownloader
 			Singleton<StartChecks>.Instance.ShowMaintenanceCheck();
 			yield break;
 		}
-		int localVersion = 18;
+		int localVersion = GameSettings.gameVersion;
 		int remoteVersion = int.Parse(hashes["gameVersion"]);
 		if (localVersion < remoteVersion)
 		{
