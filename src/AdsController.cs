@@ -132,8 +132,7 @@ public class AdsController : Singleton<AdsController>
 
 	private void OnAdFinished(AdResult result)
 	{
-		AdFormat finishedAdFormat = result.AdFormat;
-		switch(finishedAdFormat)
+		switch(result.AdFormat)
 		{
 		case AdFormat.REWARDED_VIDEO:
 		{

@@ -892,9 +892,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
         // Free type
 
-        int m_type = (int)type;
-
-        requestData.AddField("type", m_type);
+        requestData.AddField("type", (int)type);
 
         WWW request = new WWW(WebSettings.requestHandlerAddr, requestData);
         yield return request;

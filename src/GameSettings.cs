@@ -400,8 +400,7 @@ public class GameSettings : Singleton<GameSettings>
     public int GetBotLevel()
     {
         // botLvl counts from 1. The result is an index that starts at 0.
-        int botLevel = Tournament.opponents[Tournament.currentOpponentIndex].botLvl - 1;
-        return botLevel;
+        return Tournament.opponents[Tournament.currentOpponentIndex].botLvl - 1;
     }
 
     public int GetStars()

@@ -283,8 +283,7 @@ public static class WebDataDownloader
 	
 	public static string LoadDownloadedData(string path)
 	{
-		string result = File.ReadAllText(path);
-		return result;
+		return File.ReadAllText(path);
 	}
 	
 	public static bool DownloadedDataExists(string path)
