@@ -3480,7 +3480,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                         {
                             if (cpd.claimState == 1)
                             {
-                                if (challenge.type == (int)ChallengeType.Main)
+                                if (challenge.type == ChallengeType.Main)
                                 {
                                     challenge.challengeState = ChallengeStateEnum.Join;
                                 }
