@@ -3263,7 +3263,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
         }
 
         GameSettings.Instance.challengesData.Clear();
-        for (int i = 0; i < 2; i++)
+        for (int i = 0; i < (int)ChallengeType.Count; i++)
         {
             string pKey = "participants" + i.ToString();
 
@@ -3318,7 +3318,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
             }
         }
 
-        for (int i = 0; i < 2; i++)
+        for (int i = 0; i < (int)ChallengeType.Count; i++)
         {
             string challengeKey = "challenge" + i.ToString();
 
