@@ -3845,7 +3845,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
     public static bool CheckScoreDefeated(string s)
     {
-        bool won = false;
+        bool defeated = false;
 
         char separator = s.Contains(":") == true ? ':' : '|';
         string[] scores = s.Split(separator);
@@ -3854,9 +3854,9 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
         if (myScore < opponentScore)
         {
-            won = true;
+            defeated = true;
         }
-        return won;
+        return defeated;
     }
 
     public static Dictionary<string, string> SplitDataFromRequest(string data)
