@@ -2726,7 +2726,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
         consumables.Clear();
 
         string type = string.Empty;
-        string num = string.Empty;
+        string countString = string.Empty;
 
         string typeString = string.Empty;
 
@@ -2742,7 +2742,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
             {
                 if (c == '|')
                 {
-                    num = typeString;
+                    countString = typeString;
                     typeString = string.Empty;
                 }
                 else
@@ -2750,19 +2750,19 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                     typeString += c;
                     if (i == data.Length - 1)
                     {
-                        num = typeString;
+                        countString = typeString;
                         typeString = string.Empty;
                     }
                 }
             }
 
-            if (type.Length > 0 && num.Length > 0)
+            if (type.Length > 0 && countString.Length > 0)
             {
-                var consumable = new ActiveConsumable() { type = (Consumables)int.Parse(type), count = int.Parse(num) };
+                var consumable = new ActiveConsumable() { type = (Consumables)int.Parse(type), count = int.Parse(countString) };
                 consumables.Add(consumable);
 
                 type = string.Empty;
-                num = string.Empty;
+                countString = string.Empty;
             }
         }
 
