@@ -2728,30 +2728,30 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
         string type = string.Empty;
         string countString = string.Empty;
 
-        string typeString = string.Empty;
+        string token = string.Empty;
 
         for (int i = 0; i < data.Length; i++)
         {
             char c = data[i];
             if (c == '.')
             {
-                type = typeString;
-                typeString = string.Empty;
+                type = token;
+                token = string.Empty;
             }
             else
             {
                 if (c == '|')
                 {
-                    countString = typeString;
-                    typeString = string.Empty;
+                    countString = token;
+                    token = string.Empty;
                 }
                 else
                 {
-                    typeString += c;
+                    token += c;
                     if (i == data.Length - 1)
                     {
-                        countString = typeString;
-                        typeString = string.Empty;
+                        countString = token;
+                        token = string.Empty;
                     }
                 }
             }
