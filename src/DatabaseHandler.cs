@@ -2799,9 +2799,9 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                         GameSettings.Instance.areas[i].saveType = int.Parse(data[11]);
                         GameSettings.Instance.areas[i].won = (int.Parse(data[12]) == 0) ? false : true;
                         int timeElapsed = TimeManager.Instance.ServerTime - genTime;
-                        int singleGenTime2 = GameSettings.Instance.globals.coinsGenerateSeconds;
-                        singleGenTime2 = (singleGenTime2 == 0) ? 120 : singleGenTime2;
-                        int minutesElapsed = Mathf.RoundToInt(timeElapsed / singleGenTime2);
+                        int generateSeconds = GameSettings.Instance.globals.coinsGenerateSeconds;
+                        generateSeconds = (generateSeconds == 0) ? 120 : generateSeconds;
+                        int minutesElapsed = Mathf.RoundToInt(timeElapsed / generateSeconds);
 
                         if (GameSettings.Instance.areas[i].won)
                         {
