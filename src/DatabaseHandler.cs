@@ -2801,11 +2801,11 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                         int timeElapsed = TimeManager.Instance.ServerTime - genTime;
                         int generateSeconds = GameSettings.Instance.globals.coinsGenerateSeconds;
                         generateSeconds = (generateSeconds == 0) ? 120 : generateSeconds;
-                        int minutesElapsed = Mathf.RoundToInt(timeElapsed / generateSeconds);
+                        int intervalsElapsed = Mathf.RoundToInt(timeElapsed / generateSeconds);
 
                         if (GameSettings.Instance.areas[i].won)
                         {
-                            if ((genTime > 0 && minutesElapsed > 10) || GameSettings.Instance.areas[i].generatedCoins > 0)
+                            if ((genTime > 0 && intervalsElapsed > 10) || GameSettings.Instance.areas[i].generatedCoins > 0)
                             {
                                 GameSettings.Instance.areas[i].claimState = 2;
                             }
