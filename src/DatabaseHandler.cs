@@ -2378,19 +2378,19 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
     private string RemoveLogsFromPHP(string data)
     {
         string[] lines = data.Split(new string[] { "\r\n", "\n" }, System.StringSplitOptions.None);
-        string str = string.Empty;
+        string cleaned = string.Empty;
         for (int i = 0; i < lines.Length; i++)
         {
             if (lines[i].Length > 0 && !lines[i].Contains("Notice:") && !lines[i].Contains("Warning:") && !lines[i].Contains("Error:"))
             {
-                str += lines[i];
+                cleaned += lines[i];
             }
             else if (lines[i].Length > 0)
             {
                 Debug.Log("<color=red>Removing from response:</color> " + lines[i]);
             }
         }
-        return str;
+        return cleaned;
     }
 
     void ParsePlayerData(Dictionary<string, string> receivedData)
