@@ -44,8 +44,8 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
         if (receivedData.ContainsKey("warnMaintenance"))
         {
-            int v = int.Parse(receivedData["warnMaintenance"]);
-            if (v > 0)
+            int warnIn = int.Parse(receivedData["warnMaintenance"]);
+            if (warnIn > 0)
             {
                 Singleton<GameSettings>.Instance.maintenanceData.maintenanceIn = int.Parse(receivedData["warnMaintenance"]);
                 Singleton<GameSettings>.Instance.maintenanceData.shouldWarn = true;
