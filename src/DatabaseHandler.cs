@@ -1970,12 +1970,12 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                     int.TryParse(pieces[3], out record.rankDifference);
                     int.TryParse(pieces[4], out record.badge);
 
-                    int rankO = 0;
-                    int.TryParse(pieces[5], out rankO);
+                    int serverRank = 0;
+                    int.TryParse(pieces[5], out serverRank);
 
-                    if (rankO > 0)
+                    if (serverRank > 0)
                     {
-                        record.rank = rankO;
+                        record.rank = serverRank;
                     }
 
                     // player badge doesnt work well with native plugin
@@ -2027,12 +2027,12 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                     int.TryParse(pieces[3], out record.rankDifference);
                     int.TryParse(pieces[4], out record.badge);
 
-                    int rankO = 0;
-                    int.TryParse(pieces[5], out rankO);
+                    int serverRank = 0;
+                    int.TryParse(pieces[5], out serverRank);
 
-                    if (rankO > 0)
+                    if (serverRank > 0)
                     {
-                        record.rank = rankO;
+                        record.rank = serverRank;
                     }
 
                     int.TryParse(pieces[6], out record.count);
