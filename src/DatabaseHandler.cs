@@ -3522,26 +3522,26 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
                         for (int k = 0; k < ids.Length; k++)
                         {
-                            int id2 = 0;
-                            if (int.TryParse(ids[k], out id2))
+                            int charID = 0;
+                            if (int.TryParse(ids[k], out charID))
                             {
-                                cpd.charIDs.Add(id2);
+                                cpd.charIDs.Add(charID);
                             }
                         }
                         for (int k = 0; k < levels.Length; k++)
                         {
-                            int tmp = 0;
-                            if (int.TryParse(levels[k], out tmp))
+                            int level = 0;
+                            if (int.TryParse(levels[k], out level))
                             {
-                                cpd.levels.Add(tmp);
+                                cpd.levels.Add(level);
                             }
                         }
                         for (int k = 0; k < scores.Length; k++)
                         {
-                            int tmp = 0;
-                            if (int.TryParse(scores[k], out tmp))
+                            int score = 0;
+                            if (int.TryParse(scores[k], out score))
                             {
-                                cpd.scores.Add(tmp);
+                                cpd.scores.Add(score);
                             }
                         }
 
