@@ -1095,7 +1095,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
         Dictionary<string, string> receivedData = SplitDataFromRequest(requestText);
     }
 
-    public IEnumerator IE_RequestChallengeReward(int type, EndedChallengeState enchs)
+    public IEnumerator IE_RequestChallengeReward(int type, EndedChallengeState endedState)
     {
         var requestData = new WWWForm();
 
@@ -1112,10 +1112,10 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
         var rewards = ParseChallengeRewardData(receivedData);
         ParseChallengesData(receivedData);
 
-        if (enchs != null)
+        if (endedState != null)
         {
-            enchs.EnableButton();
-            enchs.ShowReward(rewards);
+            endedState.EnableButton();
+            endedState.ShowReward(rewards);
         }
     }
 
@@ -2320,9 +2320,9 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
         StartCoroutine(IE_SendChallengeScore(myCharID, myCharLevel, challengeType, roundResults));
     }
 
-    public void RequestChallengeReward(int type, EndedChallengeState echs)
+    public void RequestChallengeReward(int type, EndedChallengeState endedState)
     {
-        StartCoroutine(IE_RequestChallengeReward(type, echs));
+        StartCoroutine(IE_RequestChallengeReward(type, endedState));
     }
 
     public void RequestUpdateFBID(string id)
