@@ -1069,14 +1069,14 @@ public class GameSettings : Singleton<GameSettings>
         {
             // When the stored string equals the given default, no value was saved, so the default
             // is parsed as plain text. Any other string is decrypted first.
-            string DefaultValue = PlayerPrefs.GetString(new AESKrypto().Encrypt(stringKey), defaultValue);
-            if (DefaultValue.Equals(defaultValue))
+            string storedValue = PlayerPrefs.GetString(new AESKrypto().Encrypt(stringKey), defaultValue);
+            if (storedValue.Equals(defaultValue))
             {
                 int.TryParse(defaultValue, out result);
             }
             else
             {
-                int.TryParse(new AESKrypto().Decrypt(DefaultValue), out result);
+                int.TryParse(new AESKrypto().Decrypt(storedValue), out result);
             }
         }
         else
@@ -1093,14 +1093,14 @@ public class GameSettings : Singleton<GameSettings>
         bool result = false;
         if (hasDefaultValue)
         {
-            var DefaultValue = PlayerPrefs.GetString(new AESKrypto().Encrypt(stringKey), defaultValue);
-            if (DefaultValue.Equals(defaultValue))
+            var storedValue = PlayerPrefs.GetString(new AESKrypto().Encrypt(stringKey), defaultValue);
+            if (storedValue.Equals(defaultValue))
             {
                 bool.TryParse(defaultValue, out result);
             }
             else
             {
-                bool.TryParse(new AESKrypto().Decrypt(DefaultValue), out result);
+                bool.TryParse(new AESKrypto().Decrypt(storedValue), out result);
             }
         }
         else
@@ -1115,14 +1115,14 @@ public class GameSettings : Singleton<GameSettings>
         float result = 0;
         if (hasDefaultValue)
         {
-            var DefaultValue = PlayerPrefs.GetString(new AESKrypto().Encrypt(stringKey), defaultValue);
-            if (DefaultValue.Equals(defaultValue))
+            var storedValue = PlayerPrefs.GetString(new AESKrypto().Encrypt(stringKey), defaultValue);
+            if (storedValue.Equals(defaultValue))
             {
                 float.TryParse(defaultValue, out result);
             }
             else
             {
-                float.TryParse(new AESKrypto().Decrypt(DefaultValue), out result);
+                float.TryParse(new AESKrypto().Decrypt(storedValue), out result);
             }
         }
         else
