@@ -911,9 +911,9 @@ public class GameSettings : Singleton<GameSettings>
     {
         // Random.Range with int arguments excludes the upper bound, giving 0 to numOfLevels - 1.
         // The switch has to cover numOfLevels cases.
-        int num = UnityEngine.Random.Range(0, numOfLevels);
+        int levelIndex = UnityEngine.Random.Range(0, numOfLevels);
         string str = string.Empty;
-        switch (num)
+        switch (levelIndex)
         {
             case 0:
                 str = "Stadion";
