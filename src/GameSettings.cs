@@ -912,47 +912,47 @@ public class GameSettings : Singleton<GameSettings>
         // Random.Range with int arguments excludes the upper bound, giving 0 to numOfLevels - 1.
         // The switch has to cover numOfLevels cases.
         int levelIndex = UnityEngine.Random.Range(0, numOfLevels);
-        string str = string.Empty;
+        string level = string.Empty;
         switch (levelIndex)
         {
             case 0:
-                str = "Stadion";
+                level = "Stadion";
                 break;
             case 1:
-                str = "City_Train";
+                level = "City_Train";
                 break;
             case 2:
-                str = "City_Roof";
+                level = "City_Roof";
                 break;
             case 3:
-                str = "City_Street";
+                level = "City_Street";
                 break;
             case 4:
-                str = "Industrial_Scrapyard";
+                level = "Industrial_Scrapyard";
                 break;
             case 5:
-                str = "Industrial_Spalovna";
+                level = "Industrial_Spalovna";
                 break;
             case 6:
-                str = "Olympus_Tennis";
+                level = "Olympus_Tennis";
                 break;
             case 7:
-                str = "Wildlands_Cave";
+                level = "Wildlands_Cave";
                 break;
             case 8:
-                str = "Wildlands_Cliff";
+                level = "Wildlands_Cliff";
                 break;
             case 9:
-                str = "Wildlands_Forest";
+                level = "Wildlands_Forest";
                 break;
             case 10:
-                str = "Wildlands_Village";
+                level = "Wildlands_Village";
                 break;
             default:
-                str = "Stadion";
+                level = "Stadion";
                 break;
         }
-        return str;
+        return level;
     }
 
     public IEnumerator IE_LoadGame(string level = "")
