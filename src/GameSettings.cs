@@ -688,7 +688,7 @@ public class GameSettings : Singleton<GameSettings>
 
     public void CheckDoubleClaimStatus()
     {
-        int lastArea = 0;
+        int areasWithClaim = 0;
         int claimedAll = 0;
         // Area 0 is skipped. The double claim flag is cleared when every area with a claim state
         // has state 1, or when none has a claim state at all.
@@ -696,7 +696,7 @@ public class GameSettings : Singleton<GameSettings>
         {
             if (saveData.areas[i].claimState > 0)
             {
-                lastArea++;
+                areasWithClaim++;
             }
             if (saveData.areas[i].claimState == 1)
             {
@@ -704,7 +704,7 @@ public class GameSettings : Singleton<GameSettings>
             }
         }
 
-        if (claimedAll == lastArea)
+        if (claimedAll == areasWithClaim)
         {
             saveData.doubleClaimed = false;
         }
