@@ -689,7 +689,7 @@ public class GameSettings : Singleton<GameSettings>
     public void CheckDoubleClaimStatus()
     {
         int areasWithClaim = 0;
-        int claimedAll = 0;
+        int claimedAreas = 0;
         // Area 0 is skipped. The double claim flag is cleared when every area with a claim state
         // has state 1, or when none has a claim state at all.
         for (int i = 1; i < saveData.areas.Length; i++)
@@ -700,11 +700,11 @@ public class GameSettings : Singleton<GameSettings>
             }
             if (saveData.areas[i].claimState == 1)
             {
-                claimedAll++;
+                claimedAreas++;
             }
         }
 
-        if (claimedAll == areasWithClaim)
+        if (claimedAreas == areasWithClaim)
         {
             saveData.doubleClaimed = false;
         }
