@@ -428,13 +428,13 @@ public class GameSettings : Singleton<GameSettings>
     public int[] GetBattleResultsAreas()
     {
         // Collects each area id from the battle results once, in the order it first appears.
-        int[] temp = new int[0];
+        int[] areaIDs = new int[0];
         for (int i = 0; i < battleResults.Count; i++)
         {
             bool containsArea = false;
-            for (int j = 0; j < temp.Length; j++)
+            for (int j = 0; j < areaIDs.Length; j++)
             {
-                if (battleResults[i].areaID == temp[j])
+                if (battleResults[i].areaID == areaIDs[j])
                 {
                     containsArea = true;
                     break;
@@ -443,12 +443,12 @@ public class GameSettings : Singleton<GameSettings>
 
             if (!containsArea)
             {
-                Array.Resize(ref temp, temp.Length + 1);
-                temp[temp.Length - 1] = battleResults[i].areaID;
+                Array.Resize(ref areaIDs, areaIDs.Length + 1);
+                areaIDs[areaIDs.Length - 1] = battleResults[i].areaID;
             }
         }
 
-        return temp;
+        return areaIDs;
     }
 
     public int GetUnlockedAreasCount()
