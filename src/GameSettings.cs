@@ -275,9 +275,9 @@ public class GameSettings : Singleton<GameSettings>
             {
                 // Copies the entry, changes the skin and writes it back into the array, so the new
                 // skin is stored there.
-                var temp = unitsData[i];
-                temp.skinIndex = skinIndex;
-                unitsData[i] = temp;
+                var unit = unitsData[i];
+                unit.skinIndex = skinIndex;
+                unitsData[i] = unit;
                 break;
             }
         }
@@ -337,15 +337,15 @@ public class GameSettings : Singleton<GameSettings>
         {
             if (unitsData[i].uniqueID == selectedOpponentUniqueID)
             {
-                var temp = unitsData[i];
+                var opponentUnit = unitsData[i];
                 if (!isLocalMultiplayerGame && Tournament.currentOpponentIndex < Tournament.opponents.Count)
                 {
                     // Works on a copy and sets the tournament's skin on it, so the stored unit
                     // keeps its own skin. In a local multiplayer game, or past the tournament's
                     // last opponent, the copy keeps the stored skin.
-                    temp.skinIndex = Tournament.opponents[Tournament.currentOpponentIndex].skin;
+                    opponentUnit.skinIndex = Tournament.opponents[Tournament.currentOpponentIndex].skin;
                 }
-                return temp;
+                return opponentUnit;
             }
         }
 
