@@ -453,16 +453,16 @@ public class GameSettings : Singleton<GameSettings>
 
     public int GetUnlockedAreasCount()
     {
-        int c = 0;
+        int count = 0;
         for (int i = 0; i < areas.Length; i++)
         {
             if (areas[i].state > 0)
             {
-                c++;
+                count++;
             }
         }
 
-        return c;
+        return count;
     }
 
     public int GetChallengeDataIndex(ChallengeType type)
