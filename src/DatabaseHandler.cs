@@ -3650,8 +3650,8 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
             {
                 LeaderboardRecord lr = new LeaderboardRecord();
 
-                string pieces = receivedData[key];
-                string[] data = pieces.Split(',');
+                string pieceData = receivedData[key];
+                string[] data = pieceData.Split(',');
 
                 int playerID = int.Parse(data[0]);
                 string fbstring = data[1];
