@@ -2897,10 +2897,10 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
                 if (receivedData.ContainsKey(bossKey))
                 {
-                    var b = receivedData[bossKey].Split(',');
+                    var bossPieces = receivedData[bossKey].Split(',');
 
-                    GameSettings.Instance.areas[targetArea].bossDuration = int.Parse(b[0]);
-                    GameSettings.Instance.areas[targetArea].bossLastStart = int.Parse(b[1]);
+                    GameSettings.Instance.areas[targetArea].bossDuration = int.Parse(bossPieces[0]);
+                    GameSettings.Instance.areas[targetArea].bossLastStart = int.Parse(bossPieces[1]);
 
                     if (targetArea > 0)
                     {
