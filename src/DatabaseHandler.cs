@@ -1340,36 +1340,36 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
     public IEnumerator IE_RequestUpdateSavedStates()
     {
         var data = GameSettings.Instance.saveData;
-        var tmpStatesList = new List<bool>();
-        tmpStatesList.Add(data.savedTournament);
-        tmpStatesList.Add(data.saveTutorialShowed);
-        tmpStatesList.Add(data.cageTutorialShowed);
-        tmpStatesList.Add(data.teslaTutorialShowed);
-        tmpStatesList.Add(data.freezeTutorialShowed);
-        tmpStatesList.Add(data.upgradeTutorialShowed);
-        tmpStatesList.Add(data.comboTutorialShowed);
-        tmpStatesList.Add(data.firstComboUnlocked);
-        tmpStatesList.Add(data.playPressedAtLeastOnce);
-        tmpStatesList.Add(data.chestUnlockPopupShowed);
-        tmpStatesList.Add(data.rateUsAfterBossShowed);
-        tmpStatesList.Add(data.rateUsArea4Showed);
-        tmpStatesList.Add(data.areaDefeatedTutorialShowed);
-        tmpStatesList.Add(data.bossTutorialHandShowed);
-        tmpStatesList.Add(data.leaderboardTutorialHandShowed);
-        tmpStatesList.Add(data.leaderboardPopupShowed);
-        tmpStatesList.Add(data.playedBossFight);
-        tmpStatesList.Add(data.hasLinkedFacebook);
-        tmpStatesList.Add(data.notificationsShowedAfterUpgrade);
-        tmpStatesList.Add(data.starterPackClaimed);
-        tmpStatesList.Add(data.showedBossTutorial);
-        tmpStatesList.Add(data.challengeTutorialShowed);
-        tmpStatesList.Add(data.multiplayerTutorialShowed);
+        var currentStates = new List<bool>();
+        currentStates.Add(data.savedTournament);
+        currentStates.Add(data.saveTutorialShowed);
+        currentStates.Add(data.cageTutorialShowed);
+        currentStates.Add(data.teslaTutorialShowed);
+        currentStates.Add(data.freezeTutorialShowed);
+        currentStates.Add(data.upgradeTutorialShowed);
+        currentStates.Add(data.comboTutorialShowed);
+        currentStates.Add(data.firstComboUnlocked);
+        currentStates.Add(data.playPressedAtLeastOnce);
+        currentStates.Add(data.chestUnlockPopupShowed);
+        currentStates.Add(data.rateUsAfterBossShowed);
+        currentStates.Add(data.rateUsArea4Showed);
+        currentStates.Add(data.areaDefeatedTutorialShowed);
+        currentStates.Add(data.bossTutorialHandShowed);
+        currentStates.Add(data.leaderboardTutorialHandShowed);
+        currentStates.Add(data.leaderboardPopupShowed);
+        currentStates.Add(data.playedBossFight);
+        currentStates.Add(data.hasLinkedFacebook);
+        currentStates.Add(data.notificationsShowedAfterUpgrade);
+        currentStates.Add(data.starterPackClaimed);
+        currentStates.Add(data.showedBossTutorial);
+        currentStates.Add(data.challengeTutorialShowed);
+        currentStates.Add(data.multiplayerTutorialShowed);
 
         bool shouldUpdate = false;
 
         for (int i = 0; i < statesList.Count; i++)
         {
-            if (statesList[i] != tmpStatesList[i])
+            if (statesList[i] != currentStates[i])
             {
                 shouldUpdate = true;
                 break;
@@ -1383,7 +1383,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
         if (shouldUpdate)
         {
-            statesList = tmpStatesList;
+            statesList = currentStates;
             string states = string.Empty;
 
             for (int i = 0; i < statesList.Count; i++)
