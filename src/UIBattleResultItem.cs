@@ -96,11 +96,11 @@ public class UIBattleResultItem : MonoBehaviour
 
         if (ar.consumables.Length > 0)
         {
-            int num = 0;
+            int consumableCount = 0;
             // A consumables value that is not a number parses to 0, and no item is shown for it.
-            int.TryParse(ar.consumables, out num);
+            int.TryParse(ar.consumables, out consumableCount);
 
-            if (num > 0)
+            if (consumableCount > 0)
             {
                 // One item is added per call, so calling Init twice on the same row adds a second
                 // item.
@@ -109,7 +109,7 @@ public class UIBattleResultItem : MonoBehaviour
                 t.localScale = Vector3.one;
 
                 UIConsumableItem cons = t.GetComponent<UIConsumableItem>();
-                cons.Init(num);
+                cons.Init(consumableCount);
             }
         }
     }
