@@ -94,12 +94,12 @@ public class HealthBarController : Singleton<HealthBarController>
             {
                 // Alpha ramps from 0 at 75% health up to 0.9 at 0 health. Base 100 and health 50
                 // give 0.9 - 50 * 0.012 = 0.3.
-                float val = 0.9f - playerHealth * (0.9f / (PlayerBaseHealth * 0.75f));
-                Functions.SetColorAlpha(playerInfo.lowHealthOverlay, val);
-                playerInfo.lowHealthAlpha.from.a = val;
+                float overlayAlpha = 0.9f - playerHealth * (0.9f / (PlayerBaseHealth * 0.75f));
+                Functions.SetColorAlpha(playerInfo.lowHealthOverlay, overlayAlpha);
+                playerInfo.lowHealthAlpha.from.a = overlayAlpha;
                 // The pulse speeds up as the overlay darkens: 3.0 s at alpha 0, 1.5 s at alpha
                 // 0.9. Alpha 0.3 gives 1.5 + 1.0 = 2.5 s.
-                playerInfo.lowHealthAlpha.duration = 1.5f + (val - 0.9f) * 1.5f / -0.9f;
+                playerInfo.lowHealthAlpha.duration = 1.5f + (overlayAlpha - 0.9f) * 1.5f / -0.9f;
 
 
                 // The running check keeps every hit from restarting the pulse.
@@ -157,10 +157,10 @@ public class HealthBarController : Singleton<HealthBarController>
             
             if (enemyHealth < EnemyBaseHealth * 0.75f)
             {
-                float val = 0.9f - enemyHealth * (0.9f / (EnemyBaseHealth * 0.75f));
-                Functions.SetColorAlpha(enemyInfo.lowHealthOverlay, val);
-                enemyInfo.lowHealthAlpha.from.a = val;
-                enemyInfo.lowHealthAlpha.duration = 1.5f + (val - 0.9f) * 1.5f / -0.9f;
+                float overlayAlpha = 0.9f - enemyHealth * (0.9f / (EnemyBaseHealth * 0.75f));
+                Functions.SetColorAlpha(enemyInfo.lowHealthOverlay, overlayAlpha);
+                enemyInfo.lowHealthAlpha.from.a = overlayAlpha;
+                enemyInfo.lowHealthAlpha.duration = 1.5f + (overlayAlpha - 0.9f) * 1.5f / -0.9f;
                 if (!enemyInfo.lowHealthAlpha.isRunning)
                 {
                     enemyInfo.lowHealthAlpha.currentImage.enabled = true;
