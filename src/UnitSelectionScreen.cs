@@ -653,10 +653,10 @@ public class UnitSelectionScreen : UIScreen
             }
         }
         
-        UnitSelectionData data1 = new UnitSelectionData();
-        data1.areaID = areaID;
-        data1.unitID = unitID;
-        unitSelectionData.Add(data1);
+        UnitSelectionData newData = new UnitSelectionData();
+        newData.areaID = areaID;
+        newData.unitID = unitID;
+        unitSelectionData.Add(newData);
     }
 
     public UnitMenuSettings GetUnitMenuSettings(int charID)
