@@ -410,7 +410,7 @@ public class UnitSelectionScreen : UIScreen
 				// Unit id 100 is never listed on this screen.
 				if (unitsData[i].uniqueID != 100)
                 {
-                    UnitMenuSettings ums = Instantiate(cardPrefab, Vector3.zero, Quaternion.identity) as UnitMenuSettings;
+                    UnitMenuSettings ums = Instantiate(cardPrefab, Vector3.zero, Quaternion.identity);
                     ums.transform.SetParent(scrollItemsParent, false);
                     ums.selectionScreen = this;
                     bool isPlayable = (unitsData[i].cards > 0 || unitsData[i].Level > 1);
