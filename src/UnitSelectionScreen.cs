@@ -380,10 +380,10 @@ public class UnitSelectionScreen : UIScreen
         for (int i = 0; i < instantiatedUnits.Count; i++)
         {
             UnitMenuSettings unit = instantiatedUnits[i];
-            UnitData oldUnit = Singleton<GameSettings>.Instance.GetUnitData(unit.unitData.uniqueID);
+            UnitData currentData = Singleton<GameSettings>.Instance.GetUnitData(unit.unitData.uniqueID);
             // Card data is reloaded from GameSettings by uniqueID; a unit counts as playable with
             // any cards or above level 1.
-            instantiatedUnits[i].Init(oldUnit, oldUnit.cards > 0 || oldUnit.Level > 1, false);
+            instantiatedUnits[i].Init(currentData, currentData.cards > 0 || currentData.Level > 1, false);
         }
     }
 
