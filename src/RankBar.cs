@@ -145,7 +145,6 @@ public class RankBar : MonoBehaviour
     {
         RankData r = GetRankFromExp();
         summaryRankText.text = r.rank.ToString();
-        int exp = Singleton<GameSettings>.Instance.playerData.exp;
         int nextRankReqXP = Singleton<GameSettings>.Instance.GetNextRankDataFromExp(actualExp).reqXP;
         summaryExpRange.text = Functions.FormatToCurrency(Mathf.FloorToInt(actualExp));
         summaryNextRankExp.text = Functions.FormatToCurrency(nextRankReqXP - Singleton<GameSettings>.Instance.playerData.exp);
