@@ -748,13 +748,10 @@ public class GameController : Singleton<GameController> {
 			blueTapController.SetButtonsActiveState (false);
 		}
 
-		var bIntro = false;
-
 		// The boss intro plays only before the first round of a boss fight. It waits up to 7.8 s
 		// of unpaused time, and that wait can be skipped.
 		if (myWins == 0 && enemyWins == 0 && isBossFight) {
 
-			bIntro = true;
 			yield return new WaitForSeconds(0.2f, true);
 
 			// The skip button appears only from the second boss fight on. The first fight marks
