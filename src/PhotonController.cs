@@ -36,8 +36,8 @@ public class PhotonController : Photon.PunBehaviour {
 	public void Connect () 
 	{
 		Debug.Log("Connecting to photon");
-		// The string 18 is the game version; only clients using the same one are matched together.
-		PhotonNetwork.ConnectUsingSettings(18.ToString());
+		// Only clients using the same game version are matched together.
+		PhotonNetwork.ConnectUsingSettings(GameSettings.gameVersion.ToString());
 	}
 
 	public void Disconnect ()
