@@ -644,7 +644,7 @@ public class GameController : Singleton<GameController> {
 				// outro before continuing.
 				if (!CameraControl.Instance.Player.IsDamaged && !GameSettings.Instance.isChallengeGame && GameSettings.Instance.saveData.tutorialState != TutorialState.NotPlayed) {
 
-					GameSettings.Instance.dropCollectedData.expBonus += 5;
+					GameSettings.Instance.dropCollectedData.expBonus += GameSettings.flawlessExpBonus;
 
 
 					yield return endOutro.PlayFlawless ();
@@ -1062,7 +1062,7 @@ public class GameController : Singleton<GameController> {
 			if (GameSettings.Instance.isOnlineMultiplayerGame) {
 
 				if (myWins > enemyWins && !CameraControl.Instance.Player.IsDamaged) {
-					GameSettings.Instance.dropCollectedData.expBonus += 5;
+					GameSettings.Instance.dropCollectedData.expBonus += GameSettings.flawlessExpBonus;
 				}
 				StartCoroutine (DatabaseHandler.Instance.IE_RequestAddDropData ());
 			}
@@ -1088,7 +1088,7 @@ public class GameController : Singleton<GameController> {
 					DatabaseHandler.Instance.SendCompleteTutorialState (TutorialState.FirstGame);
 				}
 				if (myWins > enemyWins && !CameraControl.Instance.Player.IsDamaged && !GameSettings.Instance.isChallengeGame && GameSettings.Instance.saveData.tutorialState != TutorialState.NotPlayed) {
-					GameSettings.Instance.dropCollectedData.expBonus += 5;
+					GameSettings.Instance.dropCollectedData.expBonus += GameSettings.flawlessExpBonus;
 				}
 
 				// GetUsedConsumables is read before the requests. The consume request is sent only
