@@ -506,7 +506,7 @@ public class RankBar : MonoBehaviour
             Singleton<CurrencyBar>.Instance.PauseKeysUpdate(1.2f);
             rewardEffect.Stop();
             yield return Singleton<GameSettings>.Instance.StartCoroutine(IE_ShowRewardContainerEffect(
-                rewardSprites[2], keysColor, 10));
+                rewardSprites[2], keysColor, CurrencyBar.maxKeys));
 
             yield return rewardEffect.Play(RewardEffectType.keys, keysTarget, default(Afterscreen.Shake), () => { Singleton<AudioManager>.Instance.PlayEffect(Singleton<AudioMenu>.Instance.coinCollect); }, offsetX: new ParticleSystem.MinMaxCurve(45, 50));
             rewardIconContainer.localScale = Vector3.zero;
