@@ -57,7 +57,7 @@ namespace GameServer
 		readonly Dictionary<int, string[][]> saves = new Dictionary<int, string[][]>();
 		readonly Dictionary<int, int[]> newsRewards = new Dictionary<int, int[]>();
 		readonly Random rng = new Random(5);
-		StringBuilder o;
+		StringBuilder reply;
 		int now;
 
 		public Requests(Server server, string stateFile, string dir)
@@ -102,7 +102,7 @@ namespace GameServer
 
 		public string Handle(Dictionary<string, string> f)
 		{
-			o = new StringBuilder();
+			reply = new StringBuilder();
 			now = server.Now;
 			int id = I(f, "requestID", -1), pid = I(f, "pid", -1);
 			string secret = f.TryGetValue("secret", out secret) ? secret : "";
@@ -119,12 +119,12 @@ namespace GameServer
 				Answer(id, p, f);
 			}
 			state.Save(stateFile);
-			return o.ToString();
+			return reply.ToString();
 		}
 
 		void A(string key, object value)
 		{
-			o.Append(key).Append(':').Append(Convert.ToString(value, CultureInfo.InvariantCulture)).Append(';');
+			reply.Append(key).Append(':').Append(Convert.ToString(value, CultureInfo.InvariantCulture)).Append(';');
 		}
 
 		static int I(Dictionary<string, string> f, string key, int otherwise = 0)
@@ -452,7 +452,7 @@ namespace GameServer
 				case 41:
 					if (p.pendingChest != null)
 					{
-						o.Append(p.pendingChest);
+						reply.Append(p.pendingChest);
 						Areas(p);
 					}
 					break;
@@ -852,7 +852,7 @@ namespace GameServer
 				}
 			}
 			p.pendingChest = s.ToString();
-			o.Append(p.pendingChest);
+			reply.Append(p.pendingChest);
 			A("coins", p.coins);
 			A("gems", p.gems);
 			A("keys", Keys(p));
