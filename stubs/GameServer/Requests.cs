@@ -112,7 +112,7 @@ namespace GameServer
 			else if (id == 0)
 				Login(p);
 			else if (p == null)
-				A("status", "noplayer");
+				Put("status", "noplayer");
 			else
 			{
 				Tick(p, id);
@@ -122,7 +122,7 @@ namespace GameServer
 			return reply.ToString();
 		}
 
-		void A(string key, object value)
+		void Put(string key, object value)
 		{
 			reply.Append(key).Append(':').Append(Convert.ToString(value, CultureInfo.InvariantCulture)).Append(';');
 		}
@@ -136,10 +136,10 @@ namespace GameServer
 
 		void Login(Player p)
 		{
-			A("status", "success");
+			Put("status", "success");
 			if (server.Maintenance)
 			{
-				A("maintenance", 1);
+				Put("maintenance", 1);
 				return;
 			}
 			if (p == null)
@@ -152,25 +152,25 @@ namespace GameServer
 				state.players.Add(p);
 			}
 			Tick(p, 0);
-			A("pid", p.id);
-			A("secret", p.secret);
-			A("time", now);
+			Put("pid", p.id);
+			Put("secret", p.secret);
+			Put("time", now);
 			PlayerBlock(p);
 			Chars(p);
 			for (int i = 0, k = 0; i < units.Count; i++)
 			{
 				if (units[i].id == 100)
 					continue;
-				A("skinsetting" + k++, "1," + units[i].id + "," + SkinPrice(units[i].id, 1)[0] + ",0");
-				A("skinsetting" + k++, "2," + units[i].id + ",0," + SkinPrice(units[i].id, 2)[1]);
+				Put("skinsetting" + k++, "1," + units[i].id + "," + SkinPrice(units[i].id, 1)[0] + ",0");
+				Put("skinsetting" + k++, "2," + units[i].id + ",0," + SkinPrice(units[i].id, 2)[1]);
 			}
 			Globals();
 			Areas(p);
 			foreach (string[] d in Deals)
 				if (!(d[0] == "sa" ? p.starterPack : p.oneTimeOffer))
 					for (int i = 0; i < 6; i++)
-						A(d[0] + new[] { "Rarity", "Coins", "Gems", "Dis", "Dur", "Key" }[i], d[i + 1]);
-			A("onlinePlayers", state.players.Count);
+						Put(d[0] + new[] { "Rarity", "Coins", "Gems", "Dis", "Dur", "Key" }[i], d[i + 1]);
+			Put("onlinePlayers", state.players.Count);
 		}
 
 		// Time-driven changes: keys grow back, ads reset daily, due upgrades finish, boss rounds and seasons roll over.
@@ -221,7 +221,7 @@ namespace GameServer
 					bool valid = s.Length >= 3 && s.Length <= 16 && s.All(c => c < 128 && char.IsLetterOrDigit(c));
 					if (valid)
 						p.nickname = s;
-					A("updateNameStatus", valid ? "success" : "notvalid");
+					Put("updateNameStatus", valid ? "success" : "notvalid");
 					break;
 				case 2:
 					TournamentData(ar, I(f, "tournamentID"));
@@ -231,14 +231,14 @@ namespace GameServer
 					for (int i = 0; i < p.results.Count; i++)
 					{
 						Result r = p.results[i];
-						A("result" + i, string.Join(",", r.areaID, r.tournamentID, r.myScore + "|" + r.opponentScore, r.opponentID, 0, r.opponentCharID, r.opponentLevel, r.opponentName, r.time, r.consumables));
+						Put("result" + i, string.Join(",", r.areaID, r.tournamentID, r.myScore + "|" + r.opponentScore, r.opponentID, 0, r.opponentCharID, r.opponentLevel, r.opponentName, r.time, r.consumables));
 					}
 					p.results.Clear();
 					break;
 				case 4:
 					Battle(p, ar, f);
 					// The battle's exp came with request 19 just before; the game reports it to Google Play on this answer.
-					A("addPlayerExp", "success");
+					Put("addPlayerExp", "success");
 					PlayerBlock(p);
 					break;
 				case 5:
@@ -249,23 +249,23 @@ namespace GameServer
 					bool open = p.areas.Any(x => x.id == next) || p.areas.Any(x => x.id == next - 1 && x.won) && next < Tours.Length;
 					if (open && ar == null)
 						p.areas.Add(NewArea(next));
-					A("unlockStatus", open ? "success" : "failed");
-					A("unlockArea", next);
+					Put("unlockStatus", open ? "success" : "failed");
+					Put("unlockArea", next);
 					break;
 				case 7:
 					// A due upgrade that another request has already finished is done as well.
 					Unit due = p.units.Find(x => x.id == I(f, "unitID") && x.upgradeTime <= now + 2);
 					if (due != null && due.upgradeTime > 0)
 						Finish(due);
-					A("updateChar", due != null ? "ok" : "notready");
+					Put("updateChar", due != null ? "ok" : "notready");
 					Chars(p);
 					break;
 				case 8:
-					A("keepAlive", "ok");
+					Put("keepAlive", "ok");
 					if (server.WarnMaintenance > 0)
-						A("warnMaintenance", server.WarnMaintenance);
+						Put("warnMaintenance", server.WarnMaintenance);
 					if (server.Maintenance)
-						A("maintenance", 1);
+						Put("maintenance", 1);
 					break;
 				case 9:
 					Chest(p, ar, f);
@@ -274,7 +274,7 @@ namespace GameServer
 				case 14:
 					foreach (string a in (id == 10 ? I(f, "areaID", -1).ToString() : f.TryGetValue("areaIDs[]", out s) ? s : "").Split(','))
 						Claim(p, p.areas.Find(x => x.id.ToString() == a), I(f, "dc") == 1);
-					A("coins", p.coins);
+					Put("coins", p.coins);
 					Areas(p);
 					break;
 				case 11:
@@ -287,7 +287,7 @@ namespace GameServer
 					SaveTournament(p, ar, I(f, "tournamentID"), I(f, "free") == 1);
 					break;
 				case 15:
-					A("poolCleanup", "ok");
+					Put("poolCleanup", "ok");
 					break;
 				case 16:
 					BossLeaderboard(p, I(f, "areaID"), ar == null ? 0 : ar.bossScore);
@@ -296,11 +296,11 @@ namespace GameServer
 					int b = 0;
 					foreach (Area a in p.areas.Where(x => x.bossReward >= 0))
 					{
-						A("bossleaderboardid" + b, a.id);
-						A("rewardwon" + b, a.bossReward);
-						A("rank" + b, a.bossRank);
-						A("keysprice" + b, ChestPrices(a.bossReward)[0]);
-						A("gemsprice" + b++, ChestPrices(a.bossReward)[1]);
+						Put("bossleaderboardid" + b, a.id);
+						Put("rewardwon" + b, a.bossReward);
+						Put("rank" + b, a.bossRank);
+						Put("keysprice" + b, ChestPrices(a.bossReward)[0]);
+						Put("gemsprice" + b++, ChestPrices(a.bossReward)[1]);
 					}
 					break;
 				case 19:
@@ -321,11 +321,11 @@ namespace GameServer
 						p.areas[0].tours.ForEach(t => { t.status = 1; t.scores = new List<string> { "1|0" }; });
 						WinArea(p, p.areas[0], 100);
 					}
-					A("tutorialState", p.tutorialState);
+					Put("tutorialState", p.tutorialState);
 					break;
 				case 21:
 					for (int i = 0; i < Purchases.Length; i++)
-						A("purchase" + i, Purchases[i]);
+						Put("purchase" + i, Purchases[i]);
 					break;
 				case 22:
 					if (p.adsLeft > 0)
@@ -333,16 +333,16 @@ namespace GameServer
 						p.adsLeft--;
 						p.keys += 1;
 					}
-					A("keys", Keys(p));
-					A("ads", p.adsLeft);
+					Put("keys", Keys(p));
+					Put("ads", p.adsLeft);
 					break;
 				case 23:
 					p.gems += I(f, "type") == 2 ? 3 : 1;
-					A("gems", p.gems);
+					Put("gems", p.gems);
 					break;
 				case 24:
 					for (int i = 0; i < Chests.Length; i++)
-						A("chest" + i, Chests[i]);
+						Put("chest" + i, Chests[i]);
 					break;
 				case 25:
 				case 26:
@@ -355,9 +355,9 @@ namespace GameServer
 					}
 					if (ar != null && id == 27)
 						ar.activeConsumables = Math.Max(0, ar.activeConsumables - change);
-					A("consumables", p.consumables);
+					Put("consumables", p.consumables);
 					if (ar != null)
-						A("consumables" + ar.id, ar.activeConsumables);
+						Put("consumables" + ar.id, ar.activeConsumables);
 					break;
 				case 28:
 					string[] pack = Purchases.Select(x => x.Split(',')).FirstOrDefault(x => x[1] == "1" && x[2] == I(f, "id").ToString());
@@ -367,9 +367,9 @@ namespace GameServer
 						p.gems -= int.Parse(pack[6]);
 						p.coins += int.Parse(pack[5]);
 					}
-					A("buyMoney", paid ? "ok" : "nocurrency");
-					A("coins", p.coins);
-					A("gems", p.gems);
+					Put("buyMoney", paid ? "ok" : "nocurrency");
+					Put("coins", p.coins);
+					Put("gems", p.gems);
 					break;
 				case 29:
 					InApp();
@@ -388,7 +388,7 @@ namespace GameServer
 						c.levels.Add(I(f, "charLevel"));
 						c.scores.Add(Math.Max(0, I(f, "score")));
 					}
-					A("challengeScore", c != null ? "ok" : "failed");
+					Put("challengeScore", c != null ? "ok" : "failed");
 					break;
 				case 33:
 					ChallengeReward(p, I(f, "type"));
@@ -405,11 +405,11 @@ namespace GameServer
 					}
 					if (moved && id == 47)
 						c.consumables = Math.Max(0, c.consumables - amount);
-					A(id == 34 ? "addChallengeConsumables" : "consumeChallengeConsumables", moved ? "ok" : "failed");
-					A("consumables", p.consumables);
+					Put(id == 34 ? "addChallengeConsumables" : "consumeChallengeConsumables", moved ? "ok" : "failed");
+					Put("consumables", p.consumables);
 					break;
 				case 35:
-					A("lobby", Lobby(I(f, "id", -1)) != null ? "ok" : "failed");
+					Put("lobby", Lobby(I(f, "id", -1)) != null ? "ok" : "failed");
 					break;
 				case 36:
 					// "0" (the logout) links no account: it clears the player's Facebook id.
@@ -417,8 +417,8 @@ namespace GameServer
 					Player owner = state.players.Find(x => x != p && s.Length > 0 && x.faceID == s);
 					if (owner != null)
 					{
-						A("rewriteID", owner.id);
-						A("rewriteSecret", owner.secret);
+						Put("rewriteID", owner.id);
+						Put("rewriteSecret", owner.secret);
 					}
 					else
 						p.faceID = s;
@@ -426,7 +426,7 @@ namespace GameServer
 					break;
 				case 37:
 					p.faceTheme = I(f, "type");
-					A("faceTheme", "ok");
+					Put("faceTheme", "ok");
 					break;
 				case 38:
 					int rank = I(f, "rank");
@@ -439,7 +439,7 @@ namespace GameServer
 						if (row[3] == 1)
 							p.keys = Math.Max(p.keys, MaxKeys);
 					}
-					A("rankReward", reward ? "success" : "failed");
+					Put("rankReward", reward ? "success" : "failed");
 					PlayerBlock(p);
 					break;
 				case 39:
@@ -447,7 +447,7 @@ namespace GameServer
 					break;
 				case 40:
 					p.pendingChest = null;
-					A("collectChestRewardStatus", "success");
+					Put("collectChestRewardStatus", "success");
 					break;
 				case 41:
 					if (p.pendingChest != null)
@@ -457,36 +457,36 @@ namespace GameServer
 					}
 					break;
 				case 42:
-					A("scoreLeaderboard", 1);
+					Put("scoreLeaderboard", 1);
 					int n = 0;
 					foreach (object[] r in Board(BotExp, p.id, p.nickname, p.exp))
-						A("sl" + n++, string.Join(",", r[0], r[1], r[2], 0, RankOf((int)r[2]), 0));
+						Put("sl" + n++, string.Join(",", r[0], r[1], r[2], 0, RankOf((int)r[2]), 0));
 					break;
 				case 43:
 					s = f.TryGetValue("states", out s) ? s : "";
 					if (s.All(ch => ch == '0' || ch == '1'))
 						p.savedStates = s;
-					A("statesUpdate", "ok");
+					Put("statesUpdate", "ok");
 					break;
 				case 44:
-					A("challengeLeaderboard", 1);
+					Put("challengeLeaderboard", 1);
 					n = 0;
 					foreach (object[] r in Board(SeasonBots, p.id, p.nickname, p.seasonScore))
 					{
 						bool me = (int)r[0] == p.id;
 						int exp = me ? p.exp : BotExp[(int)r[0] - 9900];
-						A("cl" + n++, string.Join(",", r[0], r[1], r[2], 0, RankOf(exp), 0, me ? p.seasonCount : 5, exp));
+						Put("cl" + n++, string.Join(",", r[0], r[1], r[2], 0, RankOf(exp), 0, me ? p.seasonCount : 5, exp));
 					}
-					A("challengeSettings", Week + "," + p.seasonStart);
+					Put("challengeSettings", Week + "," + p.seasonStart);
 					break;
 				case 45:
 					p.gcmid = f.TryGetValue("gcmid", out s) ? s : "";
-					A("gcm", "ok");
+					Put("gcm", "ok");
 					break;
 				case 48:
 					List<object[]> last = p.lastSeasonScore > 0 && !p.lastSeasonClaimed ? Board(SeasonBots, p.id, p.nickname, p.lastSeasonScore) : new List<object[]>();
 					for (int i = 0; i < last.Count; i++)
-						A("clr" + i, string.Join(",", last[i][0], "", last[i][1], i + 1, last[i][2], 0, p.lastSeasonStart));
+						Put("clr" + i, string.Join(",", last[i][0], "", last[i][1], i + 1, last[i][2], 0, p.lastSeasonStart));
 					break;
 				case 49:
 					DailyBonus(p);
@@ -503,15 +503,15 @@ namespace GameServer
 						p.gems += gift[1];
 						p.keys += gift[2];
 					}
-					A("mailReward", gift != null ? "success" : "failed");
-					A("mailID", mailID);
-					A("coins", p.coins);
-					A("gems", p.gems);
-					A("keys", Keys(p));
+					Put("mailReward", gift != null ? "success" : "failed");
+					Put("mailID", mailID);
+					Put("coins", p.coins);
+					Put("gems", p.gems);
+					Put("keys", Keys(p));
 					break;
 				case 51:
 					for (int i = 0; i < p.mails.Count; i++)
-						A("mail" + i, string.Join(",", p.mails[i].id, p.mails[i].time, p.mails[i].coins, p.mails[i].gems, p.mails[i].keys, p.mails[i].chest));
+						Put("mail" + i, string.Join(",", p.mails[i].id, p.mails[i].time, p.mails[i].coins, p.mails[i].gems, p.mails[i].keys, p.mails[i].chest));
 					break;
 				case 52:
 				case 53:
@@ -523,7 +523,7 @@ namespace GameServer
 						bool worn = unit != null && (skin == 0 || unit.skins.Contains(skin));
 						if (worn)
 							unit.skin = skin;
-						A("skinUpdate", worn ? "ok" : "failed");
+						Put("skinUpdate", worn ? "ok" : "failed");
 						break;
 					}
 					bool bought = unit != null && price != null && !unit.skins.Contains(skin) && p.coins >= price[0] && p.gems >= price[1];
@@ -533,46 +533,46 @@ namespace GameServer
 						p.gems -= price[1];
 						unit.skins.Add(skin);
 					}
-					A("buySkinStatus", bought ? "ok" : unit == null || price == null ? "failed" : "nocurrency");
+					Put("buySkinStatus", bought ? "ok" : unit == null || price == null ? "failed" : "nocurrency");
 					PlayerBlock(p);
 					break;
 				case 54:
-					A("skinOffers", "3,6,10");
+					Put("skinOffers", "3,6,10");
 					break;
 				default:
-					A("status", "unknown");
+					Put("status", "unknown");
 					break;
 			}
 		}
 
 		void Globals()
 		{
-			A("keyToDiamonds", KeyGems);
-			A("coinsGenerate", CoinSeconds);
-			A("mainChallengeTime", 3600);
-			A("mainChallengeWaiting", 60);
-			A("fbChallengeTime", 3600);
-			A("mainChallengeSkipPrice", 10);
-			A("commercialBreakAfter", 3);
+			Put("keyToDiamonds", KeyGems);
+			Put("coinsGenerate", CoinSeconds);
+			Put("mainChallengeTime", 3600);
+			Put("mainChallengeWaiting", 60);
+			Put("fbChallengeTime", 3600);
+			Put("mainChallengeSkipPrice", 10);
+			Put("commercialBreakAfter", 3);
 		}
 
 		void PlayerBlock(Player p)
 		{
-			A("nickname", p.nickname);
-			A("coins", p.coins);
-			A("gems", p.gems);
-			A("ads", p.adsLeft);
-			A("keys", Keys(p));
-			A("consumables", p.consumables);
-			A("tutorialState", p.tutorialState);
-			A("exp", p.exp);
-			A("faceThemeState", p.faceTheme);
-			A("faceID", p.faceID);
+			Put("nickname", p.nickname);
+			Put("coins", p.coins);
+			Put("gems", p.gems);
+			Put("ads", p.adsLeft);
+			Put("keys", Keys(p));
+			Put("consumables", p.consumables);
+			Put("tutorialState", p.tutorialState);
+			Put("exp", p.exp);
+			Put("faceThemeState", p.faceTheme);
+			Put("faceID", p.faceID);
 			if (p.savedStates.Length >= 21)
-				A("savedStates", p.savedStates);
-			A("dailyBonus", p.dailyIndex + "," + p.dailyLast);
-			A("boughtInapp", p.boughtInapp ? 1 : 0);
-			A("badge", RankOf(p.exp));
+				Put("savedStates", p.savedStates);
+			Put("dailyBonus", p.dailyIndex + "," + p.dailyLast);
+			Put("boughtInapp", p.boughtInapp ? 1 : 0);
+			Put("badge", RankOf(p.exp));
 		}
 
 		static string Keys(Player p)
@@ -586,14 +586,14 @@ namespace GameServer
 			for (int i = 0; i < units.Count; i++)
 			{
 				Unit u = p.units.Find(x => x.id == units[i].id) ?? new Unit { id = units[i].id };
-				A("char" + i, u.id);
-				A("level" + i, u.level);
-				A("newLevel" + i, u.newLevel);
-				A("upgradeTime" + i, u.upgradeTime);
-				A("cards" + i, u.cards);
-				A("exp" + i, u.exp);
-				A("skin" + i, u.skin);
-				A("unlockedskins" + i, string.Join(",", u.skins));
+				Put("char" + i, u.id);
+				Put("level" + i, u.level);
+				Put("newLevel" + i, u.newLevel);
+				Put("upgradeTime" + i, u.upgradeTime);
+				Put("cards" + i, u.cards);
+				Put("exp" + i, u.exp);
+				Put("skin" + i, u.skin);
+				Put("unlockedskins" + i, string.Join(",", u.skins));
 			}
 		}
 
@@ -610,8 +610,8 @@ namespace GameServer
 					f.Add("tour" + t + "-" + a.tours[t].status);
 				if (a.takenBy != null)
 					f.Add("attacker" + a.takenBy.tournamentID + "|" + a.takenBy.opponentCharID + "|" + a.takenBy.opponentName + "|0");
-				A("area" + i, string.Join(",", f));
-				A("boss" + i, "1440," + (now - now % Day));
+				Put("area" + i, string.Join(",", f));
+				Put("boss" + i, "1440," + (now - now % Day));
 			}
 		}
 
@@ -648,9 +648,9 @@ namespace GameServer
 					f.AddRange(new object[] { 9000 + a.id * 100 + t * 10 + k, u.id, Math.Min(1 + (t + k) / 2, u.levels.Count), Math.Clamp(a.id * 2 + t + k - 1, 1, 11), 0, 0,
 						Bots[(a.id * 5 + t * 3 + k) % Bots.Length], "", 40 * (a.id * 4 + t + k) });
 				}
-				A("tournamentData", string.Join(",", f));
+				Put("tournamentData", string.Join(",", f));
 			}
-			A("attackers", "");
+			Put("attackers", "");
 		}
 
 		// A win adds the score; beating the last opponent wins the tournament, all of them the area. A loss goes back
@@ -690,8 +690,8 @@ namespace GameServer
 			a.chestType = Math.Min(t, 3);
 			if (a.tours.All(x => x.status == 1) && !a.won && WinArea(p, a, tr.charID))
 			{
-				A("unlockStatus", "success");
-				A("unlockArea", a.id + 1);
+				Put("unlockStatus", "success");
+				Put("unlockArea", a.id + 1);
 			}
 		}
 
@@ -723,11 +723,11 @@ namespace GameServer
 			}
 			if (ok)
 				tr.saveIndex = tr.scores.Count;
-			A("saveStatus", ok ? "success" : "failed");
+			Put("saveStatus", ok ? "success" : "failed");
 			if (ok)
-				A("saveIndex", tr.saveIndex);
-			A("coins", p.coins);
-			A("gems", p.gems);
+				Put("saveIndex", tr.saveIndex);
+			Put("coins", p.coins);
+			Put("gems", p.gems);
 		}
 
 		void Claim(Player p, Area a, bool twice)
@@ -768,11 +768,11 @@ namespace GameServer
 					status = "success";
 				}
 			}
-			A("requestUpgradeStatus", status);
+			Put("requestUpgradeStatus", status);
 			if (status != "success")
 				return;
 			if (withGems)
-				A("upgradedWithGems", 1);
+				Put("upgradedWithGems", 1);
 			Chars(p);
 			PlayerBlock(p);
 		}
@@ -799,8 +799,8 @@ namespace GameServer
 				status = free || type == 4 || Pay(p, I(f, "currencyType"), rarity) ? "success" : "nocurrency";
 			if (status != "success")
 			{
-				A("chestStatus", status);
-				A("chestType", type);
+				Put("chestStatus", status);
+				Put("chestType", type);
 				return;
 			}
 			if (free)
@@ -853,9 +853,9 @@ namespace GameServer
 			}
 			p.pendingChest = s.ToString();
 			reply.Append(p.pendingChest);
-			A("coins", p.coins);
-			A("gems", p.gems);
-			A("keys", Keys(p));
+			Put("coins", p.coins);
+			Put("gems", p.gems);
+			Put("keys", Keys(p));
 			Areas(p);
 		}
 
@@ -903,19 +903,19 @@ namespace GameServer
 
 		void BossLeaderboard(Player p, int area, int score)
 		{
-			A("bossleaderboardid", area);
+			Put("bossleaderboardid", area);
 			List<object[]> rows = Board(BossBots, p.id, p.nickname, score).Where(r => (int)r[2] > 0).ToList();
 			int[][] brackets = { new[] { 10, 3, 1, 1 }, new[] { 30, 2, 2, 3 }, new[] { 100, 1, 4, 99 } };
 			for (int b = 0; b < brackets.Length; b++)
 			{
-				A("b" + b + "reward", brackets[b][1]);
-				A("b" + b + "percentage", brackets[b][0]);
+				Put("b" + b + "reward", brackets[b][1]);
+				Put("b" + b + "percentage", brackets[b][0]);
 				for (int rank = brackets[b][2], j = 0; rank <= Math.Min(brackets[b][3], rows.Count); rank++, j++)
 				{
-					A("b" + b + "playerid" + j, rows[rank - 1][0]);
-					A("b" + b + "name" + j, rows[rank - 1][1]);
-					A("b" + b + "score" + j, rows[rank - 1][2]);
-					A("b" + b + "rank" + j, rank);
+					Put("b" + b + "playerid" + j, rows[rank - 1][0]);
+					Put("b" + b + "name" + j, rows[rank - 1][1]);
+					Put("b" + b + "score" + j, rows[rank - 1][2]);
+					Put("b" + b + "rank" + j, rank);
 				}
 			}
 		}
@@ -923,26 +923,26 @@ namespace GameServer
 		// The stand-in cannot check a store's receipt: it refuses every purchase with the failed chest answer that the game reads.
 		void InApp()
 		{
-			A("chestStatus", "failed");
-			A("chestType", 3);
+			Put("chestStatus", "failed");
+			Put("chestType", 3);
 		}
 
 		void Challenges(Player p)
 		{
-			A("avgTime", 60);
+			Put("avgTime", 60);
 			foreach (Challenge c in p.challenges)
 			{
 				bool started = now >= c.start;
-				A("challenge" + c.type, string.Join(",", c.id, c.type, c.area, started ? c.start : 0, started ? c.end : 0, started && now < c.end ? 1 : 0, c.created));
+				Put("challenge" + c.type, string.Join(",", c.id, c.type, c.area, started ? c.start : 0, started ? c.end : 0, started && now < c.end ? 1 : 0, c.created));
 				for (int j = 0; j < ChallengeRewards.Length; j++)
-					A("ch" + c.type + "reward" + j, string.Join(",", ChallengeRewards[j]));
-				A("ch" + c.type + "challenger0", string.Join(",", p.id, p.faceID, p.nickname, string.Join("-", c.chars), string.Join("-", c.levels), string.Join("-", c.scores), c.consumables, 0, p.exp, 0));
+					Put("ch" + c.type + "reward" + j, string.Join(",", ChallengeRewards[j]));
+				Put("ch" + c.type + "challenger0", string.Join(",", p.id, p.faceID, p.nickname, string.Join("-", c.chars), string.Join("-", c.levels), string.Join("-", c.scores), c.consumables, 0, p.exp, 0));
 				List<UnitRow> pool = units.Where(u => u.id != 100).ToList();
 				for (int j = 0; j < 3; j++)
 				{
 					List<int> scores = BotScores(c, j);
 					int unit = pool[(c.id + j) % pool.Count].id;
-					A("ch" + c.type + "challenger" + (j + 1), string.Join(",", 8000 + j, "", Bots[(c.id + j) % Bots.Length], string.Join("-", scores.Select(s => unit)), string.Join("-", scores.Select(s => 1 + j)), string.Join("-", scores), 0, 0, BotExp[j + 3], 0));
+					Put("ch" + c.type + "challenger" + (j + 1), string.Join(",", 8000 + j, "", Bots[(c.id + j) % Bots.Length], string.Join("-", scores.Select(s => unit)), string.Join("-", scores.Select(s => 1 + j)), string.Join("-", scores), 0, 0, BotExp[j + 3], 0));
 				}
 			}
 		}
@@ -966,7 +966,7 @@ namespace GameServer
 			int price = type == 0 ? 100 : 0;
 			if (c == null && (p.coins < price || id > 0 && lobby == null))
 			{
-				A("joinRequest", p.coins < price ? "nocurrency" : "failed");
+				Put("joinRequest", p.coins < price ? "nocurrency" : "failed");
 				return;
 			}
 			if (c == null && lobby != null)
@@ -977,7 +977,7 @@ namespace GameServer
 				int area = Math.Max(1, p.areas.Max(a => a.id));
 				p.challenges.Add(new Challenge { type = type, id = state.nextChallengeId++, area = area, created = now, start = now + 60, end = now + 60 + 3600 });
 			}
-			A("joinRequest", c == null || now < c.end ? "ok" : "failed");
+			Put("joinRequest", c == null || now < c.end ? "ok" : "failed");
 			PlayerBlock(p);
 			Challenges(p);
 		}
@@ -997,10 +997,10 @@ namespace GameServer
 				p.seasonScore += total;
 				p.seasonCount++;
 				p.challenges.Remove(c);
-				A("challengeRewardCoins", r[1]);
-				A("challengeRewardGems", r[2]);
-				A("challengeRewardKeys", r[3]);
-				A("challengeRewardExp", r[4]);
+				Put("challengeRewardCoins", r[1]);
+				Put("challengeRewardGems", r[2]);
+				Put("challengeRewardKeys", r[3]);
+				Put("challengeRewardExp", r[4]);
 			}
 			PlayerBlock(p);
 			Challenges(p);
@@ -1011,31 +1011,31 @@ namespace GameServer
 		{
 			if (p.dailyLast >= now - now % Day)
 			{
-				A("dailyBonusRequest", "failed");
+				Put("dailyBonusRequest", "failed");
 				return;
 			}
-			A("dailyBonusRequest", "success");
+			Put("dailyBonusRequest", "success");
 			int day = p.dailyIndex;
 			UnitRow u = day % 2 == 0 ? RandomUnit(p, day / 2) : null;
 			if (u != null)
 			{
 				GiveCards(p, u.id, new[] { 5, 3, 1 }[day / 2]);
-				A("daily" + Rarities[day / 2], u.id + "-" + new[] { 5, 3, 1 }[day / 2]);
+				Put("daily" + Rarities[day / 2], u.id + "-" + new[] { 5, 3, 1 }[day / 2]);
 			}
 			else if (day == 3)
 			{
 				p.gems += 10;
-				A("dailyGems", 1);
+				Put("dailyGems", 1);
 			}
 			else
 			{
 				p.coins += 1000;
-				A("dailyCoins", 1);
+				Put("dailyCoins", 1);
 			}
 			p.dailyIndex = (day + 1) % 5;
 			p.dailyLast = now;
-			A("coins", p.coins);
-			A("gems", p.gems);
+			Put("coins", p.coins);
+			Put("gems", p.gems);
 			Chars(p);
 		}
 	}
