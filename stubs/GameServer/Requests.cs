@@ -104,7 +104,7 @@ namespace GameServer
 		{
 			reply = new StringBuilder();
 			now = server.Now;
-			int id = I(f, "requestID", -1), pid = I(f, "pid", -1);
+			int id = Int(f, "requestID", -1), pid = Int(f, "pid", -1);
 			string secret = f.TryGetValue("secret", out secret) ? secret : "";
 			Player p = state.players.Find(x => x.id == pid && x.secret == secret);
 			if (id == 18)
@@ -127,7 +127,7 @@ namespace GameServer
 			reply.Append(key).Append(':').Append(Convert.ToString(value, CultureInfo.InvariantCulture)).Append(';');
 		}
 
-		static int I(Dictionary<string, string> f, string key, int otherwise = 0)
+		static int Int(Dictionary<string, string> f, string key, int otherwise = 0)
 		{
 			string s;
 			int v;
@@ -212,7 +212,7 @@ namespace GameServer
 
 		void Answer(int id, Player p, Dictionary<string, string> f)
 		{
-			Area ar = p.areas.Find(x => x.id == I(f, "areaID", -1));
+			Area ar = p.areas.Find(x => x.id == Int(f, "areaID", -1));
 			string s;
 			switch (id)
 			{
@@ -224,7 +224,7 @@ namespace GameServer
 					Put("updateNameStatus", valid ? "success" : "notvalid");
 					break;
 				case 2:
-					TournamentData(ar, I(f, "tournamentID"));
+					TournamentData(ar, Int(f, "tournamentID"));
 					Areas(p);
 					break;
 				case 3:
@@ -242,10 +242,10 @@ namespace GameServer
 					PlayerBlock(p);
 					break;
 				case 5:
-					Upgrade(p, I(f, "unitID"), I(f, "upgradeWithGems") == 1);
+					Upgrade(p, Int(f, "unitID"), Int(f, "upgradeWithGems") == 1);
 					break;
 				case 6:
-					int next = I(f, "areaID");
+					int next = Int(f, "areaID");
 					bool open = p.areas.Any(x => x.id == next) || p.areas.Any(x => x.id == next - 1 && x.won) && next < Tours.Length;
 					if (open && ar == null)
 						p.areas.Add(NewArea(next));
@@ -254,7 +254,7 @@ namespace GameServer
 					break;
 				case 7:
 					// A due upgrade that another request has already finished is done as well.
-					Unit due = p.units.Find(x => x.id == I(f, "unitID") && x.upgradeTime <= now + 2);
+					Unit due = p.units.Find(x => x.id == Int(f, "unitID") && x.upgradeTime <= now + 2);
 					if (due != null && due.upgradeTime > 0)
 						Finish(due);
 					Put("updateChar", due != null ? "ok" : "notready");
@@ -272,8 +272,8 @@ namespace GameServer
 					break;
 				case 10:
 				case 14:
-					foreach (string a in (id == 10 ? I(f, "areaID", -1).ToString() : f.TryGetValue("areaIDs[]", out s) ? s : "").Split(','))
-						Claim(p, p.areas.Find(x => x.id.ToString() == a), I(f, "dc") == 1);
+					foreach (string a in (id == 10 ? Int(f, "areaID", -1).ToString() : f.TryGetValue("areaIDs[]", out s) ? s : "").Split(','))
+						Claim(p, p.areas.Find(x => x.id.ToString() == a), Int(f, "dc") == 1);
 					Put("coins", p.coins);
 					Areas(p);
 					break;
@@ -284,13 +284,13 @@ namespace GameServer
 					Chars(p);
 					break;
 				case 13:
-					SaveTournament(p, ar, I(f, "tournamentID"), I(f, "free") == 1);
+					SaveTournament(p, ar, Int(f, "tournamentID"), Int(f, "free") == 1);
 					break;
 				case 15:
 					Put("poolCleanup", "ok");
 					break;
 				case 16:
-					BossLeaderboard(p, I(f, "areaID"), ar == null ? 0 : ar.bossScore);
+					BossLeaderboard(p, Int(f, "areaID"), ar == null ? 0 : ar.bossScore);
 					break;
 				case 17:
 					int b = 0;
@@ -304,17 +304,17 @@ namespace GameServer
 					}
 					break;
 				case 19:
-					p.coins += Math.Max(0, I(f, "addCoins"));
-					p.gems += Math.Max(0, I(f, "addDiamonds"));
-					p.exp += Math.Max(0, I(f, "addExp"));
-					Unit fighter = p.units.Find(x => x.id == I(f, "addForUnitID"));
+					p.coins += Math.Max(0, Int(f, "addCoins"));
+					p.gems += Math.Max(0, Int(f, "addDiamonds"));
+					p.exp += Math.Max(0, Int(f, "addExp"));
+					Unit fighter = p.units.Find(x => x.id == Int(f, "addForUnitID"));
 					if (fighter != null)
-						fighter.exp += Math.Max(0, I(f, "addExp"));
+						fighter.exp += Math.Max(0, Int(f, "addExp"));
 					PlayerBlock(p);
 					break;
 				case 20:
 					// The game sends the step it completed; the player moves on to the next one.
-					int step = I(f, "tutorialState");
+					int step = Int(f, "tutorialState");
 					p.tutorialState = Math.Max(p.tutorialState, Math.Min(step + 1, 10));
 					if (step == 1 && !p.areas[0].won)
 					{
@@ -337,7 +337,7 @@ namespace GameServer
 					Put("ads", p.adsLeft);
 					break;
 				case 23:
-					p.gems += I(f, "type") == 2 ? 3 : 1;
+					p.gems += Int(f, "type") == 2 ? 3 : 1;
 					Put("gems", p.gems);
 					break;
 				case 24:
@@ -347,7 +347,7 @@ namespace GameServer
 				case 25:
 				case 26:
 				case 27:
-					int change = I(f, "consumables");
+					int change = Int(f, "consumables");
 					if (ar != null && id == 26 && change <= p.consumables && ar.activeConsumables + change >= 0)
 					{
 						p.consumables -= change;
@@ -360,7 +360,7 @@ namespace GameServer
 						Put("consumables" + ar.id, ar.activeConsumables);
 					break;
 				case 28:
-					string[] pack = Purchases.Select(x => x.Split(',')).FirstOrDefault(x => x[1] == "1" && x[2] == I(f, "id").ToString());
+					string[] pack = Purchases.Select(x => x.Split(',')).FirstOrDefault(x => x[1] == "1" && x[2] == Int(f, "id").ToString());
 					bool paid = pack != null && p.gems >= int.Parse(pack[6]);
 					if (paid)
 					{
@@ -378,25 +378,25 @@ namespace GameServer
 					Challenges(p);
 					break;
 				case 31:
-					JoinChallenge(p, I(f, "type"), I(f, "id", -1));
+					JoinChallenge(p, Int(f, "type"), Int(f, "id", -1));
 					break;
 				case 32:
-					Challenge c = p.challenges.Find(x => x.type == I(f, "type") && now >= x.start && now < x.end && x.scores.Count < 3);
+					Challenge c = p.challenges.Find(x => x.type == Int(f, "type") && now >= x.start && now < x.end && x.scores.Count < 3);
 					if (c != null)
 					{
-						c.chars.Add(I(f, "charId"));
-						c.levels.Add(I(f, "charLevel"));
-						c.scores.Add(Math.Max(0, I(f, "score")));
+						c.chars.Add(Int(f, "charId"));
+						c.levels.Add(Int(f, "charLevel"));
+						c.scores.Add(Math.Max(0, Int(f, "score")));
 					}
 					Put("challengeScore", c != null ? "ok" : "failed");
 					break;
 				case 33:
-					ChallengeReward(p, I(f, "type"));
+					ChallengeReward(p, Int(f, "type"));
 					break;
 				case 34:
 				case 47:
-					c = p.challenges.Find(x => x.type == I(f, id == 34 ? "type" : "challengeType"));
-					int amount = I(f, id == 34 ? "amount" : "usedConsumables");
+					c = p.challenges.Find(x => x.type == Int(f, id == 34 ? "type" : "challengeType"));
+					int amount = Int(f, id == 34 ? "amount" : "usedConsumables");
 					bool moved = c != null && amount > 0 && (id == 47 || amount <= p.consumables);
 					if (moved && id == 34)
 					{
@@ -409,7 +409,7 @@ namespace GameServer
 					Put("consumables", p.consumables);
 					break;
 				case 35:
-					Put("lobby", Lobby(I(f, "id", -1)) != null ? "ok" : "failed");
+					Put("lobby", Lobby(Int(f, "id", -1)) != null ? "ok" : "failed");
 					break;
 				case 36:
 					// "0" (the logout) links no account: it clears the player's Facebook id.
@@ -425,11 +425,11 @@ namespace GameServer
 					PlayerBlock(owner ?? p);
 					break;
 				case 37:
-					p.faceTheme = I(f, "type");
+					p.faceTheme = Int(f, "type");
 					Put("faceTheme", "ok");
 					break;
 				case 38:
-					int rank = I(f, "rank");
+					int rank = Int(f, "rank");
 					int[] row = ranks.Find(x => x[0] == rank);
 					bool reward = row != null && rank > p.claimedRank && rank <= RankOf(p.exp);
 					if (reward)
@@ -492,7 +492,7 @@ namespace GameServer
 					DailyBonus(p);
 					break;
 				case 50:
-					int mailID = I(f, "mailID");
+					int mailID = Int(f, "mailID");
 					Mail m = p.mails.Find(x => x.id == mailID);
 					int[] gift = m != null ? new[] { m.coins, m.gems, m.keys } : !p.claimedNews.Contains(mailID) && newsRewards.ContainsKey(mailID) ? newsRewards[mailID] : null;
 					if (gift != null)
@@ -515,9 +515,9 @@ namespace GameServer
 					break;
 				case 52:
 				case 53:
-					Unit unit = p.units.Find(x => x.id == I(f, "charID"));
-					int skin = I(f, "skin");
-					int[] price = SkinPrice(I(f, "charID"), skin);
+					Unit unit = p.units.Find(x => x.id == Int(f, "charID"));
+					int skin = Int(f, "skin");
+					int[] price = SkinPrice(Int(f, "charID"), skin);
 					if (id == 52)
 					{
 						bool worn = unit != null && (skin == 0 || unit.skins.Contains(skin));
@@ -657,8 +657,8 @@ namespace GameServer
 		// to the saved opponent (using up the save), or to the first one.
 		void Battle(Player p, Area a, Dictionary<string, string> f)
 		{
-			int t = I(f, "tournamentID", -1), my = Math.Clamp(I(f, "myScore"), 0, 9), opp = Math.Clamp(I(f, "opponentScore"), 0, 9);
-			bool win = my > opp && I(f, "quit") == 0;
+			int t = Int(f, "tournamentID", -1), my = Math.Clamp(Int(f, "myScore"), 0, 9), opp = Math.Clamp(Int(f, "opponentScore"), 0, 9);
+			bool win = my > opp && Int(f, "quit") == 0;
 			if (a == null || t >= a.tours.Count)
 				return;
 			if (t < 0)
@@ -668,7 +668,7 @@ namespace GameServer
 				return;
 			}
 			Tournament tr = a.tours[t];
-			tr.charID = I(f, "charID");
+			tr.charID = Int(f, "charID");
 			if (tr.status == 1)
 				return;
 			if (!win)
@@ -790,13 +790,13 @@ namespace GameServer
 
 		void Chest(Player p, Area a, Dictionary<string, string> f)
 		{
-			int type = I(f, "chestType"), area = I(f, "areaID");
+			int type = Int(f, "chestType"), area = Int(f, "areaID");
 			bool free = type == 0 && area == 0;
-			int rarity = free ? 0 : type == 0 && a != null && a.chestAvailable ? a.chestType : type == 1 && a != null ? a.bossReward : type == 2 ? I(f, "chestRarity") - 1
+			int rarity = free ? 0 : type == 0 && a != null && a.chestAvailable ? a.chestType : type == 1 && a != null ? a.bossReward : type == 2 ? Int(f, "chestRarity") - 1
 				: type == 4 && p.lastSeasonScore > 0 && !p.lastSeasonClaimed ? 4 - Rank(SeasonBots, p.lastSeasonScore) : -1;
 			string status = "failed";
 			if (rarity >= 0 && rarity <= 3 && !(free && p.freeChestTime > now))
-				status = free || type == 4 || Pay(p, I(f, "currencyType"), rarity) ? "success" : "nocurrency";
+				status = free || type == 4 || Pay(p, Int(f, "currencyType"), rarity) ? "success" : "nocurrency";
 			if (status != "success")
 			{
 				Put("chestStatus", status);
