@@ -122,11 +122,11 @@ namespace Facebook.Unity
 			foreach (string file in files)
 			{
 				string id = Path.GetFileName(file);
-				string[] p = File.ReadAllText(file).Split(new[] { '\n' }, 3);
+				string[] lines = File.ReadAllText(file).Split(new[] { '\n' }, 3);
 				requests.Add(new Dictionary<string, object>
 				{
-					{ "id", id }, { "created_time", new DateTime(long.Parse(id.Split('_')[0]), DateTimeKind.Utc).ToString("o") }, { "data", p[2] },
-					{ "from", new Dictionary<string, object> { { "id", p[0] }, { "name", p[1] } } }
+					{ "id", id }, { "created_time", new DateTime(long.Parse(id.Split('_')[0]), DateTimeKind.Utc).ToString("o") }, { "data", lines[2] },
+					{ "from", new Dictionary<string, object> { { "id", lines[0] }, { "name", lines[1] } } }
 				});
 			}
 			return requests;
