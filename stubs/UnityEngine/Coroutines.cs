@@ -62,19 +62,19 @@ namespace UnityEngine
 					waiters?.ForEach(w => { if (!w.done) w.Step(); });
 					return;
 				}
-				object y = top.Current;
-				if (y is IEnumerator child)
+				object yielded = top.Current;
+				if (yielded is IEnumerator child)
 				{
 					stack.Push(child);
 					continue;
 				}
-				if (y is Coroutine c)
+				if (yielded is Coroutine c)
 				{
 					if (c.done)
 						continue;
 					(c.waiters ??= new List<Coroutine>()).Add(this);
 				}
-				wait = y;
+				wait = yielded;
 				waitFrame = Time.frameCount;
 				waitTick = EngineHost.tick;
 				return;
