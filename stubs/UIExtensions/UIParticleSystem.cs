@@ -4,12 +4,12 @@ namespace UnityEngine.UI.Extensions
 {
 	public class UIParticleSystem : MaskableGraphic
 	{
-		Material own;
+		Material ownMaterial;
 
 		public override Material material
 		{
-			get { return own != null ? own : (own = new Material(defaultMaterial)); }
-			set { own = value; }
+			get { return ownMaterial != null ? ownMaterial : (ownMaterial = new Material(defaultMaterial)); }
+			set { ownMaterial = value; }
 		}
 	}
 }
