@@ -18,7 +18,7 @@ public class PopupTests
 		Assert.DoesNotContain("popup:", shows[3]);
 	}
 
-	const string F = "frames 30", Tap = "call PopupManager.HideActualPopupByTappingElsewhere";
+	const string Frames30 = "frames 30", Tap = "call PopupManager.HideActualPopupByTappingElsewhere";
 
 	// The player owns area 1, whose boss round is on, with a chest to claim.
 	static void BossArea(PlayerState.Player p)
@@ -74,11 +74,11 @@ public class PopupTests
 	public void OptionsAreSavedAccountsLinkedAndLanguageReloads()
 	{
 		using var game = GameRun.InMenu();
-		string[] shows = GameRun.Shows(SignedIn(game, "frames 300", "click options", F, "call OptionsPopup.OnButtonSound", "call OptionsPopup.OnButtonMusic",
+		string[] shows = GameRun.Shows(SignedIn(game, "frames 300", "click options", Frames30, "call OptionsPopup.OnButtonSound", "call OptionsPopup.OnButtonMusic",
 			"call OptionsPopup.OnButtonBattery", "call OptionsPopup.OnButtonFace", "frames 10", "call OptionsPopup.OnButtonFacebook", "frames 20", "show",
 			"call OptionsPopup.OnButtonFacebook", "frames 20", "call OptionsPopup.OnGPGSButtonClicked", "frames 3", "show", "call OptionsPopup.OnButtonSupport",
 			"call OptionsPopup.OnButtonEditName", "type A", "frames 5", "call OptionsPopup.OnButtonEditName", "type Alexis", "frames 5",
-			"call OptionsPopup.SetLanguage 1", "call OptionsPopup.ExecuteContinue", "frames 300", "click options", F, "show"));
+			"call OptionsPopup.SetLanguage 1", "call OptionsPopup.ExecuteContinue", "frames 300", "click options", Frames30, "show"));
 		Has(shows[1], "sound: off", "music: off", "battery: on", "face: picture", "facebook: connected");
 		Has(shows[2], "gpgsButtonText: SIGN IN", "facebookState: Connect", "[OpenURL] mailto:");
 		Assert.True(game.RequestCount(36) == 2 && game.RequestCount(37) == 3 && Reply(game, 36, "faceID:;") && Reply(game, 1, "notvalid"));
@@ -90,7 +90,7 @@ public class PopupTests
 	{
 		using var game = GameRun.InMenu();
 		string[] shows = GameRun.Shows(game.Run("frames 300", "call PopupManager.ShowNameChangePopup", "frames 10", "call NameChangePopup.OnButtonEditName", "type ", "frames 5", "show",
-			"call NameChangePopup.OnButtonEditName", "type Alexis", "frames 5", "show", "call NameChangePopup.ExecuteContinue", F, "show"));
+			"call NameChangePopup.OnButtonEditName", "type Alexis", "frames 5", "show", "call NameChangePopup.ExecuteContinue", Frames30, "show"));
 		Assert.Contains("error: This nickname is not valid", shows[1]);
 		Assert.True(Reply(game, 1, "success"));
 		Assert.Contains("nicknameField/Text: Alexis", shows[2]);
@@ -105,8 +105,8 @@ public class PopupTests
 			p.results.Add(new PlayerState.Result { opponentName = "Kira", opponentCharID = 101, opponentScore = 3, consumables = "2" });
 			p.results.Add(new PlayerState.Result { opponentName = "Odo", opponentCharID = -1, myScore = 3 });
 		});
-		string[] shows = GameRun.Shows(game.Run("frames 300", "show", Tap, F, "show",
-			"call BattleResultsPopup.ExecuteClose", F, "show"));
+		string[] shows = GameRun.Shows(game.Run("frames 300", "show", Tap, Frames30, "show",
+			"call BattleResultsPopup.ExecuteClose", Frames30, "show"));
 		Assert.Equal(1, game.RequestCount(3));
 		Has(shows[1], "opponentName: KIRA", "consumablePrefab(Clone)/itemCount: 2", "opponentName: ODO");
 		Assert.Contains("popup: BattleResultsPopup", shows[2]);
@@ -117,7 +117,7 @@ public class PopupTests
 	public void BossPopupListsBracketsAndClaimsTheChest()
 	{
 		using var game = GameRun.InMenu(BossArea);
-		string[] shows = GameRun.Shows(game.Run("frames 300", "call UIArea.OnAreaBossCellClicked", F, "show", "call BossPopup.ExecuteClaim", "frames 60", "show"));
+		string[] shows = GameRun.Shows(game.Run("frames 300", "call UIArea.OnAreaBossCellClicked", Frames30, "show", "call BossPopup.ExecuteClaim", "frames 60", "show"));
 		Assert.Equal(1, game.RequestCount(16));
 		Has(shows[1], "headerTitle: Top 10%", "headerTitle: Top 100%", "name: BRUTUS", "playerScore: 1. 500", "bossPopup/timeLeft: ");
 		Assert.True(Reply(game, 9, "chestStatus:success;chestType:1"));
@@ -128,9 +128,9 @@ public class PopupTests
 	public void RateNotificationsAndQuit()
 	{
 		using var game = GameRun.InMenu();
-		string[] shows = GameRun.Shows(game.Run("frames 300", "call PopupManager.ShowRateUsPopup", F, "show", "call RatePopup.ExecuteContinue", F,
-			"call PopupManager.ShowNotificationsPopup", F, "show", "call NotificationsPopup.ExecuteContinue", F,
-			"call PopupManager.ShowQuitPopup", F, "show", "call QuitPopup.ExecuteContinue", F, "show"));
+		string[] shows = GameRun.Shows(game.Run("frames 300", "call PopupManager.ShowRateUsPopup", Frames30, "show", "call RatePopup.ExecuteContinue", Frames30,
+			"call PopupManager.ShowNotificationsPopup", Frames30, "show", "call NotificationsPopup.ExecuteContinue", Frames30,
+			"call PopupManager.ShowQuitPopup", Frames30, "show", "call QuitPopup.ExecuteContinue", Frames30, "show"));
 		string[] popups = { "Rate", "Notifications", "Quit" };
 		Assert.Equal(4, shows.Length);
 		Assert.All(popups, (p, i) => Assert.Contains("popup: " + p + "Popup\n", shows[i + 1]));
@@ -141,9 +141,9 @@ public class PopupTests
 	public void DebugLevelsOpenTheLevelSelectBeforeTheBossFight()
 	{
 		using var game = GameRun.InMenu(BossArea);
-		string[] shows = GameRun.Shows(game.Run("frames 300", "click debug", F, "call DebugPopup.OnButtonChests", "call DebugPopup.OnButtonLevels", "show",
-			"call DebugPopup.ExecuteContinue", F, "call UIArea.OnAreaBossCellClicked", F, "call BossPopup.ExecuteFight", "frames 60", "show",
-			"call UnitSelectionScreen.SelectUnit 100", "call UnitSelectionScreen.GoToGame", F, "show", "call UILevelSelect.OnlevelSelected 0", F));
+		string[] shows = GameRun.Shows(game.Run("frames 300", "click debug", Frames30, "call DebugPopup.OnButtonChests", "call DebugPopup.OnButtonLevels", "show",
+			"call DebugPopup.ExecuteContinue", Frames30, "call UIArea.OnAreaBossCellClicked", Frames30, "call BossPopup.ExecuteFight", "frames 60", "show",
+			"call UnitSelectionScreen.SelectUnit 100", "call UnitSelectionScreen.GoToGame", Frames30, "show", "call UILevelSelect.OnlevelSelected 0", Frames30));
 		Has(shows[1], "chests: on", "levels: on", "CurrencyBar/debugChests: debug chests");
 		Assert.Contains("screen: UnitSelection", shows[2]);
 		Has(shows[3], "screen: LevelSelect", "Starting Scene: Stadion");
@@ -157,7 +157,7 @@ public class PopupTests
 			BossArea(p);
 			p.areas.Add(new PlayerState.Area { id = 1, won = true, generateTime = GameRun.Now - 60, tours = Enumerable.Range(0, 4).Select(_ => new PlayerState.Tournament()).ToList() });
 		});
-		string[] lines = SignedIn(game, GameRun.Join("frames 300", "call UIArea.OnAreaBossCellClicked", F, "call BossPopup.ExecuteClaim", "frames 100",
+		string[] lines = SignedIn(game, GameRun.Join("frames 300", "call UIArea.OnAreaBossCellClicked", Frames30, "call BossPopup.ExecuteClaim", "frames 100",
 			GameRun.Repeat(6, "call ChestOpenPopup.ExecuteTap", "frames 100"))).Split('\n');
 		Assert.Single(lines, l => l == "GPG: achievement ACHIEVEMENT_ID_AREA_1 at 100");
 		Assert.Single(lines, l => l == "GPG: achievement ACHIEVEMENT_ID_UNIT_101 at 100");
