@@ -81,15 +81,15 @@ public static partial class Scenes
 		};
 		Wiring.Lengths["ConfirmationPopup.particles"] = Wiring.Lengths["ConfirmationPopup.particlesGems"] = 4;
 		Wiring.Lengths["DealController.deals"] = 2;
-		Wiring.Extras["PopupManager.starterpackPopup"] = g => g.GetComponent<StarterPackPopup>().chestSprites = new Sprite[4];
-		Wiring.Extras["PopupManager.oneTimeOfferPopup"] = g => g.GetComponent<OneTimeOfferPopup>().chestSprites = new Sprite[4];
+		Wiring.Extras["PopupManager.starterpackPopup"] = g => g.GetComponent<StarterPackPopup>().chestSprites = new Sprite[(int)ChestRarity.none];
+		Wiring.Extras["PopupManager.oneTimeOfferPopup"] = g => g.GetComponent<OneTimeOfferPopup>().chestSprites = new Sprite[(int)ChestRarity.none];
 		Wiring.Lengths["FreeItemSpawner.spawns"] = 3;
 		Wiring.Extras["FreeItemSpawner.singleGemPrefab"] = g => Label(g, "Free gem");
 		Wiring.Extras["FreeItemSpawner.multiGemPrefab"] = g => Label(g, "Free gems");
 		Wiring.Extras["FreeItemSpawner.chestPrefab"] = g =>
 		{
 			Label(g, "Free chest");
-			Inspector(g.GetComponent<FreeItemChest>(), "chestImages", new Sprite[4]);
+			Inspector(g.GetComponent<FreeItemChest>(), "chestImages", new Sprite[(int)ChestRarity.none]);
 		};
 		Says("FreeGemsPopup.descriptionSingle", "Watch a video for a free gem");
 		Says("FreeGemsPopup.descriptionMulti", "Watch a video for three free gems");
