@@ -51,13 +51,13 @@ public class KeysPopup : PopupTemplate
             this.watchAdButton.interactable = false;
         }
 
-        if (gs.playerData.keys < 10f)
+        if (gs.playerData.keys < CurrencyBar.maxKeys)
         {
             this.nextTitle.enabled = true;
             this.timeValue.enabled = true;
             // After a refill one more key may reach the cap, so the countdown is hidden instead of
             // being restarted.
-            if (reset && Singleton<GameSettings>.Instance.playerData.keys + 1.0f >= 10f)
+            if (reset && Singleton<GameSettings>.Instance.playerData.keys + 1.0f >= CurrencyBar.maxKeys)
             {
                 this.nextTitle.enabled = false;
                 this.timeValue.enabled = false;
@@ -78,14 +78,14 @@ public class KeysPopup : PopupTemplate
 
         // At the cap, the ad button is swapped for OK and the time label shows the cap text
         // instead of a countdown.
-        if (Singleton<GameSettings>.Instance.playerData.keys >= 10f)
+        if (Singleton<GameSettings>.Instance.playerData.keys >= CurrencyBar.maxKeys)
         {
             this.watchAdButton.gameObject.SetActive(false);
             this.okButton.gameObject.SetActive(true);
             this.descriptionAvailable.gameObject.SetActive(false);
             this.descriptionLater.gameObject.SetActive(false);
             this.timeValue.enabled = true;
-            this.timeValue.text = ScriptLocalization.Get("maxKeys") + "\n" + 10.ToString() + "/" + 10.ToString();
+            this.timeValue.text = ScriptLocalization.Get("maxKeys") + "\n" + CurrencyBar.maxKeys.ToString() + "/" + CurrencyBar.maxKeys.ToString();
         }
     }
 
