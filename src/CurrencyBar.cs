@@ -449,7 +449,7 @@ public class CurrencyBar : Singleton<CurrencyBar>
         }
         else
         {
-            (Singleton<UIScreenController>.Instance.GetScreen(UIScreenType.Shop) as UIShop).OnNavBarClicked(1);
+            (Singleton<UIScreenController>.Instance.GetScreen(UIScreenType.Shop) as UIShop).OnNavBarClicked((int)ShopItemType.coin);
         }
     }
 
@@ -469,7 +469,7 @@ public class CurrencyBar : Singleton<CurrencyBar>
         }
         else
         {
-            (Singleton<UIScreenController>.Instance.GetScreen(UIScreenType.Shop) as UIShop).OnNavBarClicked(2);
+            (Singleton<UIScreenController>.Instance.GetScreen(UIScreenType.Shop) as UIShop).OnNavBarClicked((int)ShopItemType.gem);
         }
     }
 
