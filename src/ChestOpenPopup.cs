@@ -660,7 +660,7 @@ public class ChestOpenPopup : PopupTemplate
 	private void InstantiateCard(CardData cardData)
 	{
 		// The card is spawned at z = -100 before being reparented with worldPositionStays false.
-		Card card = Instantiate(cardPrefab, -Vector3.forward*100, Quaternion.identity) as Card;
+		Card card = Instantiate(cardPrefab, -Vector3.forward*100, Quaternion.identity);
 		card.transform.SetParent(cardParent, false);
 		card.Init(cardData);
 		card.mrScript.from = cardFromTransform.position;

@@ -136,7 +136,7 @@ public class CurrencyBar : Singleton<CurrencyBar>
 
         // Frame-rate scaled ease: at 60 fps each frame closes about 8% of the gap (1/60 * 5), so
         // the gap shrinks fast then slowly.
-        actualCoins = Mathf.Lerp(actualCoins, (float)GameSettings.Instance.playerData.coins, Time.deltaTime * 5f);
+        actualCoins = Mathf.Lerp(actualCoins, GameSettings.Instance.playerData.coins, Time.deltaTime * 5f);
 
         // Lerp only nears the target asymptotically; snapping within 1 ends the animation and
         // shows the exact value.
@@ -153,7 +153,7 @@ public class CurrencyBar : Singleton<CurrencyBar>
         if (pauseGemsUpdate || (int)actualGems == GameSettings.Instance.playerData.gems)
             return;
 
-        actualGems = Mathf.Lerp(actualGems, (float)GameSettings.Instance.playerData.gems, Time.deltaTime * 5f);
+        actualGems = Mathf.Lerp(actualGems, GameSettings.Instance.playerData.gems, Time.deltaTime * 5f);
 
         if (Functions.IsInRange(actualGems, GameSettings.Instance.playerData.gems, 1f))
         {

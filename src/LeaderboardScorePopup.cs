@@ -56,7 +56,7 @@ public class LeaderboardScorePopup : PopupTemplate
         // Check for tutorial show
         if(Singleton<GameSettings>.Instance.saveData.leaderboardPopupShowed == false)
         {
-            GameObject item = Transform.Instantiate(tutorialTextPrefab) as GameObject;
+            GameObject item = Transform.Instantiate(tutorialTextPrefab);
             item.SetActive(true);
             item.transform.SetParent(leaderboardsContent);
             item.transform.localScale = Vector3.one;
@@ -70,14 +70,14 @@ public class LeaderboardScorePopup : PopupTemplate
         // Show separator if needed
         if(Singleton<GameSettings>.Instance.leaderboardScoreData.Count > 0)
         {
-            Transform separator = Transform.Instantiate(leaderboardItemSeparator) as Transform;
+            Transform separator = Transform.Instantiate(leaderboardItemSeparator);
             separator.SetParent(leaderboardsContent);
             separator.localScale = Vector3.one;
         }
 
         for(int i = 0; i < Singleton<GameSettings>.Instance.leaderboardScoreData.Count; i++)
         {
-            Transform item = Transform.Instantiate(leaderboardItemPrefab) as Transform;
+            Transform item = Transform.Instantiate(leaderboardItemPrefab);
             item.SetParent(leaderboardsContent);
             item.localScale = Vector3.one;
 
@@ -94,7 +94,7 @@ public class LeaderboardScorePopup : PopupTemplate
             if(i == 2)
             {
                 // Instantiate again
-                item = Transform.Instantiate(leaderboardItemSeparator) as Transform;
+                item = Transform.Instantiate(leaderboardItemSeparator);
                 item.SetParent(leaderboardsContent);
                 item.localScale = Vector3.one;
             }

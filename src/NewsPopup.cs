@@ -102,7 +102,7 @@ public class NewsPopup : PopupTemplate
 
     private void InitNewsItem(NewsData data)
     {
-        Transform item = Transform.Instantiate(this.newsItemPrefab) as Transform;
+        Transform item = Transform.Instantiate(this.newsItemPrefab);
         item.SetParent(this.newsContent);
         item.localScale = Vector3.one;
         

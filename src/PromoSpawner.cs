@@ -11,7 +11,7 @@ public class PromoSpawner : MonoBehaviour
         // Promos appear only once the tutorial is past WorldMap1, at one random spawn point.
         if (Singleton<GameSettings>.Instance.saveData.tutorialState > TutorialState.WorldMap1)
         {
-            Transform child = (Transform)Instantiate(promoPrefab, spawns[UnityEngine.Random.Range(0, spawns.Length)]);
+            Transform child = Instantiate(promoPrefab, spawns[UnityEngine.Random.Range(0, spawns.Length)]);
             child.localPosition = Vector3.zero;
         }
     }

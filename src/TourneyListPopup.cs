@@ -147,7 +147,7 @@ public class TourneyListPopup : PopupTemplate
         for (int i = 0; i < os.Count; ++i)
         {
             // Spawn new list item
-            Transform newItem = (Transform)Instantiate(listItemPrefab);
+            Transform newItem = Instantiate(listItemPrefab);
 
             newItem.SetParent(scrollViewContent);
             newItem.localScale = Vector3.one;

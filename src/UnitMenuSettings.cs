@@ -294,7 +294,7 @@ public class UnitMenuSettings : MonoBehaviour {
 		// Models are built only once per card; Deinitialize must empty the list before a different
 		// unit can be loaded.
 		if (models.Count == 0) { //only load models once
-			Transform unit = Instantiate(toInstantiate, Vector3.zero, Quaternion.identity) as Transform;
+			Transform unit = Instantiate(toInstantiate, Vector3.zero, Quaternion.identity);
 			BaseUnit _bu = unit.GetComponent<BaseUnit>();
 			for (int i = 0; i < _bu.skinParents.Length; i++) {
 				Transform modelInstance = _bu.skinParents[i].transform;
