@@ -204,7 +204,7 @@ public class UIShop : UIScreen
     void InstantiateProduct(Purchaser.IAPProduct product)
     {
         GameObject go = Instantiate(shopItemPrefab,Vector3.zero,Quaternion.identity,content.transform);
-        go.transform.transform.localPosition = Vector3.zero;
+        go.transform.localPosition = Vector3.zero;
         UIShopItem newItem = go.GetComponent<UIShopItem>();
         // Init is called before the null check, so a prefab without UIShopItem throws here.
         newItem.Init(product,myScrollRect);
