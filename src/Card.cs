@@ -201,10 +201,10 @@ public class Card : MonoBehaviour
         }
     }
 
-    private void ActivateCardGo(Int32 index)
+    private void ActivateCardGo(int index)
     {
         // Exactly one card object stays active; an index outside the array hides them all.
-        for (Int32 i = 0; i < cardGos.Length; i++)
+        for (int i = 0; i < cardGos.Length; i++)
         {
             if (i == index)
                 cardGos[i].SetActive(true);
