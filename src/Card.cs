@@ -269,8 +269,8 @@ public class Card : MonoBehaviour
 	/// </summary>
 	public void SetFinalCount()
 	{
-		SetProgressBarPercentage(CalculateProgressBarPercentage(Mathf.RoundToInt(0)));
-		SetProgressBarText(Mathf.RoundToInt(0));
+		SetProgressBarPercentage(CalculateProgressBarPercentage(0));
+		SetProgressBarText(0);
 	}
 
 	public void ShowExtraText()
