@@ -56,7 +56,7 @@ public class TextMessage : Singleton<TextMessage>
 
     #region Event Listeners
 
-    private void OnSceneChanged(Scene arg0, Scene arg1)
+    private void OnSceneChanged(Scene oldScene, Scene newScene)
     {
         Hide();
 
