@@ -415,10 +415,10 @@ public class OptionsPopup : PopupTemplate
 
             // spriteState is a struct, so it is copied, changed and assigned back for the pressed
             // sprite to take effect.
-            var state2 = facebook.spriteState;
+            var spriteState = facebook.spriteState;
             facebook.image.sprite = buttonBlue;
-            state2.pressedSprite = buttonBluePressed;
-            facebook.spriteState = state2;
+            spriteState.pressedSprite = buttonBluePressed;
+            facebook.spriteState = spriteState;
 
             facebookState.text = ScriptLocalization.Get("buttonFBConnect");
         }
