@@ -742,8 +742,8 @@ public class UIArea : MonoBehaviour
     /// <returns></returns>
     IEnumerator IE_Update()
     {
-        WaitForSeconds wfs = new WaitForSeconds(1f, true);
-        WaitForSeconds wfs2 = new WaitForSeconds(2.5f, true);
+        WaitForSeconds pollWait = new WaitForSeconds(1f, true);
+        WaitForSeconds toggleWait = new WaitForSeconds(2.5f, true);
 
         // Show Max visual effect
         bool showingMax = false;
@@ -755,7 +755,7 @@ public class UIArea : MonoBehaviour
         // seconds per coin.
         perSec = perSec == 0 ? 120 : perSec;
 
-        yield return wfs2;
+        yield return toggleWait;
 
         while (true)
         {
@@ -815,7 +815,7 @@ public class UIArea : MonoBehaviour
 
             // The loop polls every second while generating and slows to the toggle interval once
             // the cap is reached.
-            yield return currentGeneratedCoins == maxGeneratedCoins ? wfs2 : wfs;
+            yield return currentGeneratedCoins == maxGeneratedCoins ? toggleWait : pollWait;
         }
     }
 
