@@ -354,10 +354,10 @@ public class UIArea : MonoBehaviour
                 cell.Find("Text").gameObject.SetActive(true);
                 cell.GetComponent<Button>().enabled = true;
 
-                Transform l = cell.Find("Lock");
-                if (l)
+                Transform lockIcon = cell.Find("Lock");
+                if (lockIcon)
                 {
-                    l.gameObject.SetActive(false);
+                    lockIcon.gameObject.SetActive(false);
                 }
 
                 TournamentStatus ts = ass.tournaments[i].tournamentStatus;
