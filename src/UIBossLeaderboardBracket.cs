@@ -33,7 +33,7 @@ public class UIBossLeaderboardBracket : MonoBehaviour
     /// <param name="areaIndex">Index of current area for assigning player data.</param>
     public void Init(int percentage, List<LeaderboardRecord> scores, int rewardIndex, int areaIndex)
     {
-        GameSettings s = Singleton<GameSettings>.Instance;
+        GameSettings gs = Singleton<GameSettings>.Instance;
 
         headerTitle.text = string.Format(ScriptLocalization.Get("bossLeaderboardTier"), percentage.ToString());
 
@@ -60,7 +60,7 @@ public class UIBossLeaderboardBracket : MonoBehaviour
             {
                 // Find local player and asign a special record
                 localPlayer = true;
-                s.areas[areaIndex].playerBossRecord = scores[i];
+                gs.areas[areaIndex].playerBossRecord = scores[i];
 
                 if (Singleton<PopupManager>.Instance.GetActualPopup is BossPopup)
                 {
