@@ -69,11 +69,11 @@ public class UIBossLeaderboardBracket : MonoBehaviour
             }
 
             // Local data
-            Transform l = Instantiate(scoreItemPrefab);
-            l.SetParent(scoresElement.transform);
-            l.localScale = Vector3.one;
+            Transform scoreItem = Instantiate(scoreItemPrefab);
+            scoreItem.SetParent(scoresElement.transform);
+            scoreItem.localScale = Vector3.one;
 
-            UIBossLeaderboardItem item = l.GetComponent<UIBossLeaderboardItem>();
+            UIBossLeaderboardItem item = scoreItem.GetComponent<UIBossLeaderboardItem>();
             item.Init(scores[i].rank, scores[i].name, scores[i].score.ToString(), flip, localPlayer);
 
             // Rows alternate shading, starting with the first row flipped.
