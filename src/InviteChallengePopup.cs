@@ -71,7 +71,7 @@ public class InviteChallengePopup : PopupTemplate
         this.confirm.interactable = false;
 
         // Send join 
-        Singleton<DatabaseHandler>.Instance.RequestJoinChallenge(1, this.request.lobbyID, JoinCallback);
+        Singleton<DatabaseHandler>.Instance.RequestJoinChallenge((int)ChallengeType.Facebook, this.request.lobbyID, JoinCallback);
 
         base.Hide();
     }
