@@ -303,14 +303,14 @@ public class UIMenuBar : Singleton<UIMenuBar>
 		int state = -1;
 
 		// Covers only ChallengeType values 0 and 1.
-		for(int i = 0; i < 2; i++)
+		for(int i = 0; i < (int)ChallengeType.Count; i++)
 		{
 			if(!Singleton<GameSettings>.Instance.ContainsChallenge((ChallengeType)i))
 				continue;
 
 			ChallengeData cData = Singleton<GameSettings>.Instance.GetChallengeData((ChallengeType)i);
 
-            if (cData.GetCurrentState() == 0)
+            if (cData.GetCurrentState() == ChallengeStateEnum.Join)
             {
                 if (state < 0)
                     state = 0;
