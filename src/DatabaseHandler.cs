@@ -380,7 +380,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
                     if (!upgradeScreen.CheckComboUnlock())
                     {
-                        upgradeScreen.PlayStatsUgrade();
+                        upgradeScreen.PlayStatsUpgrade();
                     }
                 }
             }
@@ -506,7 +506,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
 
                 if (!upgradeScreen.CheckComboUnlock())
                 {
-                    upgradeScreen.PlayStatsUgrade();
+                    upgradeScreen.PlayStatsUpgrade();
                 }
             }
         } else if (UIScreenController.IsCurrentScreen(UIScreenType.UnitSelection))

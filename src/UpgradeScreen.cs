@@ -480,7 +480,7 @@ public class UpgradeScreen : UIScreen
 
     Debug.Log("Refreshing data");
     // When the upgrade unlocked a special, the refresh is skipped here. IE_PlayComboUnlockAnim
-    // does it after the lock animation, by calling SetUpgradeData and PlayStatsUgrade at its end.
+    // does it after the lock animation, by calling SetUpgradeData and PlayStatsUpgrade at its end.
     if (!GameSettings.Instance.GetPlayerSelectedUnitData(0).WasComboUnlockedByLastUpgrade())
     {
       instantiatedUnitCard.RefreshData();
@@ -631,7 +631,7 @@ public class UpgradeScreen : UIScreen
     return comboWasUnlocked;
   }
 
-  public void PlayStatsUgrade()
+  public void PlayStatsUpgrade()
   {
     StartCoroutine(IE_PlayStatsUpgrade());
   }
@@ -871,7 +871,7 @@ public class UpgradeScreen : UIScreen
     instantiatedUnitCard.RefreshData();
     SetUpgradeData(true);
 
-    PlayStatsUgrade();
+    PlayStatsUpgrade();
   }
 
   public void OnArmorClicked()
