@@ -249,19 +249,19 @@ public class UIArea : MonoBehaviour
     /// <summary>
     /// Most important method that initialization all the data and fills all active gameobjects.
     /// </summary>
-    /// <param name="ass"></param>
-    public void Init(AreaSettings ass)
+    /// <param name="areaSettings"></param>
+    public void Init(AreaSettings areaSettings)
     {
-        state = ass.state;
-        title.text = ass.name;
-        title.transform.GetChild(0).GetComponent<Text>().text = ass.name;
-        chestType = (ChestRarity)ass.chestType;
-        chestAvailable = ass.chestAvailable;
+        state = areaSettings.state;
+        title.text = areaSettings.name;
+        title.transform.GetChild(0).GetComponent<Text>().text = areaSettings.name;
+        chestType = (ChestRarity)areaSettings.chestType;
+        chestAvailable = areaSettings.chestAvailable;
 
-        keysPrice = ass.keysPrice;
-        gemsPrice = ass.gemsPrice;
-        generateTime = ass.generateTime;
-        maxGeneratedCoins = ass.generateCoinsMax;
+        keysPrice = areaSettings.keysPrice;
+        gemsPrice = areaSettings.gemsPrice;
+        generateTime = areaSettings.generateTime;
+        maxGeneratedCoins = areaSettings.generateCoinsMax;
 
         // Show coins and not show max boxes
         TweenAlpha tweenAlphaCurrent = generatedCoins.GetComponent<TweenAlpha>();
@@ -278,7 +278,7 @@ public class UIArea : MonoBehaviour
         //Set chance of drop text
         if (chanceText != null && Singleton<GameSettings>.Instance.chestData.Count > 0 && Singleton<GameSettings>.Instance.chestData.Count > 3)
         {
-            float chance = Singleton<GameSettings>.Instance.chestData[3].areaRates[(int)ass.type] * 100f;
+            float chance = Singleton<GameSettings>.Instance.chestData[3].areaRates[(int)areaSettings.type] * 100f;
             chanceText.text = string.Format(ScriptLocalization.Get("dropChanceTitle"), chance.ToString("#.#"));
         }
 
@@ -294,11 +294,11 @@ public class UIArea : MonoBehaviour
         // This re-arms the free chest button each time the area is refreshed.
         gettingFreeChest = false;
 
-        unlockedTournaments = ass.unlockedTournaments;
+        unlockedTournaments = areaSettings.unlockedTournaments;
 
         if (rewrdChest)
         {
-            rewrdChest.sprite = Resources.Load(Functions.GetRewardChestSpriteNameByIndex(ass.chestType), typeof(Sprite)) as Sprite;
+            rewrdChest.sprite = Resources.Load(Functions.GetRewardChestSpriteNameByIndex(areaSettings.chestType), typeof(Sprite)) as Sprite;
         }
 
         if (bossCell != null)
@@ -332,7 +332,7 @@ public class UIArea : MonoBehaviour
 
         if (consumables)
         {
-            consumables.text = ass.activeConsumables.ToString();
+            consumables.text = areaSettings.activeConsumables.ToString();
         }
 
         // Every effect is cleared first, so only the cells chosen below shake or pulse after a
@@ -341,7 +341,7 @@ public class UIArea : MonoBehaviour
 
         bool hasNotWon = false;
 
-        for (int i = 0; i < ass.tournaments.Length; i++)
+        for (int i = 0; i < areaSettings.tournaments.Length; i++)
         {
             // Child cells are named from one, so tournament i maps to "Cell(i+1)". A missing child
             // would make cell null.
@@ -360,7 +360,7 @@ public class UIArea : MonoBehaviour
                     lockIcon.gameObject.SetActive(false);
                 }
 
-                TournamentStatus ts = ass.tournaments[i].tournamentStatus;
+                TournamentStatus ts = areaSettings.tournaments[i].tournamentStatus;
 
                 Transform gotIcon = cell.Find("OkayImage");
                 if (gotIcon)
@@ -376,9 +376,9 @@ public class UIArea : MonoBehaviour
 
                 // For an area marked won, a tournament that is not Won is shown as lost and shaken
                 // when its opponent index is within the opponent count.
-                if (ass.tournaments[i].opponents != null
-                    && ass.tournaments[i].currentOpponentIndex <= ass.tournaments[i].opponents.Count
-                    && ass.won == true && ts != TournamentStatus.Won)
+                if (areaSettings.tournaments[i].opponents != null
+                    && areaSettings.tournaments[i].currentOpponentIndex <= areaSettings.tournaments[i].opponents.Count
+                    && areaSettings.won == true && ts != TournamentStatus.Won)
                 {
 
                     if (lostIcon)
@@ -431,7 +431,7 @@ public class UIArea : MonoBehaviour
         }
 
         // Set area status
-        if (ass.state == AreaState.locked)
+        if (areaSettings.state == AreaState.locked)
         {
             lockedImage.SetActive(true);
 
@@ -440,7 +440,7 @@ public class UIArea : MonoBehaviour
                 bossCell.SetActive(false);
             }
         }
-        else if (ass.state == AreaState.occupied || ass.state == AreaState.taken)
+        else if (areaSettings.state == AreaState.occupied || areaSettings.state == AreaState.taken)
         {
             // Show generates
             if (generate)
@@ -448,14 +448,14 @@ public class UIArea : MonoBehaviour
                 generate.SetActive(true);
 
                 // Animate reset coins
-                if (currentGeneratedCoins != 0 && ass.generatedCoins == 0)
+                if (currentGeneratedCoins != 0 && areaSettings.generatedCoins == 0)
                 {
                     StartCoroutine(IE_ResetCoins());
                 }
                 else
                 {
-                    generatedCoins.text = ass.generatedCoins.ToString();
-                    currentGeneratedCoins = ass.generatedCoins;
+                    generatedCoins.text = areaSettings.generatedCoins.ToString();
+                    currentGeneratedCoins = areaSettings.generatedCoins;
 
                     // The claim button is enabled only while there are coins to collect.
                     if(currentGeneratedCoins > 0 && !claim.interactable) {
@@ -474,7 +474,7 @@ public class UIArea : MonoBehaviour
                 {
                     // Remaining shield time is the last update plus the shield length minus server
                     // time. For example, 1000 + 3600 - 4000 leaves 600 seconds.
-                    if (ass.shieldTime > 0 && ass.updatedAtTime + ass.shieldTime - Singleton<TimeManager>.Instance.ServerTime > 0)
+                    if (areaSettings.shieldTime > 0 && areaSettings.updatedAtTime + areaSettings.shieldTime - Singleton<TimeManager>.Instance.ServerTime > 0)
                     {
                         shieldTimeGO.SetActive(true);
                         if (shieldOk)
@@ -487,7 +487,7 @@ public class UIArea : MonoBehaviour
                             shieldBroken.enabled = false;
                         }
 
-                        int timeLeft = ass.updatedAtTime + ass.shieldTime - Singleton<TimeManager>.Instance.ServerTime;
+                        int timeLeft = areaSettings.updatedAtTime + areaSettings.shieldTime - Singleton<TimeManager>.Instance.ServerTime;
 
 
                         // An existing Timer is reused, so repeated Init calls do not stack
@@ -502,7 +502,7 @@ public class UIArea : MonoBehaviour
 
                     if (shieldChar)
                     {
-                        if (ass.defendingCharID < 0)
+                        if (areaSettings.defendingCharID < 0)
                         {
                             shieldChar.enabled = false;
                         }
@@ -512,7 +512,7 @@ public class UIArea : MonoBehaviour
                             // The unit prefab path must contain a '/'. The part after it,
                             // lowercased, names the icon; for example, "Units/Knight" loads
                             // "icon_knight".
-                            shieldChar.sprite = Resources.Load("icon_" + Singleton<GameSettings>.Instance.GetUnitPrefab(ass.defendingCharID).Split('/')[1].ToLower(), typeof(Sprite)) as Sprite;
+                            shieldChar.sprite = Resources.Load("icon_" + Singleton<GameSettings>.Instance.GetUnitPrefab(areaSettings.defendingCharID).Split('/')[1].ToLower(), typeof(Sprite)) as Sprite;
                         }
                     }
 
@@ -524,19 +524,19 @@ public class UIArea : MonoBehaviour
                 {
                     // Area 0 drives the menu bar free chest countdown from the same expiry
                     // expression as the shield.
-                    Singleton<UIMenuBar>.Instance.SetFreeChestTimer(ass.updatedAtTime + ass.shieldTime - Singleton<TimeManager>.Instance.ServerTime);
+                    Singleton<UIMenuBar>.Instance.SetFreeChestTimer(areaSettings.updatedAtTime + areaSettings.shieldTime - Singleton<TimeManager>.Instance.ServerTime);
                 }
 
                 if (rewardChestGO != null)
                 {
                     // A taken area never shows its reward chest.
-                    if (!chestAvailable || ass.state == AreaState.taken)
+                    if (!chestAvailable || areaSettings.state == AreaState.taken)
                         rewardChestGO.SetActive(false);
                     else
                         rewardChestGO.SetActive(true);
                 }
 
-                if (ass.state == AreaState.taken)
+                if (areaSettings.state == AreaState.taken)
                 {
                     // Taken areas use both objects without a null check, so they must be assigned
                     // on any area that can become taken.
@@ -554,13 +554,13 @@ public class UIArea : MonoBehaviour
 
                     // The first attacker whose score counts as a defeat is taken, and both loops
                     // stop there.
-                    for (int i=0; i<ass.tournaments.Length; i++) {
-                        for (int k=0; k<ass.tournaments[i].attackers.Count; k++) {
-                            if (DatabaseHandler.CheckScoreDefeated(ass.tournaments[i].attackers[k].score)) {
+                    for (int i=0; i<areaSettings.tournaments.Length; i++) {
+                        for (int k=0; k<areaSettings.tournaments[i].attackers.Count; k++) {
+                            if (DatabaseHandler.CheckScoreDefeated(areaSettings.tournaments[i].attackers[k].score)) {
                                 hasAttacker = true;
-                                attackerCharID = ass.tournaments[i].attackers[k].charID;
-                                attackerName = ass.tournaments[i].attackers[k].name;
-                                attackerFBID = ass.tournaments[i].attackers[k].fbID;
+                                attackerCharID = areaSettings.tournaments[i].attackers[k].charID;
+                                attackerName = areaSettings.tournaments[i].attackers[k].name;
+                                attackerFBID = areaSettings.tournaments[i].attackers[k].fbID;
 
                                 break;
                             }
@@ -593,30 +593,30 @@ public class UIArea : MonoBehaviour
                 }
 
                 // Taken areas do not generate coins, so no loop is started for them.
-                if(ass.state != AreaState.taken) {
+                if(areaSettings.state != AreaState.taken) {
                     updateCoroutine = StartCoroutine(IE_Update());
                 }
 
                
             }
         }
-        else if (ass.state == AreaState.unlocked)
+        else if (areaSettings.state == AreaState.unlocked)
         {
             areaCells.SetActive(true);
 
             // Animate reset coins - happens when new battle has finished and coins are reseted
-            if (generate && currentGeneratedCoins != 0 && ass.generatedCoins == 0)
+            if (generate && currentGeneratedCoins != 0 && areaSettings.generatedCoins == 0)
             {
                 StartCoroutine(IE_ResetCoins());
             }
         }
 
         // The boss cell only appears for area types below 3.
-        if (bossCell && ass.bossUnlocked && (int)ass.type < 3)
+        if (bossCell && areaSettings.bossUnlocked && (int)areaSettings.type < 3)
         {
-            bossChestType = (ChestRarity)ass.bossReward;
-            bossKeysPrice = ass.bossKeysPrice;
-            bossGemsPrice = ass.bossGemsPrice;
+            bossChestType = (ChestRarity)areaSettings.bossReward;
+            bossKeysPrice = areaSettings.bossKeysPrice;
+            bossGemsPrice = areaSettings.bossGemsPrice;
 
             bossCell.SetActive(true);
             bossCellGroup.alpha = 1f;
@@ -626,7 +626,7 @@ public class UIArea : MonoBehaviour
             // bossDuration is in minutes. For example, a start of 10000 with a duration of 30 ends
             // at 11800, and server time is subtracted from that. The clamp only stops negative
             // values.
-            int end = ass.bossLastStart + (ass.bossDuration * 60) - Singleton<TimeManager>.Instance.ServerTime;
+            int end = areaSettings.bossLastStart + (areaSettings.bossDuration * 60) - Singleton<TimeManager>.Instance.ServerTime;
             end = Mathf.Clamp(end, 0, end);
 
             Timer countdownComponent = bossCell.GetComponent<Timer>() ? bossCell.GetComponent<Timer>() : bossCell.AddComponent<Timer>();
@@ -639,7 +639,7 @@ public class UIArea : MonoBehaviour
 
             // The boss is only playable on an occupied area. This must be set before
             // InitBossReward, which reads it.
-            if (ass.state != AreaState.occupied)
+            if (areaSettings.state != AreaState.occupied)
             {
                 bossLocked.enabled = true;
                 isBossPlayable = false;
@@ -647,7 +647,7 @@ public class UIArea : MonoBehaviour
             else
                 bossLocked.enabled = false;
 
-            InitBossReward(ass.bossReward);
+            InitBossReward(areaSettings.bossReward);
         }
 
 
