@@ -156,7 +156,7 @@ public class UpgradeScreen : UIScreen
       nextLevel = unitData.levelData[unitDataLevel + 1];
     }
 
-    string sf = "0.#";
+    string statFormat = "0.#";
 
     string hex = Functions.ColorToHexString(greenColor);
     // When waitForAnim is true the five stat texts are left untouched, so IE_PlayStatsUpgrade can
@@ -165,11 +165,11 @@ public class UpgradeScreen : UIScreen
     {
       // Stats are stored at a tenth of their shown value. With "0.#", damage 2.35 going to 2.5
       // shows "23.5+1.5". The green "+" part only appears when the next level raises the stat.
-      dmgText.text = (level.damage * 10f).ToString(sf) + (nextLevel.damage - level.damage > 0 ? "<color="+hex+">" + "+" + ((nextLevel.damage - level.damage) * 10f).ToString(sf) + "</color>" : string.Empty);
-      healthText.text = (level.health * 10f).ToString(sf) + (nextLevel.health - level.health > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.health - level.health) * 10f).ToString(sf) + "</color>" : string.Empty);
-      speedText.text = (level.speed * 10f).ToString(sf) + (nextLevel.speed - level.speed > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.speed - level.speed) * 10f).ToString(sf) + "</color>" : string.Empty);
-      fireRateText.text = (level.firerate * 10f).ToString(sf) + (nextLevel.firerate - level.firerate > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.firerate - level.firerate) * 10f).ToString(sf) + "</color>" : string.Empty);
-      armorText.text = (level.armor * 10f).ToString(sf) + (nextLevel.armor - level.armor > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.armor - level.armor) * 10f).ToString(sf) + "</color>" : string.Empty);
+      dmgText.text = (level.damage * 10f).ToString(statFormat) + (nextLevel.damage - level.damage > 0 ? "<color="+hex+">" + "+" + ((nextLevel.damage - level.damage) * 10f).ToString(statFormat) + "</color>" : string.Empty);
+      healthText.text = (level.health * 10f).ToString(statFormat) + (nextLevel.health - level.health > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.health - level.health) * 10f).ToString(statFormat) + "</color>" : string.Empty);
+      speedText.text = (level.speed * 10f).ToString(statFormat) + (nextLevel.speed - level.speed > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.speed - level.speed) * 10f).ToString(statFormat) + "</color>" : string.Empty);
+      fireRateText.text = (level.firerate * 10f).ToString(statFormat) + (nextLevel.firerate - level.firerate > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.firerate - level.firerate) * 10f).ToString(statFormat) + "</color>" : string.Empty);
+      armorText.text = (level.armor * 10f).ToString(statFormat) + (nextLevel.armor - level.armor > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.armor - level.armor) * 10f).ToString(statFormat) + "</color>" : string.Empty);
     }
     armorImage.enabled = nextLevel.armor > 0;
     armorLockedImage.enabled = armorLockedText.enabled = nextLevel.armor > 0 ? false : true;
@@ -197,8 +197,8 @@ public class UpgradeScreen : UIScreen
     }
     ult1DmgText.text = (level.combo1Dmg * 10f).ToString("0") + (nextLevel.combo1Dmg - level.combo1Dmg > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.combo1Dmg - level.combo1Dmg) * 10f).ToString("0") + "</color>" + " " + I2.Loc.ScriptLocalization.Get("statsDmg") : " " + I2.Loc.ScriptLocalization.Get("statsDmg"));
     ult2DmgText.text = (level.combo2Dmg * 10f).ToString("0") + (nextLevel.combo2Dmg - level.combo2Dmg > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.combo2Dmg - level.combo2Dmg) * 10f).ToString("0") + "</color>" + " " + I2.Loc.ScriptLocalization.Get("statsDmg") : " " + I2.Loc.ScriptLocalization.Get("statsDmg"));
-    ult1CooldownText.text = level.combo1Cooldown.ToString(sf) + (nextLevel.combo1Cooldown - level.combo1Cooldown > 0 ? "<color=" + hex + ">" + "+" + (nextLevel.combo1Cooldown - level.combo1Cooldown).ToString(sf) + "</color>" + " " + I2.Loc.ScriptLocalization.Get("statsSecondsCooldown") : " " + I2.Loc.ScriptLocalization.Get("statsSecondsCooldown"));
-    ult2CooldownText.text = level.combo2Cooldown.ToString(sf) + (nextLevel.combo2Cooldown - level.combo2Cooldown > 0 ? "<color=" + hex + ">" + "+" + (nextLevel.combo2Cooldown - level.combo2Cooldown).ToString(sf) + "</color>" + " " + I2.Loc.ScriptLocalization.Get("statsSecondsCooldown") : " " + I2.Loc.ScriptLocalization.Get("statsSecondsCooldown"));
+    ult1CooldownText.text = level.combo1Cooldown.ToString(statFormat) + (nextLevel.combo1Cooldown - level.combo1Cooldown > 0 ? "<color=" + hex + ">" + "+" + (nextLevel.combo1Cooldown - level.combo1Cooldown).ToString(statFormat) + "</color>" + " " + I2.Loc.ScriptLocalization.Get("statsSecondsCooldown") : " " + I2.Loc.ScriptLocalization.Get("statsSecondsCooldown"));
+    ult2CooldownText.text = level.combo2Cooldown.ToString(statFormat) + (nextLevel.combo2Cooldown - level.combo2Cooldown > 0 ? "<color=" + hex + ">" + "+" + (nextLevel.combo2Cooldown - level.combo2Cooldown).ToString(statFormat) + "</color>" + " " + I2.Loc.ScriptLocalization.Get("statsSecondsCooldown") : " " + I2.Loc.ScriptLocalization.Get("statsSecondsCooldown"));
     if (level.combo1Dmg <= 0)
     {
       ult1ButtonImage.color = new Color(58f / 255f, 58f / 255f, 58f / 255f);
@@ -657,7 +657,7 @@ public class UpgradeScreen : UIScreen
     {
       nextLevel = unitData.levelData[levelIndex + 1];
     }
-    string sf = "0.#";
+    string statFormat = "0.#";
 
     string hex = Functions.ColorToHexString(greenColor);
 
@@ -679,8 +679,8 @@ public class UpgradeScreen : UIScreen
     float currentNextFireRate = level.firerate - unitData.levelData[levelIndex - 1].firerate;
     float currentNextArmor = level.armor - unitData.levelData[levelIndex - 1].armor;
 
-    string targetSpeed = (level.speed * 10f).ToString(sf) + "<color=" + hex + ">" + "+" + (currentNextSpeed * 10f).ToString(sf) + "</color>";
-    string targetRate = (level.firerate * 10f).ToString(sf) + "<color=" + hex + ">" + "+" + (currentNextFireRate * 10f).ToString(sf) + "</color>";
+    string targetSpeed = (level.speed * 10f).ToString(statFormat) + "<color=" + hex + ">" + "+" + (currentNextSpeed * 10f).ToString(statFormat) + "</color>";
+    string targetRate = (level.firerate * 10f).ToString(statFormat) + "<color=" + hex + ">" + "+" + (currentNextFireRate * 10f).ToString(statFormat) + "</color>";
 
     float t = 0f;
     string value = string.Empty;
@@ -727,7 +727,7 @@ public class UpgradeScreen : UIScreen
       {
         t += Time.deltaTime * 4f;
         t = Mathf.Clamp(t, 0, 1);
-        value = (Mathf.Lerp(currentSpeed, level.speed, t) * 10f).ToString(sf) + "<color=" + hex + ">" + "+" + (currentNextSpeed * 10f).ToString(sf) + "</color>";
+        value = (Mathf.Lerp(currentSpeed, level.speed, t) * 10f).ToString(statFormat) + "<color=" + hex + ">" + "+" + (currentNextSpeed * 10f).ToString(statFormat) + "</color>";
         speedText.text = value;
         // Speed and fire rate stop as soon as the formatted text equals the final string. This
         // also stops the separately played sound at that point.
@@ -751,7 +751,7 @@ public class UpgradeScreen : UIScreen
       {
         t += Time.deltaTime * 4f;
         t = Mathf.Clamp(t, 0, 1);
-        value = (Mathf.Lerp(currentFireRate, level.firerate, t) * 10f).ToString(sf) + "<color=" + hex + ">" + "+" + (currentNextFireRate * 10f).ToString(sf) + "</color>";
+        value = (Mathf.Lerp(currentFireRate, level.firerate, t) * 10f).ToString(statFormat) + "<color=" + hex + ">" + "+" + (currentNextFireRate * 10f).ToString(statFormat) + "</color>";
         fireRateText.text = value;
         if (value.CompareTo(targetRate) == 0)
         {
@@ -789,11 +789,11 @@ public class UpgradeScreen : UIScreen
     // gain to the next.
     yield return new WaitForSeconds(1f);
 
-    dmgText.text = (level.damage * 10f).ToString(sf) + (nextLevel.damage - level.damage > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.damage - level.damage) * 10f).ToString(sf) + "</color>" : string.Empty);
-    healthText.text = (level.health * 10f).ToString(sf) + (nextLevel.health - level.health > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.health - level.health) * 10f).ToString(sf) + "</color>" : string.Empty);
-    speedText.text = (level.speed * 10f).ToString(sf) + (nextLevel.speed - level.speed > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.speed - level.speed) * 10f).ToString(sf) + "</color>" : string.Empty);
-    fireRateText.text = (level.firerate * 10f).ToString(sf) + (nextLevel.firerate - level.firerate > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.firerate - level.firerate) * 10f).ToString(sf) + "</color>" : string.Empty);
-    armorText.text = (level.armor * 10f).ToString(sf) + (nextLevel.armor - level.armor > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.armor - level.armor) * 10f).ToString(sf) + "</color>" : string.Empty);
+    dmgText.text = (level.damage * 10f).ToString(statFormat) + (nextLevel.damage - level.damage > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.damage - level.damage) * 10f).ToString(statFormat) + "</color>" : string.Empty);
+    healthText.text = (level.health * 10f).ToString(statFormat) + (nextLevel.health - level.health > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.health - level.health) * 10f).ToString(statFormat) + "</color>" : string.Empty);
+    speedText.text = (level.speed * 10f).ToString(statFormat) + (nextLevel.speed - level.speed > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.speed - level.speed) * 10f).ToString(statFormat) + "</color>" : string.Empty);
+    fireRateText.text = (level.firerate * 10f).ToString(statFormat) + (nextLevel.firerate - level.firerate > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.firerate - level.firerate) * 10f).ToString(statFormat) + "</color>" : string.Empty);
+    armorText.text = (level.armor * 10f).ToString(statFormat) + (nextLevel.armor - level.armor > 0 ? "<color=" + hex + ">" + "+" + ((nextLevel.armor - level.armor) * 10f).ToString(statFormat) + "</color>" : string.Empty);
   }
 
   private void PlayComboUnlockAnim(int comboIndex)
