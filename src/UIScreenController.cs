@@ -52,7 +52,6 @@ public class UIScreenController : Singleton<UIScreenController>
         if(Singleton<GameSettings>.Instance.maintenanceData.shouldWarn && !Singleton<GameSettings>.Instance.maintenanceData.alreadyWarned)
         {
             Singleton<GameSettings>.Instance.maintenanceData.alreadyWarned = true;
-            int timeRemaining = Singleton<GameSettings>.Instance.maintenanceData.maintenanceIn;
             Singleton<PopupManager>.Instance.ShowMaintenanceWarningPopup();
         }
     }
