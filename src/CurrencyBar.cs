@@ -369,8 +369,7 @@ public class CurrencyBar : Singleton<CurrencyBar>
 
     private IEnumerator IE_CoinsUnpause(float duration)
     {
-        // Uses the two-argument WaitForSeconds seen here; SetCoinsPauseState can also end the
-        // pause early.
+        // SetCoinsPauseState can also end the pause early.
         yield return new WaitForSeconds(duration, true);
         SetCoinsPauseState(false);
     }

@@ -478,8 +478,6 @@ public class UIMenuBar : Singleton<UIMenuBar>
             yield return null;
         }
 
-        // WaitForSeconds is called with two arguments here, so it must come from a project class
-        // rather than Unity's single-argument one.
         yield return new WaitForSeconds(0.2f, true);
 
         
