@@ -110,25 +110,25 @@ public class UILeaderboardScoreItem : MonoBehaviour
 		else
 		{
 			// Use player rank data instead
-			RankData rd = Singleton<GameSettings>.Instance.GetRankDataFromExp(data.exp > 0 ? data.exp : data.score);
+			RankData rankData = Singleton<GameSettings>.Instance.GetRankDataFromExp(data.exp > 0 ? data.exp : data.score);
 
-			rankImageText.text = rd.rank.ToString();
+			rankImageText.text = rankData.rank.ToString();
 
 			// Bands of ten choose the sprite: below 10 uses ranks[0], 40 and up ranks[4], so five
 			// sprites are needed.
-			if (rd.rank < 10)
+			if (rankData.rank < 10)
 			{
 				picture.sprite = ranks[0];
 			}
-			else if (rd.rank < 20)
+			else if (rankData.rank < 20)
 			{
 				picture.sprite = ranks[1];
 			}
-			else if (rd.rank < 30)
+			else if (rankData.rank < 30)
 			{
 				picture.sprite = ranks[2];
 			}
-			else if (rd.rank < 40)
+			else if (rankData.rank < 40)
 			{
 				picture.sprite = ranks[3];
 			}
