@@ -720,8 +720,8 @@ public class ChestOpenPopup : PopupTemplate
 
 	private IEnumerator IE_ContainerUpdate(RewardEffectType type, int count)
 	{
-		RectTransform ot = otherContainer.GetComponent<RectTransform>();
-		Vector2 resultVector = ot.anchoredPosition;
+		RectTransform otherRect = otherContainer.GetComponent<RectTransform>();
+		Vector2 resultVector = otherRect.anchoredPosition;
 
 		lockBody.gameObject.SetActive(false);
 		lockLoop.gameObject.SetActive(false);
@@ -730,7 +730,7 @@ public class ChestOpenPopup : PopupTemplate
 		float toX = -250;
 		float t = 0;
 		resultVector.x = Functions.UnclampedLerp(fromX, toX, scaleCurve.Evaluate(t));
-		ot.anchoredPosition = resultVector;
+		otherRect.anchoredPosition = resultVector;
 
 		// The container slides in only after the card's own reveal animation has ended or been
 		// skipped.
@@ -779,7 +779,7 @@ public class ChestOpenPopup : PopupTemplate
 		{
 			resultVector.x = Functions.UnclampedLerp(fromX, toX, scaleCurve.Evaluate(t));
 			t += Time.deltaTime * cardSpeed;
-			ot.anchoredPosition = resultVector;	
+			otherRect.anchoredPosition = resultVector;	
 			yield return null;		
 		}
 
