@@ -316,13 +316,9 @@ public class ChestOpenPopup : PopupTemplate
 		totalConsumablesFromChest = crates;
 
 		//================================================cards
-		string consum = string.Empty;
 		string common = string.Empty;
 		string rare = string.Empty;
 		string epic = string.Empty;
-
-		if(data.ContainsKey("consumables"))
-			consum = data["consumables"];
 
 		if(data.ContainsKey("common"))
 			common = data["common"];
