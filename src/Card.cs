@@ -229,7 +229,6 @@ public class Card : MonoBehaviour
     IEnumerator IE_AnimateProgressBar()
     {
         var duration = 1.5f;
-        var t = 0f;
         float toSubstract = cd.count;
         while (toSubstract > 0)
         {
@@ -239,7 +238,6 @@ public class Card : MonoBehaviour
 
             SetProgressBarPercentage(CalculateProgressBarPercentage(Mathf.RoundToInt(toSubstract)));
             SetProgressBarText(Mathf.RoundToInt(toSubstract));
-            t += Time.deltaTime;
             yield return null;
         }
     }
