@@ -295,9 +295,9 @@ public class UnitMenuSettings : MonoBehaviour {
 		// unit can be loaded.
 		if (models.Count == 0) { //only load models once
 			Transform unit = Instantiate(toInstantiate, Vector3.zero, Quaternion.identity);
-			BaseUnit _bu = unit.GetComponent<BaseUnit>();
-			for (int i = 0; i < _bu.skinParents.Length; i++) {
-				Transform modelInstance = _bu.skinParents[i].transform;
+			BaseUnit _baseUnit = unit.GetComponent<BaseUnit>();
+			for (int i = 0; i < _baseUnit.skinParents.Length; i++) {
+				Transform modelInstance = _baseUnit.skinParents[i].transform;
 				// Each skin root is moved out of the prefab before the prefab object is destroyed
 				// below, so only the skin models survive.
 				modelInstance.SetParent(modelParent, false);
@@ -306,9 +306,9 @@ public class UnitMenuSettings : MonoBehaviour {
 				modelInstance.gameObject.AddComponent<CharacterIdleManager>();
 				models.Add(modelInstance);
 			}
-            comboClips[0] = _bu.combos.comboClips[0];
-            comboClips[1] = _bu.combos.comboClips[1];
-			Destroy(_bu.gameObject);
+            comboClips[0] = _baseUnit.combos.comboClips[0];
+            comboClips[1] = _baseUnit.combos.comboClips[1];
+			Destroy(_baseUnit.gameObject);
 		}
 		// Skins can be cycled only with more than one skin, while heading to the upgrade screen
 		// and with no upgrade pending.
