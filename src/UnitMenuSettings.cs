@@ -95,12 +95,12 @@ public class UnitMenuSettings : MonoBehaviour {
 	/// </summary>
 	public void Init (UnitData data, bool initButtons = true, bool tryMe = false) {
 		if (messageText != null){ 
-			RectTransform _prt = messageText.transform.parent.GetComponent<RectTransform>();
-			_prt.anchorMin = Vector2.zero;
-			_prt.anchorMax = Vector2.one;
+			RectTransform _parentRect = messageText.transform.parent.GetComponent<RectTransform>();
+			_parentRect.anchorMin = Vector2.zero;
+			_parentRect.anchorMax = Vector2.one;
 			// A z of -300 lifts the message in front of the preview models so it is not hidden
 			// behind them.
-			_prt.anchoredPosition3D = new Vector3(0f, 0f, -300f);
+			_parentRect.anchoredPosition3D = new Vector3(0f, 0f, -300f);
 		}
 		unitData = data;
 		if (skinButton) {
