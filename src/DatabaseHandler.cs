@@ -3500,7 +3500,7 @@ public class DatabaseHandler : Singleton<DatabaseHandler>
                                         AnalyticsData.challenge_end d = new AnalyticsData.challenge_end();
                                         d.id = challenge.id;
                                         d.points_total = cpd.GetTotalScore();
-                                        d.type = (int)challenge.type == 0 ? "normal" : "facebook";
+                                        d.type = challenge.type == ChallengeType.Main ? "normal" : "facebook";
                                         d.points_wave_first = cpd.GetScoreAtIndex(0);
                                         d.points_wave_second = cpd.GetScoreAtIndex(1);
                                         d.points_wave_third = cpd.GetScoreAtIndex(2);
