@@ -286,7 +286,7 @@ public class TourneyListPopup : PopupTemplate
 
                 // Depending on current opponent position, scroll to next opponent
 
-                scroll.verticalNormalizedPosition = (float)currentOpponentIndex / (float)os.Count + (currentOpponentIndex > 3 ? 1f / (os.Count - 1) : 0f);
+                scroll.verticalNormalizedPosition = (float)currentOpponentIndex / os.Count + (currentOpponentIndex > 3 ? 1f / (os.Count - 1) : 0f);
             }
         }
     }

@@ -199,7 +199,7 @@ public class UIArea : MonoBehaviour
     {
         // Area 0 gets its free chest once, during the tutorial. After that, the same button opens
         // the shop on the chest category instead.
-        if ((int)area == 0)
+        if (area == Area.area1)
         {
             // Only once
             if (Singleton<GameSettings>.Instance.saveData.tutorialState <= TutorialState.AreaTutorial1)
@@ -520,7 +520,7 @@ public class UIArea : MonoBehaviour
                 }
 
                 // Free chest timer call
-                if ((int)area == 0)
+                if (area == Area.area1)
                 {
                     // Area 0 drives the menu bar free chest countdown from the same expiry
                     // expression as the shield.

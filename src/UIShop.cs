@@ -291,7 +291,7 @@ public class UIShop : UIScreen
             // An index equal to the child count gives position 1, the far right; e.g. index 2 of 8
             // rows gives 0.25.
             index = Mathf.Clamp(index,0,myScrollRect.content.childCount);
-            StartCoroutine(IE_ScrollToUpdate(new Vector2(((float)index/(float)myScrollRect.content.childCount), 0f)));
+            StartCoroutine(IE_ScrollToUpdate(new Vector2(((float)index/myScrollRect.content.childCount), 0f)));
         }
     }
 
