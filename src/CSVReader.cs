@@ -9,18 +9,18 @@ using System.Reflection;
 /// row, fields are separated by ',' with no quoting (values hold no ',', ';' or ':'). A column fills the
 /// public field of that name; lists are values joined by '|', enums are names or numbers,
 /// bools 1/0 or true/false. Columns may come in any order; the game server serves these:
-/// units.dat     one row per unit level, the rows of a unit together in level order:
-/// uniqueID,unitName,prefab,unitRarity,area,numOfRounds,damage,health,armor,speed,firerate,
-/// combo1Dmg,combo2Dmg,combo1Cooldown,combo2Cooldown,shieldDuration,requiredCards,requiredExp,
-/// coinsPrice,gemPrice,upgradeTime
-/// bosses.dat    one row per boss level likewise:
-/// uniqueID,bossName,prefab,area,damage,health,speed,jump,fling,armor,armorRegen,armorHitTimeout,
-/// hitInjuryDelay,hitInjuryCount,hitRoar,attackSequence,attackInterval,injureLoop,meleeDistance
-/// consumables.dat, challengeConsumables.dat
-/// type,area,spawnStandart,spawnConsumable,damage,duration,radius
-/// saves.dat     area,saveCost,saveCurrency (by save type, e.g. 1,50|5,coins|gems)
-/// botSettings.dat  one row per bot level, named by BotSettingsData's fields
-/// ranks.dat     rank,reqXP,rankStep,gems,refillKeys
+///   units.dat     one row per unit level, the rows of a unit together in level order:
+///                 uniqueID,unitName,prefab,unitRarity,area,numOfRounds,damage,health,armor,speed,firerate,
+///                 combo1Dmg,combo2Dmg,combo1Cooldown,combo2Cooldown,shieldDuration,requiredCards,requiredExp,
+///                 coinsPrice,gemPrice,upgradeTime
+///   bosses.dat    one row per boss level likewise:
+///                 uniqueID,bossName,prefab,area,damage,health,speed,jump,fling,armor,armorRegen,armorHitTimeout,
+///                 hitInjuryDelay,hitInjuryCount,hitRoar,attackSequence,attackInterval,injureLoop,meleeDistance
+///   consumables.dat, challengeConsumables.dat
+///                 type,area,spawnStandart,spawnConsumable,damage,duration,radius
+///   saves.dat     area,saveCost,saveCurrency (by save type, e.g. 1,50|5,coins|gems)
+///   botSettings.dat  one row per bot level, named by BotSettingsData's fields
+///   ranks.dat     rank,reqXP,rankStep,gems,refillKeys
 /// </summary>
 public static class CSVReader
 {
